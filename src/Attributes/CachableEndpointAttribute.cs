@@ -1,0 +1,7 @@
+namespace Client.Components.Attributes;
+
+[AttributeUsage(AttributeTargets.Property)]
+public class CachableEndpointAttribute : Attribute
+{
+
+}

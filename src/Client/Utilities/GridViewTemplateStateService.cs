@@ -1,0 +1,60 @@
+using Client.Components.Utilities;
+using System.Collections.Concurrent;
+
+namespace Client.Utilities;
+
+public class GridViewTemplateStateService
+{
+    public ComponentsHelper ComponentsHelper { get; set; }
+
+    private readonly ConcurrentDictionary<Type, ConcurrentBag<Action>> _listeners = new();
+
+    public GridViewTemplateStateService(ComponentsHelper componentsHelper)
+    {
+        ComponentsHelper = componentsHelper;
+    }
+
+    public void Subscribe(Action listener)
+    {
+        Type currentPage = ComponentsHelper.GetCurrentPage?.Invoke();
+        if (currentPage == null) return;
+
+        _listeners.AddOrUpdate(currentPage, _ => [listener], (_, existing) =>
+        {
+            existing.Add(listener);
+            return existing;
+        });
+    }
+
+    public void Unsubscribe(Action listener)
+    {
+        Type currentPage = ComponentsHelper.GetCurrentPage?.Invoke();
+        if (currentPage == null) return;
+
+        if (_listeners.TryGetValue(currentPage, out var pageListeners))
+        {
+            var updated = new ConcurrentBag<Action>(pageListeners.Where(a => a != listener));
+            _listeners[currentPage] = updated;
+        }
+    }
+
+    public void NotifyStateChanged()
+    {
+        Type currentPage = ComponentsHelper.GetCurrentPage?.Invoke();
+        if (currentPage == null) return;
+
+        if (_listeners.TryGetValue(currentPage, out var pageListeners))
+        {
+            foreach (var listener in pageListeners)
+            {
+                try
+                {
+                    listener?.Invoke();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}

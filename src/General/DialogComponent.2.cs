@@ -1,0 +1,30 @@
+namespace Client.Components.General;
+
+using Microsoft.AspNetCore.Components;
+
+public class DialogComponent<T> : ComponentBase
+{
+    protected EventHandler<T> Closing;
+    protected virtual void EndWait(T obj)
+    {
+        Closing?.Invoke(this, obj);
+    }
+
+    protected virtual async Task<T> WaitAsync()
+    {
+        T Out;
+        AutoResetEvent waitHandle = new AutoResetEvent(false);
+        Out = default(T);
+        Closing += (sender, e) =>
+        {
+            Out = e;
+            Closing = null;
+            waitHandle.Set();
+        };
+        await Task.Run(() =>
+        {
+            waitHandle.WaitOne();
+        });
+        return Out;
+    }
+}

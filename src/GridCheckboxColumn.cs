@@ -1,0 +1,5 @@
+namespace Client.Components;
+
+public class GridCheckboxColumn : GridCheckboxColumnBase<bool?>
+{
+}

@@ -1,0 +1,10 @@
+namespace Client.Components.Models;
+
+public enum TooltipSides
+{
+    Top,
+    Bottom,
+    Left,
+    Right,
+    Trace
+}

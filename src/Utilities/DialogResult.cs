@@ -1,0 +1,18 @@
+namespace Client.Components.Utilities;
+
+public enum DialogResult
+{
+    None = 0,
+    OK = 1,
+    Cancel = 2,
+    Abort = 3,
+    Retry = 4,
+    Ignore = 5,
+    Yes = 6,
+    No = 7,
+    TryAgain = 10,
+    Continue = 11,
+    Copy = 12,
+    SendMail = 13,
+    Whatsapp = 14
+}

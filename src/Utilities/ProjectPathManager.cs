@@ -1,0 +1,6 @@
+namespace Client.Components.Utilities;
+
+public class ProjectPathManager
+{
+    public static string WWWROOT_PATH { get; set; } = "";
+}
