@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DevExpress.Blazor;
-using GeneralModels.Enum;
 using Client.Components.Utilities;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Client.Services;
-using GeneralModels.Models;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
 

@@ -3,8 +3,6 @@ using Client.Services;
 using Client.Utilities;
 using QUAVINEXModels.Models.Api;
 using DevExpress.Blazor;
-using GeneralModels.Enum;
-using GeneralModels.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

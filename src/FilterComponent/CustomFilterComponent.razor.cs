@@ -1,4 +1,3 @@
-using QUAVINEXModels.Models.Api;
 using Client.Components;
 using Client.Components.General;
 using Client.Components.InputGroups;

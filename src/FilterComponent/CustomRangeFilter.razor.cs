@@ -1,6 +1,4 @@
-using QUAVINEXModels.Constants;
 using QUAVINEXModels.Models.Api;
-using Client.Components.DataGrid.Operators;
 using Client.Components.General;
 using Client.Components.InputGroups;
 using Client.Components.Interface;
@@ -8,7 +6,6 @@ using Client.Components.Models;
 using Client.Components.Resources;
 using Client.Components.Utilities;
 using DevExpress.Blazor;
-using DevExpress.Data.Filtering;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

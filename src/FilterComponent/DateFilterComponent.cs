@@ -15,7 +15,6 @@ using Client.Components.Models;
 using Client.Models;
 using Client.Components;
 using Client.Components.InputGroups;
-using Client.Components.Models.SortableDataset;
 using Client.Components.Utilities;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;

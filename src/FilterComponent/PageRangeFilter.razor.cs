@@ -1,7 +1,5 @@
-using QUAVINEXModels.Constants;
 using QUAVINEXModels.Interfaces;
 using QUAVINEXModels.Models.Api;
-using Client.Components.DataGrid.Operators;
 using Client.Components.General;
 using Client.Components.InputGroups;
 using Client.Components.Interface;
@@ -17,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DevExpress.Blazor;
-using DevExpress.Data.Filtering;
 
 namespace Client.Components.FilterComponent
 {

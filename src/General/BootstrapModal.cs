@@ -2,7 +2,6 @@ using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Client.Components.Base;
 using Client.Components.Models;
 using Client.Components.Resources;
 using Client.Components.Utilities;

@@ -1,9 +1,6 @@
-using BYMModels.Base;
-using BYMModels.Common;
-using BYMModels.SYS;
+using QUAVINEXModels.Common;
 using Client.Components.Resources;
 using Client.Components.Utilities;
-using Client.Models.General;
 using Client.Services;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;

@@ -1,4 +1,3 @@
-using QUAVINEXModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using QUAVINEXModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

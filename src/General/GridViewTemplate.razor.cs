@@ -7,10 +7,7 @@
  * once so the grid loads without the drawer. Removing a filter chip drops that filter and
  * re-applies.
  */
-using BYMModels.DataModels;
-using BYMModels.Helpers;
-using BYMModels.Models.Api;
-using BYMModels.Models.Api.Table;
+using QUAVINEXModels.Models.Api;
 using DevExpress.Blazor;
 using DevExpress.Data;
 using ExcelDataReader;
@@ -26,7 +23,6 @@ using System.Linq;
 using Microsoft.Extensions.Localization;
 using Client.Components.FilterComponent;
 using Client.Components.Resources;
-using Client.Components.Services;
 using Client.Components.Utilities;
 using Client.Services;
 using Microsoft.JSInterop;

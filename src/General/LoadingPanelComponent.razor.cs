@@ -2,15 +2,11 @@
  * Turns the DevExpress loading panel into a fixed overlay. It is shaded, blocks content, hides the
  * indicator area, shows localized text and sits at z-index 10.
  */
-using BYMModels.DataModels;
-using BYMModels.Helpers;
 using DevExpress.Blazor;
-using DevExpress.Data;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 using System.Net.Http.Json;
 using Client.Components.Resources;
-using Client.Components.Services;
 using Client.Components.Utilities;
 using Client.Services;
 using Microsoft.Extensions.Localization;

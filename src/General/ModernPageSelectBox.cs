@@ -9,8 +9,6 @@
  * (isInternalUpdate, isDropdownActive, _lastSearchText) keep the component's own text writes from
  * starting new searches.
  */
-using QUAVINEXModels;
-using QUAVINEXModels.Attributes;
 using QUAVINEXModels.Interfaces;
 using Client.Components.Grid;
 using Client.Components.General.Y_Grid;
@@ -37,7 +35,7 @@ namespace Client.Components.General
     /// Rows are mapped to TModel through their identity value, using CustomGetItem or
     /// SelectBoxManager.Get.
     /// </summary>
-    public class ModernPageSelectBox<TModel, TGridDataModel, TPage>
+    public class ModernPageSelectBox_1<TModel, TGridDataModel, TPage>
         : ComponentBase, IAsyncDisposable
         where TModel : class, IBYMApiModel, new()
         where TGridDataModel : class, IBYMApiModel, new()

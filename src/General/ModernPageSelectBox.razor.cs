@@ -23,9 +23,7 @@ using Microsoft.AspNetCore.Components.Web;
 using DevExpress.Blazor;
 using Client.Services;
 using Client.Components.Resources;
-using Client.Components.General.Dialogs;
 using QUAVINEXModels.Attributes;
-using QUAVINEXModels.Dtos;
 
 namespace Client.Components.General;
 

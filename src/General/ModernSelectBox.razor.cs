@@ -8,7 +8,7 @@
  * Selecting callback, and the isInternalUpdate flag stops the component's own writes from starting
  * another search or lookup.
  */
-using BYMModels.Interfaces;
+using QUAVINEXModels.Interfaces;
 using Client.Components.Grid;
 using Client.Components.General;
 using Client.Components.General.Y_Grid;

@@ -8,7 +8,6 @@ using Client.Components.Models;
 using Client.Components.Utilities;
 using Client.Services;
 using DevExpress.Blazor;
-using DevExpress.Blazor.DataFilter.Internal;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

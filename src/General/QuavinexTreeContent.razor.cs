@@ -1,16 +1,11 @@
-using BlazorApp.MobileWebAssembly.Shared.Component;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Newtonsoft.Json;
-using Shared.Models.General;
 using Client.Components.Utilities;
-using Server.CommonClient;
-using BlazorApp.MobileWebAssembly.Shared.Services;
 using Client.Services;
 using Client.Components.Resources;
 using Microsoft.Extensions.Localization;
-using Shared.Enum;
 using System.ComponentModel.DataAnnotations;
 
 

@@ -1,4 +1,3 @@
-using Client.Components.Base;
 using Client.Components.Interface;
 using Client.Components.Models;
 using Client.Components.Utilities;

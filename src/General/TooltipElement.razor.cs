@@ -1,4 +1,3 @@
-using Client.Components.Base;
 using Client.Components.Models;
 using Client.Components.Resources;
 using Client.Components.Utilities;

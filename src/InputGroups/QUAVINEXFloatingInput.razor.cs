@@ -1,6 +1,5 @@
 using Client.Components.Models;
 using DevExpress.Blazor;
-using DevExpress.Blazor.Base;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -76,7 +75,7 @@ namespace Client.Components.InputGroups
                 builder.AddAttribute(1, "class", DivCssClass);
                 if (Type == InputGroupType.DateTime || Type == InputGroupType.Date)
                 {
-                    var tempData = new j<T>(Value);
+                    var tempData = new TempDataHolder<T>(Value);
                     builder.OpenComponent<DxDateEdit<T>>(2);
                     builder.AddComponentParameter(3, "Attributes", new Dictionary<string, object>() { { "quavinex-on-focus-select-all-date", "true" }, { "tabindex", tabindex } });
                     builder.AddComponentParameter(4, "Mask", DateTime_Mask);
@@ -97,7 +96,7 @@ namespace Client.Components.InputGroups
                 }
                 else if (Type == InputGroupType.Time)
                 {
-                    var tempData = new j<T>(Value);
+                    var tempData = new TempDataHolder<T>(Value);
                     builder.OpenComponent<DxTimeEdit<T>>(15);
                     builder.AddComponentParameter(16, "Mask", DateTime_Mask);
                     builder.AddComponentParameter(17, "Format", DateTime_DisplayFormat);
@@ -124,7 +123,7 @@ namespace Client.Components.InputGroups
             }
             if (Type == InputGroupType.DateTime || Type == InputGroupType.Date)
             {
-                var tempData = new j<T>(Value);
+                var tempData = new TempDataHolder<T>(Value);
                 builder.OpenElement(30, "div");
                 builder.AddAttribute(31, "class", "w-100");
                 builder.AddAttribute(32, "title", (object)Value);

@@ -4,7 +4,6 @@ using Client.Components.Resources;
 using Client.Components.Utilities;
 using Client.Services;
 using DevExpress.Blazor;
-using DevExpress.Blazor.Internal;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using QUAVINEXModels;
 using Client.Components.General;
 using Client.Components.Models;
 using Client.Components.Resources;

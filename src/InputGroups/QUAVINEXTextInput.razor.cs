@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Client.Services;
 using Client.Components.Utilities;
-using QUAVINEXModels;
 using Client.Components.Resources;
 using System.Collections.Generic;
 using Client.Components.General;

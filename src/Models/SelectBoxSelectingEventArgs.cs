@@ -1,4 +1,4 @@
-using BYMModels.Interfaces;
+using QUAVINEXModels.Interfaces;
 
 namespace Client.Components.Models;
 

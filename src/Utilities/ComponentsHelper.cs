@@ -1,9 +1,8 @@
-using BYMModels.Models.Api;
+using QUAVINEXModels.Models.Api;
 using Client.Components.Interface;
 using Client.Components.Models.Objects;
 using Client.Components.Resources;
 using Client.Components.Utilities;
-using Client.Services.Api;
 using DevExpress.Blazor;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;

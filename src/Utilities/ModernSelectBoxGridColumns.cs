@@ -3,7 +3,6 @@ using Client.Components.Resources;
 using Microsoft.Extensions.Localization;
 using System;
 using System.Collections.Generic;
-using static BYMModels.Models.Api.FiltreModel;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Client.Components.Utilities {

@@ -1,11 +1,11 @@
-using BYMModels.Attributes;
+using QUAVINEXModels.Attributes;
 using System.Reflection;
 
 namespace Client.Components.Utilities;
 
 public static class SelectBoxHelper
 {
-    public static List<(string, SelectBoxColumnAttribute)> GetColumns(this Type cls)
+    public static List<(string propertyName, SelectBoxColumnAttribute attribute)> GetColumns(this Type cls)
     {
         List<(string, SelectBoxColumnAttribute)> result = new();
         foreach (PropertyInfo info in cls.GetProperties())

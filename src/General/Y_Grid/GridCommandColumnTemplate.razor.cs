@@ -1,9 +1,6 @@
 using Client.Components.Resources;
 using Client.Components.Utilities;
-using Client.Doviz.Layout_Kur_Guncelle;
 using Client.Services;
-using Client.Services.HttpRepository;
-using Client.Services.IHttpRepository;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

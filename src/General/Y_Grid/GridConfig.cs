@@ -1,5 +1,4 @@
 using Client.Components.Interface;
-using DevExpress.Blazor.Internal;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

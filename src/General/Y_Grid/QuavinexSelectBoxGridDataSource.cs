@@ -1,7 +1,4 @@
-using Client.Components.Services;
 using DevExpress.Blazor;
-using DevExpress.Data.Linq;
-using DevExpress.Data.Linq.Helpers;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Concurrent;
@@ -13,8 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using QUAVINEXModels.Interfaces;
 using Client.Components.Models;
-using Client.Components.Extensions;
-using Client.Components.Objects;
 using Client.Components.Interface;
 
 namespace Client.Components.General.Y_Grid;

@@ -19,7 +19,7 @@ using System.Text;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
 using IDataReader = System.Data.IDataReader;
-using BYMModels.Models.Api;
+using QUAVINEXModels.Models.Api;
 
 namespace Client.Components.Imports.Excel {
     public class ExcelImportViewer : ComponentBase {
