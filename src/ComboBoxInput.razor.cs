@@ -60,6 +60,51 @@ namespace Client.Components
             base.OnInitialized();
         }
 
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+        {
+            if (InGrid)
+            {
+                Build(builder);
+                return;
+            }
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", DivCssClass);
+            builder.AddContent(2, new RenderFragment(Build));
+            if (!string.IsNullOrEmpty(Label))
+            {
+                builder.OpenElement(3, "label");
+                builder.AddAttribute(4, "for", id);
+                builder.AddAttribute(5, "class", "quavinex-floating-label");
+                builder.OpenElement(6, "span");
+                builder.AddAttribute(7, "class", "label-text");
+                builder.AddContent(8, Label);
+                builder.CloseElement();
+                if (!string.IsNullOrEmpty(InfoTooltip))
+                {
+                    builder.OpenElement(9, "span");
+                    builder.AddAttribute(10, "class", "tooltip-icon");
+                    builder.AddAttribute(11, "id", "tooltip-icon-" + id);
+                    builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleTooltipClick));
+                    builder.AddEventStopPropagationAttribute(13, "onclick", true);
+                    builder.AddAttribute(14, "onmouseenter", EventCallback.Factory.Create(this, ShowTooltip));
+                    builder.AddAttribute(15, "onmouseleave", EventCallback.Factory.Create(this, HideTooltip));
+                    builder.AddMarkupContent(16, "?");
+                    builder.CloseElement();
+                }
+                builder.CloseElement();
+            }
+            if (!string.IsNullOrEmpty(InfoTooltip))
+            {
+                builder.OpenElement(17, "div");
+                builder.AddAttribute(18, "id", "tooltip-" + id);
+                builder.AddAttribute(19, "class", "global-tooltip " + (showTooltip ? "show" : ""));
+                builder.AddAttribute(20, "style", "position: fixed; z-index: 999999;");
+                builder.AddContent(21, InfoTooltip);
+                builder.CloseElement();
+            }
+            builder.CloseElement();
+        }
+
         protected void Build(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             if (AllowSearch == true)

@@ -675,7 +675,7 @@ namespace Client.Components.FilterComponent
                 }
                 else if (!string.IsNullOrEmpty(val2))
                 {
-                    return $"&lt;= {val2}";
+                    return $"<= {val2}";
                 }
 
             }

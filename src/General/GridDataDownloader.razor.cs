@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Client.Components.General
 {
-    public partial class GridDataDownloader
+    public partial class GridDataDownloader : ComponentBase
     {
         [Inject] private IStringLocalizer<Resource> Localizer { get; set; } = default!;
         [Inject] private PermissionManager? permissionManager { get; set; } = default!;

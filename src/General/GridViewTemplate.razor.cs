@@ -96,7 +96,7 @@ namespace Client.Components.General
             if (firstRender) {
                 // Prefixing with the random ComponentId keeps element ids distinct when several
                 // instances share a page.
-                var buttonId = ComponentId + "-btn-grid-column-chooser-show";
+                var buttonId = ComponentId + "-btn-grid-settings-open";
 
                 try {
                     var script = $"var tooltip = new bootstrap.Tooltip(document.getElementById('{buttonId.ToString()}'))";
@@ -138,7 +138,7 @@ namespace Client.Components.General
                         rootMargin: '0px',
                         threshold: 0
                     }});
-                    let element = document.getElementById('{ComponentId}-btn-grid-column-chooser-show');
+                    let element = document.getElementById('{ComponentId}-btn-grid-settings-open');
                     observer.observe(element);
 ";
 

@@ -8,7 +8,7 @@ using Microsoft.Extensions.Localization;
 
 namespace Client.Components.General
 {
-    public partial class LoadingModal
+    public partial class LoadingModal : ComponentBase
     {
         [Inject] private LoadingManager manager { get; set; } = default!;
         [Inject] private IStringLocalizer<Resource> Localizer { get; set; } = default!;

@@ -258,8 +258,11 @@ namespace Client.Components.General
             return await WaitAsync();
         }
 
-        private void PopupClosing()
+        private void PopupClosing(PopupClosingEventArgs e)
         {
+            // A button's own close is programmatic and has already chosen the result.
+            if (e.CloseReason == PopupCloseReason.Programmatically)
+                return;
             if (Buttons == MessageBoxButtons.OK)
             {
                 EndWait(DialogResult.OK);

@@ -194,9 +194,9 @@ namespace Client.Components.General
 
                 // PageParameters null degilse parametreli ac yaz
                 if (PageParameters != null)
-                    await layout.OpenPage<TPage>(CurrentPage, isOpenForData: true, PageParameters);
+                    await layout.OpenPage<TPage>(CurrentPage, popup: true, PageParameters);
                 else
-                    await layout.OpenPage<TPage>(CurrentPage, isOpenForData: true);
+                    await layout.OpenPage<TPage>(CurrentPage, popup: true);
             }
         }
         /// <summary>
@@ -755,10 +755,10 @@ namespace Client.Components.General
             // GridConfig'i özelleştir
             GridConfig = new GridConfig
             {
-                EditMode = GridEditMode.None,
+                EditMode = Y_Grid.GridEditMode.None,
                 EnablePaging = true,
                 ShowSelectionColumn = IsMultipleSelect,
-                SelectionMode = IsMultipleSelect ? GridSelectionMode.Multiple : GridSelectionMode.Single,
+                SelectionMode = IsMultipleSelect ? Y_Grid.GridSelectionMode.Multiple : Y_Grid.GridSelectionMode.Single,
                 AllowSelectRowByClick = !IsMultipleSelect,
                 ShowCommandColumn = false, // Komut sütunu olmasın
             };

@@ -419,10 +419,10 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
         // that parameter do not reconfigure selection.
         GridConfig = new GridConfig
         {
-            EditMode = GridEditMode.None,
+            EditMode = Y_Grid.GridEditMode.None,
             EnablePaging = true,
             ShowSelectionColumn = IsMultipleSelect,
-            SelectionMode = IsMultipleSelect ? GridSelectionMode.Multiple : GridSelectionMode.Single,
+            SelectionMode = IsMultipleSelect ? Y_Grid.GridSelectionMode.Multiple : Y_Grid.GridSelectionMode.Single,
             // Çoklu seçimde tüm satırları seçme çünkü tüm reponlarında custom select item vb doğru çalışmıyor. Yani tüm gridlerde çoklu select çalışmıyor bu işi götür.
             AllowSelectRowByClick = !IsMultipleSelect,
             ShowCommandColumn = false

@@ -398,7 +398,7 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
     /// </summary>
     [Parameter] public Expression<Func<TModel, string>>? DisplayTextExpression { get; set; }
 
-    [Parameter] public BymSelectBoxGridDataSource<TModel>? DevExtremeDataSource { get; set; }
+    [Parameter] public QuavinexSelectBoxGridDataSource<TModel>? DevExtremeDataSource { get; set; }
 
 
     [Parameter] public string HeaderText { get; set; }
@@ -457,10 +457,10 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
         // mode selects a row by clicking it.
         GridConfig = new GridConfig()
         {
-            EditMode = GridEditMode.None,
+            EditMode = Y_Grid.GridEditMode.None,
             EnablePaging = true,
             ShowSelectionColumn = IsMultipleSelect,
-            SelectionMode = IsMultipleSelect ? GridSelectionMode.Multiple : GridSelectionMode.Single,
+            SelectionMode = IsMultipleSelect ? Y_Grid.GridSelectionMode.Multiple : Y_Grid.GridSelectionMode.Single,
             AllowSelectRowByClick = !IsMultipleSelect,
             ShowCommandColumn = false,
         };

@@ -312,13 +312,13 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
 
         if (Selecting.HasDelegate)
         {
-            await Selecting.InvokeAsync(data as SelectBoxSelectingEventArgs<TModel>);
+            var selectingEventArgs = new SelectBoxSelectingEventArgs<TModel>(data as TModel);
+            await Selecting.InvokeAsync(selectingEventArgs);
+            if (selectingEventArgs.Cancel)
+                return;
         }
-        else
-        {
-            Value = SelectBoxHelper.GetIdentityColumnValue(data as object);
-            await ValueChanged.InvokeAsync(Value);
-        }
+        Value = SelectBoxHelper.GetIdentityColumnValue(data as object);
+        await ValueChanged.InvokeAsync(Value);
 
         Text = GetTextValue();
         StateHasChanged();
@@ -609,5 +609,26 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
     public virtual void TriggerButtonClick()
     {
         OpenPopupPage();
+    }
+
+    /// <summary>
+    /// Display text of SelectedObject: its TextFieldName property, else its [SelectBoxTextColumn].
+    /// </summary>
+    private string GetTextValue()
+    {
+        if (SelectedObject == null)
+            return "";
+        return (string.IsNullOrEmpty(TextFieldName) ? SelectedObject.GetTextColumnValue() : typeof(TModel).GetProperty(TextFieldName)?.GetValue(SelectedObject)?.ToString()) ?? "";
+    }
+
+    /// <summary>
+    /// The record whose code (input identity) or text matches the typed text.
+    /// </summary>
+    private TModel? GetValueByTextFields(string text)
+    {
+        if (string.IsNullOrEmpty(text))
+            return null;
+        return selectBoxManager.GetFromInput<TModel>(text)
+            ?? selectBoxManager.GetList<TModel>()?.FirstOrDefault(l => l.GetInputIdentityColumnValue()?.ToString() == text || l.GetTextColumnValue() == text);
     }
 }

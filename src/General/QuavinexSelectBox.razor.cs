@@ -459,7 +459,7 @@ namespace Client.Components.General
             }
             else
             {
-                await SelectFromList();
+                SelectedObject = grid?.SelectedDataItem as TModel;
                 await popup?.Close();
 
                 if (SelectedObject is not null)

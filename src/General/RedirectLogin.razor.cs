@@ -1,5 +1,5 @@
 /*
- * Injects a NavigationManager, but its after-render hook has an empty body, so it never navigates.
+ * Sends the user to the login page after its first render.
  */
 using Microsoft.AspNetCore.Components;
 
@@ -10,5 +10,7 @@ public partial class RedirectLogin : ComponentBase
     [Inject]
     NavigationManager uriHelper { get; set; }
     protected override void OnAfterRender(bool firstRender) {
+        if (firstRender)
+            uriHelper.NavigateTo("auth/login");
     }
 }

@@ -21,7 +21,7 @@ public partial class ShortcutHeader : ComponentBase {
     public async Task HandleKeyup(string key, bool ctrlKey, bool shiftKey, bool altKey) {
         // Trigger runs on a task started through the task factory, not inline in the interop call.
         await Task.Factory.StartNew(() => {
-            manager.Trigger(key, ctrlKey, shiftKey, altKey);
+            manager.Trigger(key, ctrlKey, altKey, shiftKey);
         });
     }
 }

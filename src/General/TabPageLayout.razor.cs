@@ -109,8 +109,6 @@ namespace Client.Components.General
 
             foreach (PageDragDroppedEventPageInfo info in pageInfos)
             {
-                newPages.Remove(info.oldIndex);
-
                 newPages[info.newIndex] = this.Pages[info.oldIndex];
             }
 
@@ -279,7 +277,7 @@ namespace Client.Components.General
 
             if (this.PageContents.Any(l => (l.Value.GetType() == typeof(TPage) && l.Value.PageParametersHash == pageParamsHash)))
             {
-                var existingPage = this.PageContents.FirstOrDefault(l => (l.Value.PageParametersHash == pageParamsHash));
+                var existingPage = this.PageContents.FirstOrDefault(l => (l.Value.GetType() == typeof(TPage) && l.Value.PageParametersHash == pageParamsHash));
 
                 int? singlePageIndex = GetPageIndex(existingPage.Key);
                 SelectedIndex = singlePageIndex ?? 0;
@@ -475,7 +473,7 @@ namespace Client.Components.General
             {
                 var eventObj = CreateClosingEvent(popupGuid, PopupIndex, true);
 
-                if (PageContents.TryGetValue(popupGuid, out var page))
+                if (PopupContents.TryGetValue(popupGuid, out var page))
                 {
                     await page.OnClosingPage(eventObj);
                     if (eventObj.Cancel)

@@ -167,8 +167,7 @@ namespace Client.Components.General
                             {
                                 await Task.Delay(5000);
 
-                                var status = ComponentsHelper.ExcelImportStatus?.Invoke(access.jobId)
-                                             ?? new();
+                                var status = ComponentsHelper.ExcelImportStatus?.Invoke(access.jobId);
 
                                 if (status == null)
                                 {

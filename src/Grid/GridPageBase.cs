@@ -73,8 +73,8 @@ namespace Client.Components.Grid
         {
             if (visibleIndex >= 0 && visibleIndex < DataSource.Count)
             {
-                var item = DataSource[visibleIndex];
-                DataSource.RemoveAt(visibleIndex);
+                var item = (TModel)GridRef.GetDataItem(visibleIndex);
+                DataSource.Remove(item);
                 DeletedItems.Add(item);
                 GridRef?.Reload();
                 await OnItemDeleted(item);

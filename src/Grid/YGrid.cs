@@ -237,11 +237,17 @@ namespace Client.Components.Grid
                             {
                                 if (displayContext.DataItem is TItem dataItem)
                                 {
-                                    __Blazor.Client.Components.Grid.YGrid.TypeInference.CreateDxCheckBox_0<bool>(__builder3, 87, 88, this.GetPropertyValue<bool>(dataItem, column.FieldName), 89, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, (Action<bool>) (val =>
+                                    __builder3.OpenComponent<DxCheckBox<bool>>(87);
+                                    __builder3.AddAttribute(88, "Checked", this.GetPropertyValue<bool>(dataItem, column.FieldName));
+                                    __builder3.AddAttribute(89, "CheckedChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, (Action<bool>) (val =>
                                     {
                                         this.SetPropertyValue<bool>(dataItem, column.FieldName, val);
                                         column.OnValueChanged?.Invoke((object)dataItem);
-                                    })), 90, new bool?(false), 91, column.IsCheckable, 92, true, 93, CheckBoxContentAlignment.Center);
+                                    })));
+                                    __builder3.AddAttribute(91, "Enabled", column.IsCheckable);
+                                    __builder3.AddAttribute(92, "AllowIndeterminateStateByClick", true);
+                                    __builder3.AddAttribute(93, "Alignment", CheckBoxContentAlignment.Center);
+                                    __builder3.CloseComponent();
                                 }
                             }
                             else
@@ -1080,8 +1086,7 @@ namespace Client.Components.Grid
     // Yeni satır ekleyebilmek için bir üst satır mevcut ve geçerli olmalı
     if (HasInvalidEmptyRow())
     {
-      int lastIndex = DataSource.Count - 1;
-      await StartEditRowAsync(lastIndex, Config.EditNewColumnName);
+      await StartEditDataItemAsync(DataSource.Last(), Config.EditNewColumnName);
       return;
     }
 
@@ -1110,8 +1115,8 @@ namespace Client.Components.Grid
       await GridRef.CancelEditAsync();
     }
     
-    TItem removedItem = DataSource[visibleIndex];
-    DataSource.RemoveAt(visibleIndex);
+    TItem removedItem = (TItem)GridRef.GetDataItem(visibleIndex);
+    DataSource.Remove(removedItem);
     Reload();
 
     await RowDelete.InvokeAsync(new GridRowDeleteEventArgs(removedItem, visibleIndex));

@@ -322,8 +322,8 @@ namespace Client.Components.InputGroups
 
         /// <summary>
         /// Writes the new state into _value first. It then raises CheckboxValueChanged,
-        /// CheckboxValueIntChanged and CheckboxValueByteChanged in that order, each carrying the
-        /// same state as true, 1 or 1. ValueChanged is raised last, and only when a handler is
+        /// CheckboxValueIntChanged, CheckboxValueByteChanged and CheckboxValueShortChanged in that
+        /// order, each carrying the same state as true, 1, 1 or 1. ValueChanged is raised last, and only when a handler is
         /// bound.
         /// </summary>
         private async void CheckboxChanged(ChangeEventArgs e)
@@ -334,6 +334,8 @@ namespace Client.Components.InputGroups
             await CheckboxValueIntChanged.InvokeAsync(CheckboxValueInt);
             CheckboxValueByte = (byte)(_value ? 1 : 0);
             await CheckboxValueByteChanged.InvokeAsync(CheckboxValueByte);
+            CheckboxValueShort = (short)(_value ? 1 : 0);
+            await CheckboxValueShortChanged.InvokeAsync(CheckboxValueShort);
 
             if (ValueChanged.HasDelegate)
             {

@@ -199,7 +199,7 @@ namespace Client.Components.InputGroups
                 {
                     if (MaxCharacter != null)
                     {
-                        string changedText2 = val.ToString().Substring(0, MaxCharacter ?? 20);
+                        string changedText2 = string.Concat(val.ToString().Take(MaxCharacter ?? 20));
 
                         if (typeof(T) == typeof(int))
                         {
@@ -214,7 +214,7 @@ namespace Client.Components.InputGroups
                         }
                         else if (typeof(T) == typeof(double))
                         {
-                            Value = (dynamic)Convert.ToInt64(changedText2);
+                            Value = (dynamic)Convert.ToDouble(changedText2);
                         }
                         else
                         {

@@ -196,7 +196,7 @@ namespace Client.Components.InputGroups
                 {
                     if (MaxCharacter.HasValue)
                     {
-                        string text = _value.ToString().Substring(0, MaxCharacter.GetValueOrDefault(20));
+                        string text = string.Concat(_value.ToString().Take(MaxCharacter.GetValueOrDefault(20)));
 
                         if (typeof(T) == typeof(int))
                         {
@@ -336,6 +336,7 @@ namespace Client.Components.InputGroups
                     __builder.AddComponentParameter(34, "TextChanged", EventCallback.Factory.Create<string>(this, text =>
                     {
                         Value = (T)Convert.ChangeType(text, typeof(T));
+                        return ValueChanged.InvokeAsync(Value);
                     }));
                     __builder.AddComponentParameter(35, "Password", true);
                     __builder.CloseComponent();

@@ -81,7 +81,7 @@ namespace Client.Components.Uretim
                     Value = (T)(object)p1
                 });
                 if (IgnoreDurums.HasValue)
-                    dataList = dataList.Where(p1 => ((int)IgnoreDurums.Value & p1.Value.ToInt32(null)) == (int)IgnoreDurums.Value);
+                    dataList = dataList.Where(p1 => ((int)IgnoreDurums.Value & p1.Value.ToInt32(null)) == 0);
                 return defaultDatas = dataList;
             }
             set => defaultDatas = value;
