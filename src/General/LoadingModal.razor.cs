@@ -37,7 +37,7 @@ namespace Client.Components.General
                         __builder2.AddComponentParameter(12, "CssClass", "w-100");
                         __builder2.AddComponentParameter(13, "Visible", true);
                         __builder2.AddComponentParameter(14, "ZIndex", 1);
-                        __builder2.AddComponentParameter(15, "Text", Localizer["yukleniyor"]);
+                        __builder2.AddComponentParameter(15, "Text", (string)Localizer["yukleniyor"]);
                         __builder2.CloseComponent();
                         __builder2.CloseElement();
                     }
