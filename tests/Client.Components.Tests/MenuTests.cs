@@ -3,6 +3,9 @@ using Client.Components.General;
 using Client.Components.Models;
 using Client.Components.Utilities;
 using Microsoft.Extensions.DependencyInjection;
+using DevExpress.Blazor;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 
 namespace Client.Components.Tests;
 
@@ -20,5 +23,86 @@ public class MenuTests : ExampleContext
 
         var e = Assert.Single(pressed);
         Assert.Equal(("F5", false, true, false), (e.Key, e.CtrlKey, e.ShiftKey, e.AltKey));
+    }
+
+    [Fact]
+    public async Task J51_ContextMenu_shows_added_items_and_runs_the_clicked_ones_callback()
+    {
+        var cut = Render<ContextMenu>();
+        string clicked = null;
+        cut.Instance.AddItem("Düzenle", "", EventCallback.Factory.Create<ContextMenuItemClickEventArgs>(this, e => clicked = "düzenle"));
+        cut.Instance.AddItem("Sil", "text-danger", "bi bi-trash", EventCallback.Factory.Create<ContextMenuItemClickEventArgs>(this, e => clicked = e.ItemInfo.Text));
+
+        await cut.InvokeAsync(() => cut.Instance.ShowAsync(new MouseEventArgs { ClientX = 10, ClientY = 20 }));
+        Assert.Contains("left:10px;top:20px", cut.Find(".dxbl-context-menu").GetAttribute("style"));
+        cut.Find(".dropdown-item.text-danger").Click();
+
+        Assert.Equal("Sil", clicked);
+        Assert.Empty(cut.FindAll(".dxbl-context-menu"));
+    }
+
+    [Fact]
+    public void J52_TooltipElement_puts_the_tip_on_data_attributes()
+    {
+        var cut = Render<TooltipElement>(p => p.Add(x => x.Text, "Kaydet").Add(x => x.Side, TooltipSides.Bottom).Add(x => x.Delay, 300)
+            .Add(x => x.Theme, TooltipTheme.Dark).Add(x => x.ChildContent, "<button>K</button>"));
+
+        var tip = cut.Find("div[data-tip]");
+        Assert.Equal(("Kaydet", "bottom", "300", "dark"), (tip.GetAttribute("data-tip"), tip.GetAttribute("data-side"), tip.GetAttribute("data-delay"), tip.GetAttribute("data-theme")));
+        Assert.NotNull(tip.QuerySelector("button"));
+    }
+
+    [Fact]
+    public void J53_TooltipLabel_titles_with_the_label_marks_required_and_clicks()
+    {
+        bool clicked = false;
+        var cut = Render<TooltipLabel>(p => p.Add(x => x.Label, "Stok Kodu").Add(x => x.For, "kod").Add(x => x.Required, true)
+            .Add(x => x.OnClick, () => clicked = true));
+
+        var label = cut.Find("label");
+        Assert.Equal(("tooltip", "Stok Kodu", "kod"), (label.GetAttribute("data-bs-toggle"), label.GetAttribute("data-bs-title"), label.GetAttribute("for")));
+        Assert.Contains("quavinex-required-label", label.ClassName);
+        label.Click();
+        Assert.True(clicked);
+
+        cut.Render(p => p.Add(x => x.TooltipText, "Ürün kodu").Add(x => x.Required, false));
+        Assert.Equal("Ürün kodu", cut.Find("label").GetAttribute("data-bs-title"));
+        cut.Render(p => p.Add(x => x.TooltipEnabled, false));
+        Assert.Equal("", cut.Find("label").GetAttribute("data-bs-title"));
+    }
+
+    [Fact]
+    public void J54_QuavinexTooltipButton_hides_without_the_permission()
+    {
+        var allowed = Render<QuavinexTooltipButton>(p => p.Add(x => x.Text, "Sil").Add(x => x.Permission, "stok.sil"));
+        var denied = Render<QuavinexTooltipButton>(p => p.Add(x => x.Text, "Sil").Add(x => x.Permission, "cari.sil"));
+
+        Assert.Equal("Sil", allowed.Find("button").TextContent);
+        Assert.Empty(denied.FindAll("button"));
+    }
+
+    [Fact]
+    public void J55_QuavinexTreeContent_shows_a_titled_section_open_or_collapsed()
+    {
+        var cut = Render<QuavinexTreeContent>(p => p.Add(x => x.Title, "Fiyatlar").Add(x => x.TreeViewOpened, false).Add(x => x.ChildContent, "<p>liste</p>"));
+
+        var header = cut.Find(".accordion-header");
+        Assert.Equal("Fiyatlar", header.TextContent.Trim());
+        Assert.Contains("collapsed", header.ClassName);
+        var body = cut.Find(header.GetAttribute("data-bs-target"));
+        Assert.DoesNotContain("show", body.ClassList);
+        Assert.NotNull(body.QuerySelector("p"));
+
+        cut.Render(p => p.Add(x => x.TreeViewOpened, true));
+        Assert.Contains("show", cut.Find(".collapse").ClassList);
+    }
+
+    [Fact]
+    public void J56_VerticalSeparator_draws_a_right_border_with_extra_classes()
+    {
+        var rule = Render<VerticalSeparator>(p => p.Add(x => x.CssClass, "mx-2")).Find("div");
+
+        Assert.Contains("mx-2", rule.ClassList);
+        Assert.Contains("border-right", rule.GetAttribute("style"));
     }
 }

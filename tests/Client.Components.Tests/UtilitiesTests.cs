@@ -2,6 +2,7 @@ using BYMModels.Models.BaseBussinesModels.ResultModels;
 using Client.Components.Models;
 using Client.Components.Utilities;
 using MD5 = Client.Components.Utilities.MD5;
+using Microsoft.Extensions.Configuration;
 
 namespace Client.Components.Tests;
 
@@ -66,5 +67,23 @@ public class UtilitiesTests
         Assert.Equal(42, model.stok_id);
         Assert.Equal("A1", new DynamicPropertyHelper<StokTestModel>(model, nameof(StokTestModel.stok_kodu)).GetValue());
         Assert.Throws<ArgumentException>(() => new DynamicPropertyHelper<StokTestModel>(model, "yok"));
+    }
+
+    [Fact]
+    public void J62_EnumHelper_finds_a_flag_only_when_all_its_bits_are_set()
+    {
+        Assert.True((FileAttributes.ReadOnly | FileAttributes.Hidden).FindFromEnum(FileAttributes.Hidden));
+        Assert.False(FileAttributes.ReadOnly.FindFromEnum(FileAttributes.ReadOnly | FileAttributes.Hidden));
+    }
+
+    [Fact]
+    public void J65_ComponentConfigManager_reads_the_excel_limit_from_the_configuration()
+    {
+        ComponentConfigManager.SetConfig(new ConfigurationManager());
+        Assert.Equal(0, ComponentConfigManager.ExcelMaxSize);
+
+        ComponentConfigManager.Set("Custom:FileImport:ExcelMaxSize", "4096");
+        Assert.Equal(4096, ComponentConfigManager.ExcelMaxSize);
+        Assert.Equal("", ComponentConfigManager.Get("Custom:Yok"));
     }
 }
