@@ -553,7 +553,9 @@ namespace Client.Components.General
 
             Value = null;
 
+            _isInternalChange = true;
             TextChanged.InvokeAsync(Text);
+            _isInternalChange = false;
             ValueChanged.InvokeAsync(Value);
         }
 

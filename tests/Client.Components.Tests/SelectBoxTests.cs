@@ -1,0 +1,204 @@
+using System.Text;
+using AngleSharp.Dom;
+using Bunit;
+using Client.Components.Example.Components.Pages;
+using Client.Components.Example.Data;
+using Client.Components.General;
+using Client.Components.General.Y_Grid;
+using Client.Components.InputGroups;
+using Client.Components.Models;
+using Client.Components.Utilities;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Client.Components.Tests;
+
+public class SelectBoxTests : ExampleContext
+{
+    static void Press<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
+    {
+        IElement button = null;
+        cut.WaitForAssertion(() => button = cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index));
+        button.Click();
+    }
+
+    [Fact]
+    public async Task J13_QuavinexSelectBox_resolves_a_typed_code_on_Enter_after_a_cancelled_selecting()
+    {
+        var log = new List<string>();
+        bool cancel = true;
+        var cut = Render<QuavinexSelectBox<StokModel>>(p => p
+            .Add(x => x.Selecting, e => { log.Add("selecting " + e.Model.stok_kodu); e.Cancel = cancel; })
+            .Add(x => x.ValueChanged, v => log.Add("value " + v))
+            .Add(x => x.Selected, m => log.Add("selected " + m.stok_adi)));
+
+        cut.Find("input").Change("STK002");
+        Assert.Equal(["selecting STK002"], log);
+
+        cancel = false;
+        await cut.InvokeAsync(() => cut.Instance.KeyUpQuavinexSelectBoxComp(new KeyboardEventArgs { Key = "Enter" }));
+
+        Assert.Equal(["selecting STK002", "selecting STK002", "value 2", "selected Somun M4"], log);
+        Assert.Equal("Somun M4", cut.Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void Slip7_QuavinexSelectBoxInput_OK_commits_the_row_picked_in_the_list()
+    {
+        int? value = null;
+        var cut = Render<QUAVINEXSelectBoxInput<StokModel>>(p => p.Add(x => x.ValueChanged, v => value = v));
+
+        cut.Find("input").KeyDown("F3");
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("tr.dxbl-grid-row").Count));
+        cut.FindAll("tr.dxbl-grid-row")[2].Click();
+        Press(cut, "Tamam");
+
+        cut.WaitForAssertion(() => Assert.Equal(3, value));
+        Assert.Equal("Pul M4", cut.Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void J14_QuavinexPageSelectBox_shows_the_loaded_record_and_resolves_codes_in_grid_mode()
+    {
+        var selected = new List<StokModel>();
+        var cut = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
+            .Add(x => x.Value, 3).Add(x => x.Selected, m => selected.Add(m)));
+        Assert.Equal("Pul M4", cut.Find("input").GetAttribute("value"));
+
+        cut.Render(p => p.Add(x => x.Value, 4));
+        Assert.Equal("Civata M8", cut.Find("input").GetAttribute("value"));
+
+        var grid = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
+            .Add(x => x.InGrid, true).Add(x => x.Selected, m => selected.Add(m)));
+        grid.Find("input").Change("STK002");
+
+        Assert.Equal(2, grid.Instance.Value);
+        Assert.Equal([3, 4, 2], selected.Select(m => m.stok_id));
+    }
+
+    [Fact]
+    public async Task Slip6_QuavinexPageSelectBox_picked_item_goes_through_Selecting_and_sets_the_value()
+    {
+        var functions = new List<Func<object, Task>>();
+        var models = new List<StokModel>();
+        var values = new List<int?>();
+        bool cancel = false;
+        var data = Services.GetRequiredService<ExampleData>();
+        var cut = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
+            .Add(x => x.PageFunctions, functions)
+            .Add(x => x.Selecting, e => { models.Add(e?.Model); e.Cancel = cancel; })
+            .Add(x => x.ValueChanged, v => values.Add(v)));
+
+        cut.Find("button").Click();
+        await cut.InvokeAsync(() => functions.Single()(data.Stoklar[1]));
+        cancel = true;
+        await cut.InvokeAsync(() => functions.Single()(data.Stoklar[3]));
+
+        Assert.Equal([2, 4], models.Select(m => m?.stok_id));
+        Assert.Equal([2], values);
+    }
+
+    [Fact]
+    public async Task J15_QuavinexModernSelectBoxInput_filters_as_you_type_resolves_codes_on_Enter_and_clears()
+    {
+        var log = new List<string>();
+        var cut = Render<QuavinexModernSelectBoxInput<StokModel>>(p => p
+            .Add(x => x.ValueChanged, v => log.Add("value " + v))
+            .Add(x => x.DisplayTextChanged, t => log.Add("text " + t))
+            .Add(x => x.KodChanged, k => log.Add("kod " + k)));
+        IElement Box() => cut.Find("[id^=selectbox_] input");
+
+        Box().Input("somun");
+        cut.WaitForAssertion(() => Assert.Contains("Somun M4", Assert.Single(cut.FindAll("tr.dxbl-grid-row")).TextContent), TimeSpan.FromSeconds(3));
+        Box().KeyUp("Escape");
+        Assert.Empty(cut.FindAll("tr.dxbl-grid-row"));
+
+        Box().Input("stk003");
+        Box().KeyUp("Enter");
+        Assert.Equal(["value 3", "text Pul M4", "kod STK003"], log);
+
+        await cut.InvokeAsync(cut.Instance.Clear);
+        Assert.Equal("value ", log[3]);
+    }
+
+    [Fact]
+    public async Task J16_ModernPageSelectBox_ekle_opens_the_picker_page_and_takes_its_pick()
+    {
+        var layout = Render<TabPageLayout>(p => p.Add(x => x.SaveAndLoadPages, false));
+        await layout.InvokeAsync(() => Services.GetRequiredService<TabLayoutManager>().GetTabLayout().OpenPage<StokListePage>());
+        IElement Box() => layout.Find("[id^=selectbox_] input");
+
+        layout.WaitForElement("[id^=selectbox_] button").Click();
+        Press(layout, "Ekle");
+        Press(layout, "Seç", 1);
+
+        layout.WaitForAssertion(() => Assert.Equal("Somun M4", Box().GetAttribute("value")));
+        Assert.DoesNotContain(layout.FindAll("button"), b => b.TextContent == "Seç");
+    }
+
+    [Fact]
+    public void J17_ModernPageSelectBoxInput_1_maps_the_grid_row_to_the_model_by_identity()
+    {
+        StokModel item = null;
+        var cut = Render<QUAVINEXModernPageSelectBoxInput_1<StokModel, StokModel, StokSecimPage>>(p => p
+            .Add(x => x.CustomDataSource, () => [new() { stok_id = 4, stok_kodu = "X4" }])
+            .Add(x => x.SelectedItemChanged, m => item = m));
+
+        cut.Find("[id^=selectbox_] button").Click();
+        cut.WaitForElement("tr.dxbl-grid-row").Click();
+        Press(cut, "Tamam");
+
+        cut.WaitForAssertion(() => Assert.Equal("Civata M8", item?.stok_adi));
+        Assert.Equal("Civata M8", cut.Find("[id^=selectbox_] input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void J18_QuavinexSelectBoxGridDataSource_fills_the_dropdown_grid_from_the_server()
+    {
+        var source = new QuavinexSelectBoxGridDataSource<StokModel>((_, _) => Task.FromResult<Stream>(new MemoryStream(Encoding.UTF8.GetBytes(
+            """{"data":[{"stok_id":7,"stok_kodu":"S7","stok_adi":"Uzak Vida"},{"stok_id":8,"stok_kodu":"S8","stok_adi":"Uzak Somun"}],"totalCount":2}"""))),
+            new Uri("http://localhost/api/stok"));
+        var cut = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.DevExtremeDataSource, source));
+
+        cut.Find("[id^=selectbox_] button").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal(["Uzak Vida", "Uzak Somun"], cut.FindAll("tr.dxbl-grid-row").Select(r => r.Children[1].TextContent)));
+        Assert.Same(cut.Instance, source.SelectBox);
+    }
+
+    [Fact]
+    public void J21_ModernSelectBoxGridColumns_show_localized_captions()
+    {
+        ModernSelectBoxGridColumns.ServiceProvider = Services;
+        var columns = ModernSelectBoxGridColumns.Stok();
+        ModernSelectBoxGridColumns.ServiceProvider = null;
+        var cut = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.GridColumns, columns));
+
+        cut.Find("[id^=selectbox_] button").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal(["Stok Kodu", "Stok Adı", "Alternatif Adı", "Birim"], cut.FindAll("th").Select(h => h.TextContent.Trim()).Take(4)));
+    }
+
+    [Fact]
+    public void Select_boxes_clear_the_value_when_the_typed_code_is_emptied()
+    {
+        var log = new List<string>();
+        var box = Render<QuavinexSelectBox<StokModel>>(p => p.Add(x => x.Value, 2)
+            .Add(x => x.ValueChanged, v => log.Add("value " + v)).Add(x => x.Selecting, e => log.Add("selecting " + e.Model)));
+        box.Find("input").Change("");
+        Assert.Equal(["value ", "selecting "], log);
+
+        List<int?> modernValues = [], pageValues = [];
+        var modern = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.Value, 2).Add(x => x.ValueChanged, v => modernValues.Add(v)));
+        var page = Render<ModernPageSelectBox<StokModel, StokSecimPage>>(p => p.Add(x => x.Value, 3).Add(x => x.ValueChanged, v => pageValues.Add(v)));
+        Assert.Equal("Somun M4", modern.Find("[id^=selectbox_] input").GetAttribute("value"));
+        Assert.Equal("Pul M4", page.Find("[id^=selectbox_] input").GetAttribute("value"));
+
+        modern.Find("[id^=selectbox_] input").Input("");
+        page.Find("[id^=selectbox_] input").Input("");
+
+        modern.WaitForAssertion(() => Assert.Equal([null], modernValues), TimeSpan.FromSeconds(3));
+        page.WaitForAssertion(() => Assert.Equal([null], pageValues), TimeSpan.FromSeconds(3));
+    }
+}
