@@ -23,6 +23,7 @@ app.UseStaticFiles(new StaticFileOptions
     FileProvider = new PhysicalFileProvider(Path.Combine(builder.Environment.ContentRootPath, "node_modules")),
     RequestPath = "/lib"
 });
+app.UseRequestLocalization("tr-TR"); // the library's masks and texts are Turkish
 app.UseAntiforgery();
 app.MapStaticAssets();
 // ExcelImportViewer's DxUpload posts here; the viewer then reads the first file in the user's folder.

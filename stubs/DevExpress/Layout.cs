@@ -127,9 +127,9 @@ namespace DevExpress.Blazor
             b.AddAttribute(4, "style", "min-width:0");
             b.AddContent(5, TargetContent);
             b.CloseElement();
-            if (IsOpen)
             {
-                if (ApplyBackgroundShading)
+                // The closed panel stays rendered, hidden, so its content lives on (FilterComponent's filters register and keep their values).
+                if (IsOpen && ApplyBackgroundShading)
                 {
                     b.OpenElement(6, "div");
                     b.AddAttribute(7, "style", "position:absolute;inset:0;z-index:1;background:rgba(0,0,0,.3)");
@@ -137,7 +137,7 @@ namespace DevExpress.Blazor
                     b.CloseElement();
                 }
                 b.OpenElement(9, "div");
-                b.AddAttribute(10, "class", "dxbl-drawer-panel d-flex flex-column bg-body border-start position-relative");
+                b.AddAttribute(10, "class", Ui.Css("dxbl-drawer-panel flex-column bg-body border-start position-relative", IsOpen ? "d-flex" : "d-none"));
                 b.AddAttribute(11, "style", Ui.Style("width", PanelWidth, "flex-shrink", "0", "z-index", "2"));
                 b.OpenElement(12, "div");
                 b.AddAttribute(13, "class", "dxbl-drawer-header d-flex justify-content-between align-items-center p-3");

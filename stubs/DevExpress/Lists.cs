@@ -9,7 +9,8 @@ namespace DevExpress.Blazor
     internal static class ListItems
     {
         public static string Text(object item, string textField) => (textField == null ? item : Ui.Field(item, textField))?.ToString();
-        public static TValue Value<TValue>(object item, string valueField) => valueField != null && Ui.Field(item, valueField) is TValue v ? v : item is TValue t ? t : default;
+        /// <summary>The item's ValueFieldName member, else the item itself, else its "Value" member.</summary>
+        public static TValue Value<TValue>(object item, string valueField) => valueField != null && Ui.Field(item, valueField) is TValue v ? v : item is TValue t ? t : Ui.Field(item, "Value") is TValue w ? w : default;
 
         /// <summary>A transparent layer under an open drop-down; clicking it closes the drop-down.</summary>
         public static void Backdrop(RenderTreeBuilder b, int seq, object receiver, Action close)
