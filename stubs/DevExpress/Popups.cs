@@ -106,7 +106,7 @@ namespace DevExpress.Blazor
             var v = VerticalAlignment ?? Blazor.VerticalAlignment.Center;
             b.OpenElement(4, "div");
             b.AddAttribute(5, "id", Id);
-            b.AddAttribute(6, "class", Ui.Css("dxbl-popup modal-content shadow", CssClass));
+            b.AddAttribute(6, "class", Ui.Css("dxbl-popup modal-content bg-body border rounded shadow", CssClass));
             b.AddAttribute(7, "role", "dialog");
             b.AddAttribute(8, "tabindex", "-1");
             b.AddAttribute(9, "style", Ui.Style("position", "fixed", "z-index", (z + 1).ToString(), "display", "flex", "flex-direction", "column",

@@ -13,6 +13,7 @@ using Client.Utilities;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using QUAVINEXModels.Models.Api;
 using SortOrder = Client.Components.General.Y_Grid.GridColumnSortOrder;
@@ -70,6 +71,18 @@ public class GridTests : ExampleContext
         Assert.Equal("STK002", ((StokModel)deleted.DataItem).stok_kodu);
         Assert.Equal(["STK001", "STK009"], rows.Select(r => r.stok_kodu));
         Assert.Equal(2, cut.FindAll("tr.dxbl-grid-row").Count);
+    }
+
+    [Fact]
+    public async Task J22_YGrid_edits_a_cell_clicked_by_the_user_and_saves_on_Enter()
+    {
+        var rows = Stoklar().Take(2).ToList();
+        var cut = RenderYGrid(rows, Columns());
+        await cut.FindAll("tr.dxbl-grid-row")[0].Children[2].ClickAsync(new()); // the stok_adi cell
+        await cut.FindAll("tr.dxbl-grid-edit-row input")[1].InputAsync("Vida M5");
+        await cut.FindAll("tr.dxbl-grid-edit-row input")[1].KeyDownAsync(new KeyboardEventArgs { Key = "Enter" });
+        Assert.Equal("Vida M5", rows[0].stok_adi);
+        Assert.Empty(cut.FindAll("tr.dxbl-grid-edit-row"));
     }
 
     [Fact]

@@ -57,6 +57,8 @@ public class DxGrid : ComponentBase, IGrid
     Type _itemType;
     object _loadedData, _focused, _editItem, _editModel;
     bool _editNew;
+    string _editField;
+    ElementReference _editCell;
     EditContext _editContext;
     Task _loadTask = Task.CompletedTask;
     CancellationTokenSource _cts;
@@ -278,11 +280,11 @@ public class DxGrid : ComponentBase, IGrid
     public bool IsEditing() => _editModel != null;
     public bool IsEditingNewRow() => _editModel != null && _editNew;
     public EditContext GetEditContext() => _editContext;
-    public Task StartEditNewRowAsync(string fieldName = null) => StartEditAsync(null);
+    public Task StartEditNewRowAsync(string fieldName = null) => StartEditAsync(null, fieldName);
     public Task StartEditRowAsync(int visibleIndex, string fieldName = null) => StartEditDataItemAsync(GetDataItem(visibleIndex), fieldName);
-    public Task StartEditDataItemAsync(object dataItem, string fieldName = null) => dataItem == null ? Task.CompletedTask : StartEditAsync(dataItem);
+    public Task StartEditDataItemAsync(object dataItem, string fieldName = null) => dataItem == null ? Task.CompletedTask : StartEditAsync(dataItem, fieldName);
 
-    async Task StartEditAsync(object item)
+    async Task StartEditAsync(object item, string fieldName)
     {
         object model = item switch
         {
@@ -293,8 +295,25 @@ public class DxGrid : ComponentBase, IGrid
         var e = new GridCustomizeEditModelEventArgs { DataItem = item, EditModel = model, IsNew = item == null };
         await CustomizeEditModel.InvokeAsync(e);
         if (e.EditModel == null) return;
-        (_editItem, _editModel, _editNew, _editContext) = (item, e.EditModel, item == null, new EditContext(e.EditModel));
+        (_editItem, _editModel, _editNew, _editContext, _editField, _editCell) = (item, e.EditModel, item == null, new EditContext(e.EditModel), fieldName, default);
         Refresh();
+    }
+
+    /// <summary>A click on an editable data cell (EditCell/EditRow mode) saves the row being edited, then edits the clicked row from that cell.</summary>
+    async Task OnCellClickAsync(object item, DxGridDataColumn column)
+    {
+        if (_editModel != null) await SaveChangesAsync();
+        if (_editModel == null) await StartEditDataItemAsync(item, column.FieldName);
+    }
+
+    /// <summary>Gives the focus to the editor of the column named at the start of editing, once its row is drawn.</summary>
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (_editCell.Context == null) return;
+        var cell = _editCell;
+        (_editField, _editCell) = (null, default);
+        await using var module = await DxGridJS.InvokeAsync<IJSObjectReference>("import", "./_content/DevExpress.Blazor/dx-grid.js");
+        await module.InvokeVoidAsync("focusEditor", cell);
     }
 
     static object Clone(object item)
@@ -482,6 +501,8 @@ public class DxGrid : ComponentBase, IGrid
             {
                 var value = GetValue(item, d.FieldName);
                 var ctx = new GridDataColumnCellDisplayTemplateContext { DataColumn = d, DataItem = item, Value = value, DisplayText = Format(value, d.DisplayFormat) };
+                if (EditMode is GridEditMode.EditCell or GridEditMode.EditRow && EditModelSaving.HasDelegate && d.DataRowEditorVisible)
+                    b.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnCellClickAsync(item, d)));
                 var template = d.CellDisplayTemplate ?? DataColumnCellDisplayTemplate;
                 if (template != null) b.AddContent(8, template(ctx)); else b.AddContent(9, ctx.DisplayText);
             }
@@ -518,19 +539,21 @@ public class DxGrid : ComponentBase, IGrid
         b.OpenRegion(23);
         b.OpenElement(0, "tr");
         b.AddAttribute(1, "class", "dxbl-grid-edit-row");
+        b.AddAttribute(19, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, e => e.Key == "Enter" ? SaveChangesAsync() : e.Key == "Escape" ? CancelEditAsync() : Task.CompletedTask));
         foreach (var c in columns)
         {
             b.OpenElement(2, "td");
             b.AddAttribute(3, "class", CellClass(c));
             if (c is DxGridDataColumn d)
             {
+                b.AddElementReferenceCapture(20, r => { if (_editField != null && d.FieldName == _editField) _editCell = r; });
                 if (d.CellEditTemplate != null) b.AddContent(4, d.CellEditTemplate(new GridDataColumnCellEditTemplateContext { EditModel = model, VisibleIndex = vi }));
                 else if (d.DataRowEditorVisible && !string.IsNullOrEmpty(d.FieldName))
                 {
                     b.OpenElement(5, "input");
                     b.AddAttribute(6, "class", "form-control form-control-sm");
                     b.AddAttribute(7, "value", Convert.ToString(GetValue(model, d.FieldName), CultureInfo.CurrentCulture));
-                    b.AddAttribute(8, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetValue(model, d.FieldName, e.Value as string)));
+                    b.AddAttribute(8, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetValue(model, d.FieldName, e.Value as string)));
                     b.CloseElement();
                 }
                 else b.AddContent(9, Format(GetValue(model, d.FieldName), d.DisplayFormat));
