@@ -114,9 +114,9 @@ public class SelectBoxTests : ExampleContext
         Box().KeyUp("Escape");
         Assert.Empty(cut.FindAll("tr.dxbl-grid-row"));
 
-        Box().Input("stk003");
-        Box().KeyUp("Enter");
-        Assert.Equal(["value 3", "text Pul M4", "kod STK003"], log);
+        await Box().InputAsync("stk003");
+        await Box().KeyUpAsync(new KeyboardEventArgs { Key = "Enter" });
+        cut.WaitForAssertion(() => Assert.Equal(["value 3", "text Pul M4", "kod STK003"], log));
 
         await cut.InvokeAsync(cut.Instance.Clear);
         Assert.Equal("value ", log[3]);
