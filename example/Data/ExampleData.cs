@@ -42,8 +42,13 @@ public class ExampleData
             };
         }).ToList();
 
+    /// <summary>
+    /// Saves a new filter and gives its id; 0 when the page's grid already has a filter of that name.
+    /// </summary>
     public int SaveFilter(FiltreModel model)
     {
+        if (Filtreler.Any(l => l.master.kod == model.master.kod && l.master.sayfaadi == model.master.sayfaadi && l.master.grid == model.master.grid))
+            return 0;
         model.master.id = Filtreler.Count == 0 ? 1 : Filtreler.Max(l => l.master.id) + 1;
         Filtreler.Add(model);
         return model.master.id;
