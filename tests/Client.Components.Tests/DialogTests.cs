@@ -14,7 +14,7 @@ public class DialogTests : ExampleContext
     static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
     [Fact]
-    public async Task J42_Popup_ShowWait_lasts_until_Close()
+    public async Task J42_J50_Popup_ShowWait_lasts_until_Close()
     {
         var cut = Render<Popup>(p => p.Add(x => x.HeaderText, "Başlık").Add(x => x.Body, _ => "<b>içerik</b>"));
 

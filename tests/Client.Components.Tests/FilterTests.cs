@@ -48,7 +48,7 @@ public class FilterTests : ExampleContext
     void Act(Action action) => Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
 
     [Fact]
-    public void J33_FilterComponent_applies_saves_and_deletes_filters_of_its_children()
+    public void J33_J66_FilterComponent_applies_saves_and_deletes_filters_through_the_host_delegates()
     {
         var cut = Filters(Range("fiyat", InputGroupType.Double));
         Act(() => cut.Find("input[placeholder=Max]").Input("1"));
