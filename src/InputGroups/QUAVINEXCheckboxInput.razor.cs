@@ -323,8 +323,8 @@ namespace Client.Components.InputGroups
         /// <summary>
         /// Writes the new state into _value first. It then raises CheckboxValueChanged,
         /// CheckboxValueIntChanged, CheckboxValueByteChanged and CheckboxValueShortChanged in that
-        /// order, each carrying the same state as true, 1, 1 or 1. ValueChanged is raised last, and only when a handler is
-        /// bound.
+        /// order, each carrying the same state as true, 1, 1 or 1. ValueChanged is raised last, and
+        /// only when a handler is bound.
         /// </summary>
         private async void CheckboxChanged(ChangeEventArgs e)
         {
