@@ -13,4 +13,9 @@ public abstract class ExampleContext : BunitContext
         Services.AddExampleServices();
         JSInterop.Mode = JSRuntimeMode.Loose;
     }
+
+    /// <summary>
+    /// Finds and fires on the renderer's dispatcher in one step, so a re-render in between cannot swap the handler.
+    /// </summary>
+    protected void Act(Action action) => Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
 }

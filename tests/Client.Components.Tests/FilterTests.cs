@@ -42,10 +42,6 @@ public class FilterTests : ExampleContext
     void Evet(IRenderedComponent<FilterComponent> cut) =>
         cut.WaitForAssertion(() => Act(() => cut.FindAll(".dxbl-popup button").Single(b => b.TextContent == "Evet").Click()), TimeSpan.FromSeconds(5));
 
-    /// <summary>
-    /// Finds and fires on the renderer's thread, so no background render (tooltips, inputs) swaps the handler in between.
-    /// </summary>
-    void Act(Action action) => Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
 
     [Fact]
     public void J33_J66_FilterComponent_applies_saves_and_deletes_filters_through_the_host_delegates()

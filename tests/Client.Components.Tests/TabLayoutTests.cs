@@ -23,10 +23,6 @@ public class TabLayoutTests : ExampleContext
         return Render<TabPageLayout>();
     }
 
-    /// <summary>
-    /// Finds and fires on the renderer's thread, so no background render swaps the handler in between.
-    /// </summary>
-    void Act(Action action) => Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
 
     static string[] Titles(IRenderedComponent<TabPageLayout> cut) => cut.FindAll(".responsive-title").Select(l => l.TextContent).ToArray();
 
