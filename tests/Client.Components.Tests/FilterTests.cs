@@ -42,7 +42,6 @@ public class FilterTests : ExampleContext
     void Evet(IRenderedComponent<FilterComponent> cut) =>
         cut.WaitForAssertion(() => Act(() => cut.FindAll(".dxbl-popup button").Single(b => b.TextContent == "Evet").Click()), TimeSpan.FromSeconds(5));
 
-
     [Fact]
     public void J33_J66_FilterComponent_applies_saves_and_deletes_filters_through_the_host_delegates()
     {

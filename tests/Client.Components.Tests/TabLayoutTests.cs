@@ -23,7 +23,6 @@ public class TabLayoutTests : ExampleContext
         return Render<TabPageLayout>();
     }
 
-
     static string[] Titles(IRenderedComponent<TabPageLayout> cut) => cut.FindAll(".responsive-title").Select(l => l.TextContent).ToArray();
 
     [Fact]
