@@ -141,6 +141,8 @@ namespace Client.Components.InputGroups
             builder.CloseElement();
         }
 
+        private EventCallback<string> wrappedTextChanged;
+
         protected override void OnParametersSet()
         {
             // A null NullText becomes an empty string before the base class uses it.
@@ -160,9 +162,14 @@ namespace Client.Components.InputGroups
 
             // Captures the handler the caller bound, then replaces TextChanged with one that
             // awaits that handler first and TextChangedEvent second. Either handler may be absent
-            // and is then skipped.
+            // and is then skipped. A TextChanged that is still the wrapper is not wrapped again.
+            if (wrappedTextChanged.HasDelegate && TextChanged.Equals(wrappedTextChanged))
+            {
+                base.OnParametersSet();
+                return;
+            }
             var originalTextChanged = TextChanged;
-            TextChanged = EventCallback.Factory.Create<string>(this, async (text) =>
+            TextChanged = wrappedTextChanged = EventCallback.Factory.Create<string>(this, async (text) =>
             {
                 if (originalTextChanged.HasDelegate)
                 {

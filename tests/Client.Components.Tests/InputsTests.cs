@@ -137,6 +137,13 @@ public class InputsTests : ExampleContext
         await cut.Find("textarea").ChangeAsync("abc");
 
         Assert.Equal(["TextChanged abc", "Event abc"], log);
+
+        // Without a bound TextChanged, re-rendering must not wrap the wrapper again.
+        log.Clear();
+        var unbound = Render<QUAVINEXMemo>(p => p.Add(x => x.TextChangedEvent, t => log.Add("Event " + t)));
+        unbound.Render(p => p.Add(x => x.Label, "Not"));
+        await unbound.Find("textarea").ChangeAsync("x");
+        Assert.Equal(["Event x"], log);
         Assert.Empty(Render<QUAVINEXMemo>(p => p.Add(x => x.Label, "Not").Add(x => x.InGrid, true)).FindAll("label"));
     }
 
