@@ -32,7 +32,7 @@ public static class ExampleServices
         {
             var data = sp.GetRequiredService<ExampleData>();
             var manager = new SelectBoxManager();
-            manager.AddAction(typeof(StokModel), () => data.Stoklar);
+            manager.AddAction(typeof(StokModel), () => data.Stoklar.ToList());
             manager.AddGetAction(typeof(StokModel), id => data.Stoklar.FirstOrDefault(l => l.stok_id == id));
             manager.AddSearchAction((typeof(StokModel), nameof(StokModel.stok_adi)), data.Find);
             manager.AddInputGetAction(typeof(StokModel), input => data.Find(input?.ToString()));

@@ -1251,9 +1251,8 @@ namespace Client.Components.General
         {
             if (IsMultipleSelect)
             {
-                // The list is used only when it is typed as TGridDataModel rows. Otherwise
-                // selectedItems keeps its previous content.
-                if (selection is IReadOnlyList<TGridDataModel> selectedModels)
+                // The grid's rows of type TGridDataModel are mapped to records by identity.
+                if (selection?.OfType<TGridDataModel>() is { } selectedModels)
                 {
                     selectedItems.Clear();
 

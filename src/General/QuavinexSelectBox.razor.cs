@@ -430,31 +430,15 @@ namespace Client.Components.General
         {
             if (IsMultipleSelect)
             {
-                List<TModel> result = null;
-
-                if (!DisableSelection && !TextOnly)
-                {
-                    DataSource = CustomListAction == null
-                        ? selectBoxManager.GetList<TModel>() ?? new()
-                        : CustomListAction() ?? new();
-
-                    await (popup?.Show() ?? Task.CompletedTask);
-
-                    if (grid != null)
-                    {
-                        await grid.DeselectAllAsync();
-                        grid.SelectDataItems(DataSource.Where(p1 => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1)), true);
-                    }
-
-                    gridLoading = false;
-                    await InvokeAsync(StateHasChanged);
-                    await WaitAsync();
-
-                    result = DataSource.Where(p1 => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1)).ToList();
-                }
-
+                List<TModel> result = grid?.SelectedDataItems?.OfType<TModel>().ToList() ?? new();
                 await popup?.Close();
 
+                MultipleValues = result.Select(p1 => SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1).ToList();
+                _isInternalChange = true;
+                await TextChanged.InvokeAsync(Text = SelectBoxHelper.GetMultipleTextColumnValue(typeof(TModel), MultipleValues.Count));
+                _isInternalChange = false;
+
+                MultipleSelected?.Invoke(result);
                 await Selected.InvokeAsync(result.FirstOrDefault());
             }
             else

@@ -76,6 +76,7 @@ namespace DevExpress.Blazor
             shown = true;
             if (notify) await VisibleChanged.InvokeAsync(true);
             StateHasChanged();
+            await Task.Yield(); // shown once drawn: its body's components exist when ShowAsync returns
             await Shown.InvokeAsync(new());
         }
 

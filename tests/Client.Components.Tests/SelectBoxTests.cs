@@ -59,6 +59,38 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
+    public void QuavinexSelectBox_multiple_OK_commits_the_ticked_rows()
+    {
+        List<int> picked = null;
+        int? first = null;
+        var cut = Render<QuavinexSelectBox<StokModel>>(p => p.Add(x => x.IsMultipleSelect, true).Add(x => x.MultipleValues, [1, 3])
+            .Add(x => x.MultipleSelected, l => picked = l.Select(m => m.stok_id).ToList()).Add(x => x.Selected, m => first = m?.stok_id));
+
+        cut.Find("button").Click();
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("input[type=checkbox]:checked").Count));
+        cut.FindAll("input[type=checkbox]")[1].Change(true);
+        Press(cut, "Tamam");
+
+        cut.WaitForAssertion(() => Assert.Equal([1, 2, 3], cut.Instance.MultipleValues.Order()));
+        Assert.Equal("3 stok seçildi", cut.Find("input").GetAttribute("value"));
+        Assert.Equal([1, 2, 3], picked.Order());
+        Assert.NotNull(first);
+        Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent == "Tamam");
+    }
+
+    [Fact]
+    public void QuavinexSelectBox_cancel_leaves_the_hosts_list_whole()
+    {
+        var cut = Render<QuavinexSelectBox<StokModel>>();
+
+        cut.Find("button").Click();
+        Press(cut, "İptal");
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent == "İptal"));
+        Assert.Equal(4, Services.GetRequiredService<ExampleData>().Stoklar.Count);
+    }
+
+    [Fact]
     public void J14_QuavinexPageSelectBox_shows_the_loaded_record_and_resolves_codes_in_grid_mode()
     {
         var selected = new List<StokModel>();
@@ -151,6 +183,23 @@ public class SelectBoxTests : ExampleContext
 
         cut.WaitForAssertion(() => Assert.Equal("Civata M8", item?.stok_adi));
         Assert.Equal("Civata M8", cut.Find("[id^=selectbox_] input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void ModernPageSelectBox_1_multiple_OK_commits_the_ticked_grid_rows()
+    {
+        List<int> values = null;
+        var cut = Render<ModernPageSelectBox_1<StokModel, StokModel, StokSecimPage>>(p => p.Add(x => x.IsMultipleSelect, true)
+            .Add(x => x.SelectedValuesChanged, v => values = v));
+
+        cut.Find("[id^=selectbox_] button").Click();
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("tr.dxbl-grid-row").Count));
+        cut.FindAll("tr.dxbl-grid-row input[type=checkbox]")[1].Change(true);
+        cut.FindAll("tr.dxbl-grid-row input[type=checkbox]")[3].Change(true);
+        Press(cut, "Tamam");
+
+        cut.WaitForAssertion(() => Assert.Equal([2, 4], values));
+        Assert.Equal("2 öğe seçildi", cut.Find("[id^=selectbox_] input").GetAttribute("value"));
     }
 
     [Fact]
