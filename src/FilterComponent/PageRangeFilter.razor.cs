@@ -141,7 +141,7 @@ namespace Client.Components.FilterComponent
 
 			FilterContext.Filters?.Where(f => f.FilterName == Name).ToList().ForEach(l => FilterContext.Filters?.Remove(l));
 
-			if (_StartValue != null)
+			if (_StartValue != null || _EndValue != null)
 				FilterContext.Filters?.Add(new Filtre
 				{
 					FilterName = Name,
@@ -161,7 +161,7 @@ namespace Client.Components.FilterComponent
 
 			FilterContext.Filters?.Where(f => f.FilterName == Name).ToList().ForEach(l => FilterContext.Filters?.Remove(l));
 
-			if (_EndValue != null)
+			if (_StartValue != null || _EndValue != null)
 				FilterContext.Filters?.Add(new Filtre
 				{
 					FilterName = Name,

@@ -319,6 +319,8 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
         }
         Value = SelectBoxHelper.GetIdentityColumnValue(data as object);
         await ValueChanged.InvokeAsync(Value);
+        SelectedObject = data as TModel;
+        await Selected.InvokeAsync(SelectedObject);
 
         Text = GetTextValue();
         StateHasChanged();

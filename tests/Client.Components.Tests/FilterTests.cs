@@ -144,6 +144,34 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
+    public async Task PageRangeFilterComponent_takes_picker_page_picks_and_keeps_a_lone_bound()
+    {
+        var functions = new List<Func<object, Task>>();
+        var cut = Filters(b =>
+        {
+            b.OpenComponent<PageRangeFilterComponent<StokModel, StokSecimPage>>(0);
+            b.AddAttribute(1, "Name", "stok_kodu");
+            b.AddAttribute(2, "TextFieldName", "stok_kodu");
+            b.AddAttribute(3, "PageFunctions", functions);
+            b.CloseComponent();
+        });
+        (string, string) Range() => cut.Instance.GetActiveFilters(true).Select(f => (f.FilterValue1, f.FilterValue2)).SingleOrDefault();
+
+        Act(() => cut.FindAll(".accordion-body button")[0].Click());
+        await cut.InvokeAsync(() => functions[0](Data.Stoklar[1]));
+        Act(() => cut.FindAll(".accordion-body button")[1].Click());
+        await cut.InvokeAsync(() => functions[1](Data.Stoklar[3]));
+        Assert.Equal(("STK002", "STK004"), Range());
+        Assert.Equal(["STK002", "STK004"], cut.FindAll(".accordion-body input").Select(i => i.GetAttribute("value")));
+
+        Act(() => cut.FindAll(".accordion-body input")[0].Change(""));
+        Assert.Equal((null, "STK004"), Range());
+        Act(() => cut.FindAll(".accordion-body input")[0].Change("STK001"));
+        Act(() => cut.FindAll(".accordion-body input")[1].Change(""));
+        Assert.Equal(("STK001", null), Range());
+    }
+
+    [Fact]
     public void J37_DateFilterComponent_stores_a_preset_key_or_a_custom_range()
     {
         var cut = Filters(b =>
