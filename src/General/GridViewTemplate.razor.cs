@@ -213,8 +213,7 @@ namespace Client.Components.General
             if (grid != null)
             {
                 grid.BeginUpdate();
-                grid.SelectedDataItem = null;
-                grid.SelectedDataItemChanged.InvokeAsync(null);
+                grid.ClearSelection();
                 grid.Reload();
                 grid.EndUpdate();
             }

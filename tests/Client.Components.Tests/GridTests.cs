@@ -228,6 +228,20 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
+    public async Task GridViewTemplate_apply_clears_the_YGrid_selection()
+    {
+        var layout = Render<TabPageLayout>(p => p.Add(x => x.SaveAndLoadPages, false));
+        await layout.InvokeAsync(() => Services.GetRequiredService<TabLayoutManager>().GetTabLayout().OpenPage<StokListePage>());
+        layout.WaitForElements("tr.dxbl-grid-row input[type=checkbox]")[0].Change(true);
+        layout.WaitForElement("tr.dxbl-grid-row input[type=checkbox]:checked");
+
+        Act(() => layout.FindAll("button").Single(b => b.TextContent == "Filtreleri Uygula").Click());
+
+        layout.WaitForAssertion(() => Assert.DoesNotContain("seçilen", layout.Markup));
+        Assert.Empty(layout.FindAll("tr.dxbl-grid-row input[type=checkbox]:checked"));
+    }
+
+    [Fact]
     public void Slip2_GridViewTemplate_scripts_look_up_the_rendered_settings_button()
     {
         var cut = RenderTemplate(null);
