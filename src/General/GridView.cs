@@ -61,8 +61,14 @@ public class GridView : DxGrid
 
     public void RegisterContextMenuItem(int visibleIndex, QuavinexRowContextMenuItem item)
     {
-        var items = _rowMenuItems.TryGetValue(visibleIndex, out var list) ? list : _rowMenuItems[visibleIndex] = new();
-        if (!items.Contains(item)) items.Add(item);
+        UnregisterContextMenuItem(item);
+        (_rowMenuItems.TryGetValue(visibleIndex, out var list) ? list : _rowMenuItems[visibleIndex] = new()).Add(item);
+    }
+
+    /// <summary>Takes an item off the row it was registered on, when it moves to another row or leaves the grid.</summary>
+    public void UnregisterContextMenuItem(QuavinexRowContextMenuItem item)
+    {
+        foreach (var items in _rowMenuItems.Values) items.Remove(item);
     }
 
     protected override bool HasRowContextMenu => ShowRowContextMenu || OnRowContextMenu.HasDelegate || _rowMenuItems.Count > 0;

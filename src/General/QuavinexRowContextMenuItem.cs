@@ -4,7 +4,7 @@ using Client.Components.Models;
 
 namespace Client.Components.General;
 
-public class QuavinexRowContextMenuItem : ComponentBase
+public class QuavinexRowContextMenuItem : ComponentBase, IDisposable
 {
     [Parameter]
     public RenderFragment<IContextMenuItemInfo>? SubMenuTemplate { get; set; }
@@ -32,4 +32,6 @@ public class QuavinexRowContextMenuItem : ComponentBase
 		    Context.Grid.RegisterContextMenuItem(Context.VisibleIndex, this);
 	    }
     }
+
+    public void Dispose() => Context?.Grid.UnregisterContextMenuItem(this);
 }

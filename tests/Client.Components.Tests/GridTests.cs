@@ -347,6 +347,31 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
+    public void Row_context_menu_items_of_redrawn_rows_are_listed_once()
+    {
+        var rows = Stoklar();
+        var grid = Render<GridView>(p => p.Add(x => x.Data, rows).Add(x => x.Columns, KodColumn).Add(x => x.ShowFilterRow, true));
+        grid.Render(p => p.Add(x => x.DataColumnCellDisplayTemplate, context => b =>
+        {
+            b.OpenComponent<CascadingValue<RowContextMenuItemTemplateContext>>(0);
+            b.AddAttribute(1, "Value", new RowContextMenuItemTemplateContext(grid.Instance, rows.IndexOf((StokModel)context.DataItem)));
+            b.AddAttribute(2, "ChildContent", (RenderFragment)(c =>
+            {
+                c.OpenComponent<QuavinexRowContextMenuItem>(0);
+                c.AddAttribute(1, "Text", "Aç " + context.DisplayText);
+                c.CloseComponent();
+            }));
+            b.CloseComponent();
+        }));
+
+        grid.Find(".dxbl-grid-filter-row input").Input("STK001");
+        grid.Find(".dxbl-grid-filter-row input").Input("");
+        grid.FindAll("tr.dxbl-grid-row")[1].ContextMenu();
+
+        Assert.Equal(["Aç STK002"], grid.FindAll(".dxbl-context-menu button").Select(b => b.TextContent.Trim()));
+    }
+
+    [Fact]
     public void J30_GridCommandColumnTemplate_link_raises_the_rows_double_click()
     {
         var builder = new GridColumnsBuilder();
