@@ -180,7 +180,11 @@ namespace Client.Components.InputGroups
                             yuzde = yuzde - 1;
                         }
                     }
+                    if (yuzde == (int)(dynamic)Value)
+                        return;
                     Value = (dynamic)yuzde;
+                    ValueChanged.InvokeAsync(Value);
+                    StateHasChanged();
                 }
                 catch (Exception)
                 {

@@ -170,7 +170,11 @@ namespace Client.Components.InputGroups
                     else if (Key == "ArrowDown" && text <= 100 && (text > 0))
                         text--;
 
+                    if (text == (int)(dynamic)Value)
+                        return;
                     Value = (dynamic)text;
+                    ValueChanged.InvokeAsync(Value);
+                    StateHasChanged();
                 }
                 catch (Exception)
                 {

@@ -23,10 +23,14 @@ public class InputsTests : ExampleContext
         Assert.Equal("15%", cut.Find("input").GetAttribute("value"));
 
         await cut.Find("input").InputAsync("20");
+        await cut.Find("input").BlurAsync();
         await cut.InvokeAsync(() => { cut.Instance.HandleKeyDown("ArrowUp"); cut.Instance.HandleKeyDown("F3"); cut.Instance.HandleKeyDown("F2"); });
+        var floating = Render<QUAVINEXFloatingInput<int>>(p => p.Add(x => x.Type, InputGroupType.Percentage).Add(x => x.Value, 15).Add(x => x.ValueChanged, v => got.Add(v)));
+        await floating.InvokeAsync(() => floating.Instance.HandleKeyDown("ArrowDown"));
 
-        Assert.Equal([20], got);
-        Assert.Equal(21, cut.Instance.Value);
+        Assert.Equal([20, 21, 14], got);
+        Assert.Equal("21%", cut.Find("input").GetAttribute("value"));
+        Assert.Equal("14%", floating.Find("input").GetAttribute("value"));
         Assert.Equal(["F2"], keys);
     }
 
