@@ -456,6 +456,7 @@ namespace Client.Components.InputGroups
             {
                 Attributes.Add("quavinex-id", id);
             }
+            Attributes.TryAdd("id", id);
             try
             {
                 string js = $"var tooltip = new bootstrap.Tooltip(document.getElementById('{id.ToString()}'))";

@@ -82,6 +82,7 @@ public class InputsTests : ExampleContext
         var cut = Render<QUAVINEXFloatingInput<string>>(p => p.Add(x => x.Label, "Ad").Add(x => x.InputTooltip, "Adınız").Add(x => x.ValueChanged, v => got.Add(v)));
         Assert.Equal("Ad", cut.Find("label").TextContent);
         Assert.Equal("Adınız", cut.Find("input").GetAttribute("data-bs-title"));
+        Assert.Equal(cut.Find("label").GetAttribute("for"), cut.Find("input").Id);
 
         await cut.Find("input").InputAsync("Ali");
 
