@@ -149,6 +149,9 @@ namespace Client.Components
                     window.initTooltip_{id}();
                 ");
                 }
+                Attributes.TryAdd("quavinex-id", id);
+                StateHasChanged();
+                await JS.InvokeAsync<object>("window.handleInputKeyPress", DotNetObjectReference.Create(this), id);
             }
             await base.OnAfterRenderAsync(firstRender);
         }

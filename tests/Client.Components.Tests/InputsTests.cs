@@ -7,6 +7,7 @@ using Client.Components.Uretim;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 
 namespace Client.Components.Tests;
 
@@ -214,6 +215,19 @@ public class InputsTests : ExampleContext
         var bare = Render<ComboBoxInput<StokModel, int>>(p => p.Add(x => x.Data, stoklar).Add(x => x.Label, "Stok").Add(x => x.InGrid, true));
         Assert.Empty(bare.FindAll("label"));
         Assert.Contains("dxbl-combobox", bare.Find("div").ClassName);
+    }
+
+    [Fact]
+    public async Task J10_ComboBoxInput_registers_its_Shortcuts_with_the_key_script()
+    {
+        var keys = new List<string>();
+        var cut = Render<ComboBoxInput<StokModel, int>>(p => p.Add(x => x.Shortcuts, ["F2"]).Add(x => x.ShortcutPressed, e => keys.Add(e.Key)));
+
+        var call = JSInterop.VerifyInvoke("window.handleInputKeyPress");
+        Assert.Equal(call.Arguments[1], cut.Find(".dxbl-combobox").GetAttribute("quavinex-id"));
+        await cut.InvokeAsync(() => ((DotNetObjectReference<ComboBoxInput<StokModel, int>>)call.Arguments[0]).Value.HandleKeyDown("F2"));
+
+        Assert.Equal(["F2"], keys);
     }
 
     [Fact]
