@@ -50,13 +50,13 @@ namespace Client.Components.Uretim
                 base.BuildRenderTree(__builder);
                 return;
             }
-            var durumData = DefaultDatas.FirstOrDefault(p1 => p1.Value.Equals(DefaultValue));
+            var durumData = DefaultDatas.FirstOrDefault(p1 => p1.Value.Equals(Value));
             if (durumData == null)
             {
                 durumData = new DurumModel<T>
                 {
-                    Value = DefaultValue,
-                    Text = GetButtonText((OPERASYON_BUTTONS)DefaultValue.ToInt32(null))
+                    Value = Value,
+                    Text = GetButtonText((OPERASYON_BUTTONS)Value.ToInt32(null))
                 };
             }
             __builder.OpenElement(0, "div");
@@ -98,6 +98,8 @@ namespace Client.Components.Uretim
         {
             TextExpression = () => GetButtonText((OPERASYON_BUTTONS)(object)Value);
             ValueExpression = () => Value;
+            if (NullableValueChanged.HasDelegate)
+                ValueChanged = EventCallback.Factory.Create<T>(this, value => NullableValueChanged.InvokeAsync(value));
             BeginUpdate();
             DropDownWidthMode = DevExpress.Blazor.DropDownWidthMode.ContentOrEditorWidth;
             AllowUserInput = false;

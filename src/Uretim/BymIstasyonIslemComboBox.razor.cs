@@ -71,6 +71,8 @@ namespace Client.Components.Uretim
         {
             TextExpression = () => GetButtonText((OPERASYON_ISLEMLERI)(object)Value);
             ValueExpression = () => Value;
+            if (NullableValueChanged.HasDelegate)
+                ValueChanged = EventCallback.Factory.Create<T>(this, value => NullableValueChanged.InvokeAsync(value));
             BeginUpdate();
             DropDownWidthMode = DevExpress.Blazor.DropDownWidthMode.ContentOrEditorWidth;
             AllowUserInput = false;

@@ -253,6 +253,25 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
+    public async Task J11_BymIstasyon_combos_show_Value_for_UretimMaster_and_raise_NullableValueChanged()
+    {
+        var master = Render<BymIstasyonDurumComboBox<int>>(p => p.Add(x => x.ForUretimMaster, true).Add(x => x.Value, (int)OPERASYON_BUTTONS.TAMAMLANDI));
+        Assert.Equal("Tamamlandı", master.Find("span").TextContent);
+
+        var got = new List<int?>();
+        var durum = Render<BymIstasyonDurumComboBox<int>>(p => p.Add(x => x.NullableValueChanged, v => got.Add(v)));
+        durum.Render(p => p.Add(x => x.Data, durum.Instance.DefaultDatas));
+        await durum.Find(".flex-grow-1").ClickAsync();
+        await durum.FindAll("li")[1].ClickAsync();
+        var islem = Render<BymIstasyonIslemComboBox<int>>(p => p.Add(x => x.NullableValueChanged, v => got.Add(v)));
+        islem.Render(p => p.Add(x => x.Data, islem.Instance.DefaultDatas));
+        await islem.Find(".flex-grow-1").ClickAsync();
+        await islem.FindAll("li")[2].ClickAsync();
+
+        Assert.Equal([(int)OPERASYON_BUTTONS.BASLADI, (int)OPERASYON_ISLEMLERI.TEKRAR_URETIM_REVIZE], got);
+    }
+
+    [Fact]
     public async Task J12_GridCheckboxColumn_shows_badges_and_filters_with_the_filter_row_checkbox()
     {
         var cut = Render<DxGrid>(p => p.Add(x => x.ShowFilterRow, true).Add(x => x.Data, new[] { new { Ad = "A", Aktif = true }, new { Ad = "B", Aktif = false } })
