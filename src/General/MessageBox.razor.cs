@@ -268,7 +268,8 @@ namespace Client.Components.General
                 EndWait(DialogResult.OK);
             }
             else if (Buttons == MessageBoxButtons.OKCancel || Buttons == MessageBoxButtons.YesNoCancel ||
-            Buttons == MessageBoxButtons.RetryCancel || Buttons == MessageBoxButtons.CancelTryContinue)
+            Buttons == MessageBoxButtons.RetryCancel || Buttons == MessageBoxButtons.CancelTryContinue ||
+            Buttons == MessageBoxButtons.CopySendMail)
             {
                 EndWait(DialogResult.Cancel);
             }

@@ -56,6 +56,10 @@ public class DialogTests : ExampleContext
         answer = cut.InvokeAsync(() => cut.Instance.Show("Kaydedilsin mi?", "Soru", MessageBoxButtons.OKCancel));
         cut.WaitForAssertion(() => cut.Find(".btn-close").Click());
         Assert.Equal(DialogResult.Cancel, await answer.WaitAsync(Wait));
+
+        answer = cut.InvokeAsync(() => cut.Instance.ShowCariLink("https://example.com/cari/1"));
+        cut.WaitForAssertion(() => cut.Find(".btn-close").Click());
+        Assert.Equal(DialogResult.Cancel, await answer.WaitAsync(Wait));
     }
 
     [Fact]
