@@ -45,6 +45,7 @@ namespace Client.Components.General
             builder.AddComponentParameter(3, "Height", "90vh");
             builder.AddComponentParameter(4, "CloseOnEscape", false);
             builder.AddComponentParameter(5, "CloseOnOutsideClick", false);
+            builder.AddComponentParameter(17, "ShowCloseButton", false);
             builder.AddAttribute(6, "Body", body);
             builder.AddAttribute(11, "FooterTemplate", footer);
             builder.AddComponentReferenceCapture(16, value => Popup = (Popup)value);

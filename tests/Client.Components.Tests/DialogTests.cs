@@ -70,6 +70,7 @@ public class DialogTests : ExampleContext
         var wait = cut.InvokeAsync(() => cut.Instance.ShowMessage("Fiyatlar değişti"));
         cut.WaitForAssertion(() => Assert.Contains("Fiyatlar değişti", cut.Find(".modal-body").TextContent));
         Assert.Contains("BİLGİLENDİRME", cut.Find(".modal-header").TextContent);
+        Assert.Empty(cut.FindAll(".btn-close"));
         await Task.Delay(100);
         Assert.False(wait.IsCompleted);
 
