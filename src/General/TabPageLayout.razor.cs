@@ -67,6 +67,8 @@ namespace Client.Components.General
         }
         public async Task RefreshPages()
         {
+            // The active page stays active; when it was closed, the tab now at its place (else the last) is.
+            bool activeOpen = Pages.TryGetValue(SelectedIndex, out var activePage);
             if (Pages.Count > 0)
                 if (Pages.Keys.Max() + 1 > Pages.Keys.Count)
                 {
@@ -81,6 +83,7 @@ namespace Client.Components.General
                     }
                 }
 
+            SelectedIndex = activeOpen ? Pages.First(p1 => p1.Value == activePage).Key : Math.Max(0, Math.Min(SelectedIndex, Pages.Count - 1));
             await InvokeAsync(StateHasChanged);
         }
 
@@ -793,7 +796,7 @@ namespace Client.Components.General
                 builder.OpenComponent<DxButton>(index++);
                 builder.AddComponentParameter(index++, "CssClass", "btn btn-active-danger d-flex flex-column py-3 mx-1");
                 builder.AddComponentParameter(index++, "style", "min-width: 80px;");
-                builder.AddComponentParameter(index++, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => { }));
+                builder.AddComponentParameter(index++, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => FooterComponenetCliced(TabLayoutFooterButtonType.Delete)));
                 builder.AddAttribute(index++, "ChildContent", (RenderFragment<RenderFragment>)((context) => (__builder) =>
                 {
                     __builder.AddMarkupContent(23, "<span class=\"dxbl-image fas fa-minus fs-2tx mb-3\" aria-hidden=\"true\"></span>\r\n                    ");

@@ -140,6 +140,64 @@ public class TabLayoutTests : ExampleContext
         Assert.Equal(["B", "A", "C"], Titles(cut));
     }
 
+    [Fact]
+    public async Task TabPageLayout_after_a_close_keeps_the_active_page_or_activates_the_nearest()
+    {
+        var cut = Host();
+        var layout = cut.Instance;
+        var pages = new Dictionary<string, ITabLayoutPage>();
+        foreach (var title in new[] { "A", "B", "C", "D", "E", "F" })
+        {
+            await cut.InvokeAsync(() => layout.OpenPage<StokSecimPage>(("n", title)));
+            cut.WaitForAssertion(() => Assert.NotNull(layout.GetActivePage()));
+            (pages[title] = layout.GetActivePage()).Title = title;
+        }
+        string Active() => layout.GetActivePage()?.Title;
+        Task Close(string title) => cut.InvokeAsync(() => layout.ClosePage(pages[title]));
+
+        await cut.InvokeAsync(() => layout.ShowPage(pages["C"]));
+        await Close("A");
+        Assert.Equal("C", Active());
+        await Close("C");
+        Assert.Equal("D", Active());
+        await Close("F");
+        Assert.Equal("D", Active());
+        await cut.InvokeAsync(() => layout.ShowPage(pages["E"]));
+        await Close("E");
+        Assert.Equal("D", Active());
+
+        Act(() => cut.FindAll(".tab-item").First(t => t.TextContent.Contains('B')).ContextMenu());
+        Act(() => cut.FindAll(".dxbl-context-menu button").Single(b => b.TextContent.Trim() == "Sağdaki Sekmeleri Kapat").Click());
+        cut.WaitForAssertion(() => Assert.Equal(["B"], Titles(cut)));
+        Assert.Equal("B", Active());
+        Assert.Equal("B", cut.Find(".tab-item.active").TextContent.Trim());
+    }
+
+    [Fact]
+    public async Task TabPageLayout_list_page_Sil_reaches_the_page()
+    {
+        var cut = Host();
+        await cut.InvokeAsync(() => cut.Instance.OpenPage<FooterPage>());
+
+        Act(() => cut.FindAll("footer button").Single(b => b.TextContent.Trim() == "Sil").Click());
+
+        Assert.Equal([TabLayoutFooterButtonType.Delete], cut.FindComponent<FooterPage>().Instance.Clicks);
+    }
+
+    /// <summary>
+    /// A list page that records its footer clicks.
+    /// </summary>
+    public class FooterPage : KeepOpenPage, ITabLayoutPage
+    {
+        public List<TabLayoutFooterButtonType> Clicks = [];
+        public FooterPage() => FooterType = TabPageFooterType.ListPage;
+        public Task OnFooterButtonClicked(TabLayoutFooterButtonClickedEvent e)
+        {
+            Clicks.Add(e.ButtonType);
+            return Task.CompletedTask;
+        }
+    }
+
     /// <summary>
     /// A page that refuses to close.
     /// </summary>
