@@ -1,3 +1,4 @@
+using System.Reflection;
 using Bunit;
 using Client.Components.General;
 using Client.Components.Models;
@@ -13,6 +14,19 @@ public class DialogTests : ExampleContext
 {
     static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
+    /// <summary>
+    /// Returns once the dialog listens for its answer, as a user's click always comes later; a close
+    /// fired before that is lost, because the dialog subscribes only after its popup is shown.
+    /// </summary>
+    static async Task Waiting(object dialog)
+    {
+        var type = dialog.GetType();
+        while (type.Name is not ("DialogComponent" or "DialogComponent`1")) type = type.BaseType!;
+        var handler = type.GetField(type.IsGenericType ? "Closing" : "wx", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        for (var until = DateTime.Now + Wait; handler.GetValue(dialog) == null; await Task.Delay(10))
+            Assert.True(DateTime.Now < until, "the dialog never waited for an answer");
+    }
+
     [Fact]
     public async Task J42_J50_Popup_ShowWait_lasts_until_Close()
     {
@@ -20,7 +34,7 @@ public class DialogTests : ExampleContext
 
         var wait = cut.InvokeAsync(() => cut.Instance.ShowWait());
         cut.WaitForAssertion(() => Assert.Contains("<b>içerik</b>", cut.Find(".modal-body").InnerHtml));
-        await Task.Delay(100);
+        await Waiting(cut.Instance);
         Assert.False(wait.IsCompleted);
 
         await cut.Instance.Close();
@@ -35,7 +49,8 @@ public class DialogTests : ExampleContext
         var manager = Services.GetRequiredService<MessageBoxManager>();
 
         var answer = cut.InvokeAsync(() => manager.ShowQuestion("Stok <b>silinsin</b> mi?"));
-        cut.WaitForAssertion(() => Assert.Contains("Stok <b>silinsin</b> mi?", cut.Find(".modal-body").InnerHtml));
+        await Waiting(cut.FindComponent<MessageBox>().Instance);
+        Assert.Contains("Stok <b>silinsin</b> mi?", cut.Find(".modal-body").InnerHtml);
         Assert.Equal("/assets/images/messagebox-question.png", cut.Find(".modal-body img").GetAttribute("src"));
         Assert.Empty(cut.FindAll(".btn-close"));
         cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Hayır").Click();
@@ -50,15 +65,18 @@ public class DialogTests : ExampleContext
         var cut = Render<MessageBox>();
 
         var answer = cut.InvokeAsync(() => cut.Instance.Show("Kaydedilsin mi?", "Soru", MessageBoxButtons.OKCancel));
-        cut.WaitForAssertion(() => cut.Find(".modal-footer button").Click());
+        await Waiting(cut.Instance);
+        cut.Find(".modal-footer button").Click();
         Assert.Equal(DialogResult.OK, await answer.WaitAsync(Wait));
 
         answer = cut.InvokeAsync(() => cut.Instance.Show("Kaydedilsin mi?", "Soru", MessageBoxButtons.OKCancel));
-        cut.WaitForAssertion(() => cut.Find(".btn-close").Click());
+        await Waiting(cut.Instance);
+        cut.Find(".btn-close").Click();
         Assert.Equal(DialogResult.Cancel, await answer.WaitAsync(Wait));
 
         answer = cut.InvokeAsync(() => cut.Instance.ShowCariLink("https://example.com/cari/1"));
-        cut.WaitForAssertion(() => cut.Find(".btn-close").Click());
+        await Waiting(cut.Instance);
+        cut.Find(".btn-close").Click();
         Assert.Equal(DialogResult.Cancel, await answer.WaitAsync(Wait));
     }
 
@@ -68,7 +86,8 @@ public class DialogTests : ExampleContext
         var cut = Render<BootstrapModal>();
 
         var wait = cut.InvokeAsync(() => cut.Instance.ShowMessage("Fiyatlar değişti"));
-        cut.WaitForAssertion(() => Assert.Contains("Fiyatlar değişti", cut.Find(".modal-body").TextContent));
+        await Waiting(cut.Instance);
+        Assert.Contains("Fiyatlar değişti", cut.Find(".modal-body").TextContent);
         Assert.Contains("BİLGİLENDİRME", cut.Find(".modal-header").TextContent);
         Assert.Empty(cut.FindAll(".btn-close"));
         await Task.Delay(100);
@@ -144,7 +163,8 @@ public class DialogTests : ExampleContext
         var cut = Render<QuavinexOperasyonDurumSecimleri>();
 
         var result = cut.InvokeAsync(() => cut.Instance.Show(gerekceler));
-        cut.WaitForAssertion(() => cut.Find(".dxbl-combobox .dropdown-toggle").Click());
+        await Waiting(cut.Instance);
+        cut.Find(".dxbl-combobox .dropdown-toggle").Click();
         cut.FindAll(".dropdown-item").Single(li => li.TextContent == "Arıza").Click();
         cut.Find(".modal-body .dxbl-text-edit input").Change("motor yandı");
         cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Tamam").Click();
@@ -153,7 +173,8 @@ public class DialogTests : ExampleContext
         Assert.Equal(("Arıza", "motor yandı"), (secim.Aciklama, secim.Value));
 
         result = cut.InvokeAsync(() => cut.Instance.Show(gerekceler));
-        cut.WaitForAssertion(() => cut.FindAll(".modal-footer button").Single(b => b.TextContent == "İptal").Click());
+        await Waiting(cut.Instance);
+        cut.FindAll(".modal-footer button").Single(b => b.TextContent == "İptal").Click();
         Assert.Null(await result.WaitAsync(Wait));
     }
 }

@@ -143,7 +143,7 @@ public class SelectBoxTests : ExampleContext
 
         Box().Input("somun");
         cut.WaitForAssertion(() => Assert.Contains("Somun M4", Assert.Single(cut.FindAll("tr.dxbl-grid-row")).TextContent), TimeSpan.FromSeconds(3));
-        Box().KeyUp("Escape");
+        await Box().KeyUpAsync(new KeyboardEventArgs { Key = "Escape" });
         Assert.Empty(cut.FindAll("tr.dxbl-grid-row"));
 
         await Box().InputAsync("stk003");
