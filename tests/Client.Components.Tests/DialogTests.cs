@@ -53,7 +53,7 @@ public class DialogTests : ExampleContext
         Assert.Contains("Stok <b>silinsin</b> mi?", cut.Find(".modal-body").InnerHtml);
         Assert.Equal("/assets/images/messagebox-question.png", cut.Find(".modal-body img").GetAttribute("src"));
         Assert.Empty(cut.FindAll(".btn-close"));
-        cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Hayır").Click();
+        Act(() => cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Hayır").Click());
 
         Assert.Equal(DialogResult.No, await answer.WaitAsync(Wait));
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxbl-popup")));
@@ -66,17 +66,17 @@ public class DialogTests : ExampleContext
 
         var answer = cut.InvokeAsync(() => cut.Instance.Show("Kaydedilsin mi?", "Soru", MessageBoxButtons.OKCancel));
         await Waiting(cut.Instance);
-        cut.Find(".modal-footer button").Click();
+        Act(() => cut.Find(".modal-footer button").Click());
         Assert.Equal(DialogResult.OK, await answer.WaitAsync(Wait));
 
         answer = cut.InvokeAsync(() => cut.Instance.Show("Kaydedilsin mi?", "Soru", MessageBoxButtons.OKCancel));
         await Waiting(cut.Instance);
-        cut.Find(".btn-close").Click();
+        Act(() => cut.Find(".btn-close").Click());
         Assert.Equal(DialogResult.Cancel, await answer.WaitAsync(Wait));
 
         answer = cut.InvokeAsync(() => cut.Instance.ShowCariLink("https://example.com/cari/1"));
         await Waiting(cut.Instance);
-        cut.Find(".btn-close").Click();
+        Act(() => cut.Find(".btn-close").Click());
         Assert.Equal(DialogResult.Cancel, await answer.WaitAsync(Wait));
     }
 
@@ -93,7 +93,7 @@ public class DialogTests : ExampleContext
         await Task.Delay(100);
         Assert.False(wait.IsCompleted);
 
-        cut.Find(".modal-footer button").Click();
+        Act(() => cut.Find(".modal-footer button").Click());
         await wait.WaitAsync(Wait);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxbl-popup")));
     }
@@ -164,17 +164,17 @@ public class DialogTests : ExampleContext
 
         var result = cut.InvokeAsync(() => cut.Instance.Show(gerekceler));
         await Waiting(cut.Instance);
-        cut.Find(".dxbl-combobox .dropdown-toggle").Click();
-        cut.FindAll(".dropdown-item").Single(li => li.TextContent == "Arıza").Click();
-        cut.Find(".modal-body .dxbl-text-edit input").Change("motor yandı");
-        cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Tamam").Click();
+        Act(() => cut.Find(".dxbl-combobox .dropdown-toggle").Click());
+        Act(() => cut.FindAll(".dropdown-item").Single(li => li.TextContent == "Arıza").Click());
+        Act(() => cut.Find(".modal-body .dxbl-text-edit input").Change("motor yandı"));
+        Act(() => cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Tamam").Click());
 
         var secim = await result.WaitAsync(Wait);
         Assert.Equal(("Arıza", "motor yandı"), (secim.Aciklama, secim.Value));
 
         result = cut.InvokeAsync(() => cut.Instance.Show(gerekceler));
         await Waiting(cut.Instance);
-        cut.FindAll(".modal-footer button").Single(b => b.TextContent == "İptal").Click();
+        Act(() => cut.FindAll(".modal-footer button").Single(b => b.TextContent == "İptal").Click());
         Assert.Null(await result.WaitAsync(Wait));
     }
 }

@@ -50,7 +50,7 @@ public class ExcelTests : ExampleContext
 
         cut.WaitForAssertion(() => Assert.Contains("Hatalı aktarılan satırlar", cut.Find(".toast.text-bg-warning").TextContent), TimeSpan.FromSeconds(8));
         Assert.Equal("iş-1", job);
-        cut.FindAll(".toast button").Single(b => b.TextContent == "Detayları Gör").Click();
+        Act(() => cut.FindAll(".toast button").Single(b => b.TextContent == "Detayları Gör").Click());
 
         cut.WaitForAssertion(() => Assert.Equal(new[] { "2Başarılı", "3Stok kodu yok" },
             cut.FindAll(".dxbl-popup tbody tr").Select(r => string.Concat(r.QuerySelectorAll("td").Select(c => c.TextContent.Trim())))));

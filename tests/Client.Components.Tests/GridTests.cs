@@ -183,14 +183,14 @@ public class GridTests : ExampleContext
                 b.AddAttribute(2, "ChildContent", (RenderFragment<object>)(s => c => c.AddMarkupContent(0, $"<b class=\"custom\">{((StokModel)s).stok_adi}</b>")));
                 b.CloseComponent();
             }));
-        void Focus(int cell) => cut.FindAll("tr.dxbl-grid-row")[0].QuerySelectorAll("td")[cell].QuerySelector("span[tabindex]").Focus();
+        void Focus(int cell) => Act(() => cut.FindAll("tr.dxbl-grid-row")[0].QuerySelectorAll("td")[cell].QuerySelector("span[tabindex]").Focus());
 
         Focus(0);
-        cut.Find(".dxbl-text-edit input").Change("STK100");
+        Act(() => cut.Find(".dxbl-text-edit input").Change("STK100"));
         Assert.Equal("STK100", rows[0].stok_kodu);
         Focus(2);
         Assert.Empty(cut.FindAll(".dxbl-text-edit"));
-        cut.Find(".dxbl-masked-input input").Input("7");
+        Act(() => cut.Find(".dxbl-masked-input input").Input("7"));
         Assert.Equal(7, rows[0].fiyat);
         Focus(1);
         Assert.Equal("Vida M4", cut.Find("b.custom").TextContent);
@@ -218,12 +218,12 @@ public class GridTests : ExampleContext
         cut.WaitForAssertion(() => Assert.Contains(">= 1", cut.Find("button.border-0").ParentElement.TextContent));
         Assert.Contains("Fiyat", cut.Find("button.border-0").ParentElement.ParentElement.TextContent);
         int before = applied;
-        cut.Find("button.border-0").Click();
+        Act(() => cut.Find("button.border-0").Click());
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("button.border-0")));
         Assert.Equal(before + 1, applied);
         Assert.Empty(cut.Instance.GetFilters());
 
-        cut.Find("button[id$='-btn-grid-settings-open']").Click();
+        Act(() => cut.Find("button[id$='-btn-grid-settings-open']").Click());
         grid.WaitForAssertion(() => Assert.Contains("Stok Kodu", grid.Find(".dxbl-context-menu").TextContent));
     }
 
@@ -232,7 +232,8 @@ public class GridTests : ExampleContext
     {
         var layout = Render<TabPageLayout>(p => p.Add(x => x.SaveAndLoadPages, false));
         await layout.InvokeAsync(() => Services.GetRequiredService<TabLayoutManager>().GetTabLayout().OpenPage<StokListePage>());
-        layout.WaitForElements("tr.dxbl-grid-row input[type=checkbox]")[0].Change(true);
+        layout.WaitForElements("tr.dxbl-grid-row input[type=checkbox]");
+        Act(() => layout.FindAll("tr.dxbl-grid-row input[type=checkbox]")[0].Change(true));
         layout.WaitForElement("tr.dxbl-grid-row input[type=checkbox]:checked");
 
         Act(() => layout.FindAll("button").Single(b => b.TextContent == "Filtreleri Uygula").Click());
@@ -246,7 +247,8 @@ public class GridTests : ExampleContext
     {
         var cut = RenderTemplate(null);
         var id = cut.Find("button.btn-icon").Id;
-        var scripts = JSInterop.Invocations["eval"].Select(i => (string)i.Arguments[0]).Where(s => s.Contains("-btn-grid-")).ToList();
+        List<string> scripts = null;
+        Act(() => scripts = JSInterop.Invocations["eval"].Select(i => (string)i.Arguments[0]).Where(s => s.Contains("-btn-grid-")).ToList());
         Assert.Equal(3, scripts.Count);
         Assert.All(scripts, s => Assert.Contains($"getElementById('{id}')", s));
     }
@@ -302,7 +304,7 @@ public class GridTests : ExampleContext
         var grid = Render<GridView>(p => p.Add(x => x.Data, rows).Add(x => x.Columns, KodColumn));
         Assert.Null(grid.Instance.GetSelectedDatas<StokModel>());
 
-        grid.FindAll("tr.dxbl-grid-row")[1].Click();
+        Act(() => grid.FindAll("tr.dxbl-grid-row")[1].Click());
         Assert.Equal([rows[1]], grid.Instance.GetSelectedDatas<StokModel>());
         grid.InvokeAsync(() => grid.Instance.SelectRow(2));
         Assert.Equal([rows[2]], grid.Instance.GetSelectedDatas<StokModel>());
@@ -322,7 +324,7 @@ public class GridTests : ExampleContext
         grid.FindAll("tr.dxbl-grid-row")[0].ContextMenu();
         var items = grid.FindAll(".dxbl-context-menu button");
         Assert.Equal(["Ekle"], items.Select(b => b.TextContent.Trim()));
-        items[0].Click();
+        Act(() => items[0].Click());
         Assert.True(added);
     }
 
@@ -335,14 +337,14 @@ public class GridTests : ExampleContext
             .AddChildContent<QuavinexRowContextMenuItem>(i => i.Add(x => x.Text, "Belgeyi Aç").Add(x => x.Click, () => clicked++)));
 
         grid.FindAll("tr.dxbl-grid-row")[1].ContextMenu();
-        grid.Find(".dxbl-context-menu button").Click();
+        Act(() => grid.Find(".dxbl-context-menu button").Click());
         grid.FindAll("tr.dxbl-grid-row")[0].ContextMenu();
         Assert.Empty(grid.FindAll(".dxbl-context-menu"));
 
         var list = Render<ContextMenuItemList>();
         var menu = Render(list.Instance.ReturnItems([host.FindComponent<QuavinexRowContextMenuItem>().Instance]));
         Assert.Equal("Belgeyi Aç", menu.Find("button.fs-6").TextContent.Trim());
-        menu.Find("button").Click();
+        Act(() => menu.Find("button").Click());
         Assert.Equal(2, clicked);
     }
 
@@ -364,8 +366,8 @@ public class GridTests : ExampleContext
             b.CloseComponent();
         }));
 
-        grid.Find(".dxbl-grid-filter-row input").Input("STK001");
-        grid.Find(".dxbl-grid-filter-row input").Input("");
+        Act(() => grid.Find(".dxbl-grid-filter-row input").Input("STK001"));
+        Act(() => grid.Find(".dxbl-grid-filter-row input").Input(""));
         grid.FindAll("tr.dxbl-grid-row")[1].ContextMenu();
 
         Assert.Equal(["Aç STK002"], grid.FindAll(".dxbl-context-menu button").Select(b => b.TextContent.Trim()));
@@ -380,7 +382,7 @@ public class GridTests : ExampleContext
         int index = -1;
         var cut = RenderYGrid(Stoklar(), builder.Build(), p => p.Add(x => x.RowDoubleClick, e => index = e.VisibleIndex));
 
-        cut.FindAll("tr.dxbl-grid-row")[2].QuerySelector("a.show-on-row-hover").Click();
+        Act(() => cut.FindAll("tr.dxbl-grid-row")[2].QuerySelector("a.show-on-row-hover").Click());
 
         Assert.Equal(2, index);
     }

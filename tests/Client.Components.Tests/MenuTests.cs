@@ -35,7 +35,7 @@ public class MenuTests : ExampleContext
 
         await cut.InvokeAsync(() => cut.Instance.ShowAsync(new MouseEventArgs { ClientX = 10, ClientY = 20 }));
         Assert.Contains("left:10px;top:20px", cut.Find(".dxbl-context-menu").GetAttribute("style"));
-        cut.Find(".dropdown-item.text-danger").Click();
+        Act(() => cut.Find(".dropdown-item.text-danger").Click());
 
         Assert.Equal("Sil", clicked);
         Assert.Empty(cut.FindAll(".dxbl-context-menu"));
@@ -62,7 +62,7 @@ public class MenuTests : ExampleContext
         var label = cut.Find("label");
         Assert.Equal(("tooltip", "Stok Kodu", "kod"), (label.GetAttribute("data-bs-toggle"), label.GetAttribute("data-bs-title"), label.GetAttribute("for")));
         Assert.Contains("quavinex-required-label", label.ClassName);
-        label.Click();
+        Act(() => label.Click());
         Assert.True(clicked);
 
         cut.Render(p => p.Add(x => x.TooltipText, "Ürün kodu").Add(x => x.Required, false));

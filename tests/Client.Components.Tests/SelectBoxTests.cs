@@ -16,11 +16,11 @@ namespace Client.Components.Tests;
 
 public class SelectBoxTests : ExampleContext
 {
-    static void Press<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
+    void Press<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
     {
         IElement button = null;
         cut.WaitForAssertion(() => button = cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index));
-        button.Click();
+        Act(() => button.Click());
     }
 
     [Fact]
@@ -33,7 +33,7 @@ public class SelectBoxTests : ExampleContext
             .Add(x => x.ValueChanged, v => log.Add("value " + v))
             .Add(x => x.Selected, m => log.Add("selected " + m.stok_adi)));
 
-        cut.Find("input").Change("STK002");
+        Act(() => cut.Find("input").Change("STK002"));
         Assert.Equal(["selecting STK002"], log);
 
         cancel = false;
@@ -49,9 +49,9 @@ public class SelectBoxTests : ExampleContext
         int? value = null;
         var cut = Render<QUAVINEXSelectBoxInput<StokModel>>(p => p.Add(x => x.ValueChanged, v => value = v));
 
-        cut.Find("input").KeyDown("F3");
+        Act(() => cut.Find("input").KeyDown("F3"));
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("tr.dxbl-grid-row").Count));
-        cut.FindAll("tr.dxbl-grid-row")[2].Click();
+        Act(() => cut.FindAll("tr.dxbl-grid-row")[2].Click());
         Press(cut, "Tamam");
 
         cut.WaitForAssertion(() => Assert.Equal(3, value));
@@ -66,9 +66,9 @@ public class SelectBoxTests : ExampleContext
         var cut = Render<QuavinexSelectBox<StokModel>>(p => p.Add(x => x.IsMultipleSelect, true).Add(x => x.MultipleValues, [1, 3])
             .Add(x => x.MultipleSelected, l => picked = l.Select(m => m.stok_id).ToList()).Add(x => x.Selected, m => first = m?.stok_id));
 
-        cut.Find("button").Click();
+        Act(() => cut.Find("button").Click());
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("input[type=checkbox]:checked").Count));
-        cut.FindAll("input[type=checkbox]")[1].Change(true);
+        Act(() => cut.FindAll("input[type=checkbox]")[1].Change(true));
         Press(cut, "Tamam");
 
         cut.WaitForAssertion(() => Assert.Equal([1, 2, 3], cut.Instance.MultipleValues.Order()));
@@ -83,7 +83,7 @@ public class SelectBoxTests : ExampleContext
     {
         var cut = Render<QuavinexSelectBox<StokModel>>();
 
-        cut.Find("button").Click();
+        Act(() => cut.Find("button").Click());
         Press(cut, "İptal");
 
         cut.WaitForAssertion(() => Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent == "İptal"));
@@ -103,7 +103,7 @@ public class SelectBoxTests : ExampleContext
 
         var grid = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
             .Add(x => x.InGrid, true).Add(x => x.Selected, m => selected.Add(m)));
-        grid.Find("input").Change("STK002");
+        Act(() => grid.Find("input").Change("STK002"));
 
         Assert.Equal(2, grid.Instance.Value);
         Assert.Equal([3, 4, 2], selected.Select(m => m.stok_id));
@@ -122,7 +122,7 @@ public class SelectBoxTests : ExampleContext
             .Add(x => x.Selecting, e => { models.Add(e?.Model); e.Cancel = cancel; })
             .Add(x => x.ValueChanged, v => values.Add(v)));
 
-        cut.Find("button").Click();
+        Act(() => cut.Find("button").Click());
         await cut.InvokeAsync(() => functions.Single()(data.Stoklar[1]));
         cancel = true;
         await cut.InvokeAsync(() => functions.Single()(data.Stoklar[3]));
@@ -141,7 +141,7 @@ public class SelectBoxTests : ExampleContext
             .Add(x => x.KodChanged, k => log.Add("kod " + k)));
         IElement Box() => cut.Find("[id^=selectbox_] input");
 
-        Box().Input("somun");
+        Act(() => Box().Input("somun"));
         cut.WaitForAssertion(() => Assert.Contains("Somun M4", Assert.Single(cut.FindAll("tr.dxbl-grid-row")).TextContent), TimeSpan.FromSeconds(3));
         await Box().KeyUpAsync(new KeyboardEventArgs { Key = "Escape" });
         Assert.Empty(cut.FindAll("tr.dxbl-grid-row"));
@@ -161,7 +161,8 @@ public class SelectBoxTests : ExampleContext
         await layout.InvokeAsync(() => Services.GetRequiredService<TabLayoutManager>().GetTabLayout().OpenPage<StokListePage>());
         IElement Box() => layout.Find("[id^=selectbox_] input");
 
-        layout.WaitForElement("[id^=selectbox_] button").Click();
+        layout.WaitForElement("[id^=selectbox_] button");
+        Act(() => layout.Find("[id^=selectbox_] button").Click());
         Press(layout, "Ekle");
         Press(layout, "Seç", 1);
 
@@ -177,8 +178,9 @@ public class SelectBoxTests : ExampleContext
             .Add(x => x.CustomDataSource, () => [new() { stok_id = 4, stok_kodu = "X4" }])
             .Add(x => x.SelectedItemChanged, m => item = m));
 
-        cut.Find("[id^=selectbox_] button").Click();
-        cut.WaitForElement("tr.dxbl-grid-row").Click();
+        Act(() => cut.Find("[id^=selectbox_] button").Click());
+        cut.WaitForElement("tr.dxbl-grid-row");
+        Act(() => cut.Find("tr.dxbl-grid-row").Click());
         Press(cut, "Tamam");
 
         cut.WaitForAssertion(() => Assert.Equal("Civata M8", item?.stok_adi));
@@ -192,10 +194,10 @@ public class SelectBoxTests : ExampleContext
         var cut = Render<ModernPageSelectBox_1<StokModel, StokModel, StokSecimPage>>(p => p.Add(x => x.IsMultipleSelect, true)
             .Add(x => x.SelectedValuesChanged, v => values = v));
 
-        cut.Find("[id^=selectbox_] button").Click();
+        Act(() => cut.Find("[id^=selectbox_] button").Click());
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("tr.dxbl-grid-row").Count));
-        cut.FindAll("tr.dxbl-grid-row input[type=checkbox]")[1].Change(true);
-        cut.FindAll("tr.dxbl-grid-row input[type=checkbox]")[3].Change(true);
+        Act(() => cut.FindAll("tr.dxbl-grid-row input[type=checkbox]")[1].Change(true));
+        Act(() => cut.FindAll("tr.dxbl-grid-row input[type=checkbox]")[3].Change(true));
         Press(cut, "Tamam");
 
         cut.WaitForAssertion(() => Assert.Equal([2, 4], values));
@@ -210,7 +212,7 @@ public class SelectBoxTests : ExampleContext
             new Uri("http://localhost/api/stok"));
         var cut = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.DevExtremeDataSource, source));
 
-        cut.Find("[id^=selectbox_] button").Click();
+        Act(() => cut.Find("[id^=selectbox_] button").Click());
 
         cut.WaitForAssertion(() => Assert.Equal(["Uzak Vida", "Uzak Somun"], cut.FindAll("tr.dxbl-grid-row").Select(r => r.Children[1].TextContent)));
         Assert.Same(cut.Instance, source.SelectBox);
@@ -224,7 +226,7 @@ public class SelectBoxTests : ExampleContext
         ModernSelectBoxGridColumns.ServiceProvider = null;
         var cut = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.GridColumns, columns));
 
-        cut.Find("[id^=selectbox_] button").Click();
+        Act(() => cut.Find("[id^=selectbox_] button").Click());
 
         cut.WaitForAssertion(() => Assert.Equal(["Stok Kodu", "Stok Adı", "Alternatif Adı", "Birim"], cut.FindAll("th").Select(h => h.TextContent.Trim()).Take(4)));
     }
@@ -235,7 +237,7 @@ public class SelectBoxTests : ExampleContext
         var log = new List<string>();
         var box = Render<QuavinexSelectBox<StokModel>>(p => p.Add(x => x.Value, 2)
             .Add(x => x.ValueChanged, v => log.Add("value " + v)).Add(x => x.Selecting, e => log.Add("selecting " + e.Model)));
-        box.Find("input").Change("");
+        Act(() => box.Find("input").Change(""));
         Assert.Equal(["value ", "selecting "], log);
 
         List<int?> modernValues = [], pageValues = [];
@@ -244,8 +246,8 @@ public class SelectBoxTests : ExampleContext
         Assert.Equal("Somun M4", modern.Find("[id^=selectbox_] input").GetAttribute("value"));
         Assert.Equal("Pul M4", page.Find("[id^=selectbox_] input").GetAttribute("value"));
 
-        modern.Find("[id^=selectbox_] input").Input("");
-        page.Find("[id^=selectbox_] input").Input("");
+        Act(() => modern.Find("[id^=selectbox_] input").Input(""));
+        Act(() => page.Find("[id^=selectbox_] input").Input(""));
 
         modern.WaitForAssertion(() => Assert.Equal([null], modernValues), TimeSpan.FromSeconds(3));
         page.WaitForAssertion(() => Assert.Equal([null], pageValues), TimeSpan.FromSeconds(3));
