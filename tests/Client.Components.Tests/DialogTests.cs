@@ -23,8 +23,12 @@ public class DialogTests : ExampleContext
         var type = dialog.GetType();
         while (type.Name is not ("DialogComponent" or "DialogComponent`1")) type = type.BaseType!;
         var handler = type.GetField(type.IsGenericType ? "Closing" : "wx", BindingFlags.NonPublic | BindingFlags.Instance)!;
-        for (var until = DateTime.Now + Wait; handler.GetValue(dialog) == null; await Task.Delay(10))
+        var until = DateTime.Now + Wait;
+        while (handler.GetValue(dialog) == null)
+        {
             Assert.True(DateTime.Now < until, "the dialog never waited for an answer");
+            await Task.Delay(10);
+        }
     }
 
     [Fact]
@@ -35,6 +39,7 @@ public class DialogTests : ExampleContext
         var wait = cut.InvokeAsync(() => cut.Instance.ShowWait());
         cut.WaitForAssertion(() => Assert.Contains("<b>içerik</b>", cut.Find(".modal-body").InnerHtml));
         await Waiting(cut.Instance);
+        await Task.Delay(100);
         Assert.False(wait.IsCompleted);
 
         await cut.Instance.Close();

@@ -143,7 +143,7 @@ public class SelectBoxTests : ExampleContext
 
         Act(() => Box().Input("somun"));
         cut.WaitForAssertion(() => Assert.Contains("Somun M4", Assert.Single(cut.FindAll("tr.dxbl-grid-row")).TextContent), TimeSpan.FromSeconds(3));
-        await Box().KeyUpAsync(new KeyboardEventArgs { Key = "Escape" });
+        await cut.InvokeAsync(() => Box().KeyUpAsync(new KeyboardEventArgs { Key = "Escape" }));
         Assert.Empty(cut.FindAll("tr.dxbl-grid-row"));
 
         await Box().InputAsync("stk003");
