@@ -132,7 +132,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
         if (targetFilter.Any())
         {
             var filter = targetFilter.First();
-            if (!string.IsNullOrEmpty(filter.FilterValue1))
+            if (!string.IsNullOrEmpty(filter.FilterValue1) || !string.IsNullOrEmpty(filter.FilterValue2))
             {
                 SetFilters(filter.FilterValue1, filter.FilterValue2 ?? "", 0);
             }
@@ -269,8 +269,8 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
     {
         if (IsDateRange)
         {
-            DateRange_StartDateChanged(Convert.ToDateTime(value1));
-            DateRange_EndDateChanged(Convert.ToDateTime(value2));
+            DateRange_StartDateChanged(string.IsNullOrEmpty(value1) ? null : Convert.ToDateTime(value1));
+            DateRange_EndDateChanged(string.IsNullOrEmpty(value2) ? null : Convert.ToDateTime(value2));
         }
         else
         {
@@ -301,7 +301,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
                 FilterContext.Filters.Remove(l);
             });
 
-        if (firstDate != null)
+        if (_StartDate != null || _EndDate != null)
         {
             FilterContext.Filters.Add(new()
             {
@@ -319,7 +319,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
         StateHasChanged();
         FilterContext.Filters
             .Where(f => f.FilterName == Name).ToList().ForEach((l) => { FilterContext.Filters.Remove(l); });
-        if (_EndDate != null)
+        if (_StartDate != null || _EndDate != null)
         {
             FilterContext.Filters.Add(new()
             {

@@ -113,6 +113,34 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
+    public void CustomFilterComponent_date_range_keeps_a_lone_bound_and_restores_it()
+    {
+        RenderFragment dates = b =>
+        {
+            b.OpenComponent<CustomFilterComponent<string>>(0);
+            b.AddAttribute(1, "Name", "tarih");
+            b.AddAttribute(2, "IsDateRange", true);
+            b.CloseComponent();
+        };
+        var cut = Filters(dates);
+        (string, string) Range() => cut.Instance.GetActiveFilters(true).Select(f => (f.FilterValue1, f.FilterValue2)).SingleOrDefault();
+        IElement Date(int i) => cut.FindAll(".accordion-body input[type=date]")[i];
+
+        Act(() => Date(0).Change("2024-01-01"));
+        Act(() => Date(1).Change("2024-01-31"));
+        Act(() => Date(0).Change(""));
+        Assert.Equal((null, "2024-01-31"), Range());
+        Act(() => Date(0).Change("2024-01-01"));
+        Act(() => Date(1).Change(""));
+        Assert.Equal(("2024-01-01", null), Range());
+
+        cut.Render(p => p.Add(x => x.FiltersFragment, _ => { }));
+        cut.Render(p => p.Add(x => x.FiltersFragment, dates));
+        Assert.Equal(["2024-01-01", ""], cut.FindAll(".accordion-body input[type=date]").Select(i => i.GetAttribute("value")));
+        Assert.Equal(("2024-01-01", null), Range());
+    }
+
+    [Fact]
     public void J35_CustomRangeFilterComponent_makes_a_range_filter_from_text_inputs()
     {
         var cut = Filters(Range("stok_kodu", InputGroupType.AllowAll));
