@@ -547,6 +547,11 @@ namespace Client.Components.FilterComponent
 
                 }
                 FilterList = GridHelper.GetFilterList?.Invoke(PageId, GridId) ?? new List<FiltreModel>();
+                FilterList.Insert(0, new FiltreModel
+                {
+                    master = new FiltreMasModel { id = -1 },
+                    detayList = new List<FiltreDetModel>()
+                });
                 SelectedFilter = FilterList.FirstOrDefault() ?? new();
 
                 await ItemChanged(SelectedFilter);

@@ -85,6 +85,21 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
+    public void FilterComponent_deleting_a_saved_filter_leaves_no_filter_selected()
+    {
+        Data.SaveFilter(new() { master = new() { kod = "Ucuz", sayfaadi = "stok-liste", grid = "stok-grid" }, detayList = [new() { adi = "fiyat", deger1 = "2", filtre_tur = 3 }] });
+        Data.SaveFilter(new() { master = new() { kod = "Pahalı", sayfaadi = "stok-liste", grid = "stok-grid" }, detayList = [new() { adi = "fiyat", deger1 = "50", filtre_tur = 3 }] });
+        var cut = Filters(Range("fiyat", InputGroupType.Double));
+
+        Act(() => Button(cut, ".fa-list").Click());
+        Act(() => cut.FindAll(".dxbl-popup .fa-trash")[1].ParentElement.Click());
+
+        Assert.Equal("Ucuz", Data.Filtreler.Single().master.kod);
+        Assert.Equal(-1, cut.Instance.SelectedFilter.master.id);
+        Assert.Empty(cut.Instance.GetActiveFilters(true));
+    }
+
+    [Fact]
     public void J34_CustomFilterComponent_makes_a_value_list_filter_quoted_for_strings()
     {
         var cut = Filters(b =>
