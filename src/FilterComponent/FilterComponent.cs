@@ -94,7 +94,7 @@ namespace Client.Components.FilterComponent
             __builder.AddMarkupContent(4, "\r\n");
             __builder.OpenComponent<DxDrawer>(5);
             __builder.AddComponentParameter(6, "IsOpen", (object)DrawerOpen);
-            __builder.AddComponentParameter(7, "IsOpenChanged", (object)EventCallback.Factory.Create<bool>((object)this, new Func<Task>(DrawerOpened)));
+            __builder.AddComponentParameter(7, "IsOpenChanged", (object)EventCallback.Factory.Create<bool>((object)this, new Func<bool, Task>(DrawerOpened)));
             __builder.AddComponentParameter(8, "Mode", (object)DrawerMode.Shrink);
             __builder.AddComponentParameter(9, "Position", (object)DrawerPosition.Right);
             __builder.AddComponentParameter(10, "ApplyBackgroundShading", (object)false);
@@ -313,9 +313,9 @@ namespace Client.Components.FilterComponent
             __builder.CloseComponent();
         }
 
-        protected virtual async Task DrawerOpened()
+        protected virtual async Task DrawerOpened(bool isOpen)
         {
-            DrawerOpen = true;
+            DrawerOpen = isOpen;
 
         }
         protected async Task ClickOpenPopup()
