@@ -342,7 +342,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
         return property?.GetValue(obj, null);
     }
 
-    protected virtual async void Clicked_SelectAll(MouseEventArgs e)
+    protected virtual async Task Clicked_SelectAll(MouseEventArgs e)
     {
         if (e.ShiftKey)
         {
@@ -352,16 +352,16 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
         {
             if (IsSelectedAll)
             {
-                ValuesChanged(new List<TModel>());
+                await ValuesChanged(new List<TModel>());
             }
             else
             {
-                ValuesChanged(Items);
+                await ValuesChanged(Items);
             }
         }
     }
 
-    protected virtual void ContextMenu_OppositeSelection()
+    protected virtual async Task ContextMenu_OppositeSelection()
     {
         var allItems = Items.Select(l => ValueFieldName != null ? GetPropertyValue(l, ValueFieldName) : l).ToList();
         var selectedItems = ((List<TModel>)SelectedItems).Select(l => ValueFieldName != null ? GetPropertyValue(l, ValueFieldName) : l).ToList();
@@ -378,7 +378,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
             }
         });
 
-        ValuesChanged(tempItems);
+        await ValuesChanged(tempItems);
     }
 
     private void ToggleAccordion()
