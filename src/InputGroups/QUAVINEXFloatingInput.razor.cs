@@ -213,7 +213,7 @@ namespace Client.Components.InputGroups
                             }
                             else
                             {
-                                Value = (dynamic)Convert.ToInt64(changedText2);
+                                Value = (dynamic)Convert.ToInt32(changedText2);
                             }
                         }
                         else if (typeof(T) == typeof(double))

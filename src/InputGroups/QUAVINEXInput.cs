@@ -209,7 +209,7 @@ namespace Client.Components.InputGroups
                                 Value = (T)(object)int.MaxValue;
                             }
                             else
-                                Value = (dynamic)Convert.ToInt64(text); //Converted for zero being in front of value like in T value 
+                                Value = (dynamic)Convert.ToInt32(text); //Converted for zero being in front of value like in T value 
 
                         }
                         else if (typeof(T) == typeof(double))

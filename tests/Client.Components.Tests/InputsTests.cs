@@ -310,6 +310,18 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
+    public async Task MaxCharacter_on_an_int_input_still_raises_ValueChanged_and_TextChangedEvent()
+    {
+        var log = new List<string>();
+        await Render<QUAVINEXInput<int>>(p => p.Add(x => x.MaxCharacter, 3).Add(x => x.ValueChanged, v => log.Add("Value " + v))
+            .Add(x => x.TextChangedEvent, t => log.Add("Text " + t))).Find("input").InputAsync("12");
+        await Render<QUAVINEXFloatingInput<int>>(p => p.Add(x => x.MaxCharacter, 3).Add(x => x.ValueChanged, v => log.Add("Value " + v))
+            .Add(x => x.TextChangedEvent, t => log.Add("Text " + t))).Find("input").InputAsync("34");
+
+        Assert.Equal(["Value 12", "Value 12", "Text 12", "Value 34", "Value 34", "Text 34"], log);
+    }
+
+    [Fact]
     public async Task Slip11_QUAVINEXInput_password_raises_ValueChanged()
     {
         var got = new List<string>();
