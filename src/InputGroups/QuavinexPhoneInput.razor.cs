@@ -71,7 +71,7 @@ namespace Client.Components.InputGroups
 
         protected override void OnParametersSet()
         {
-            if (String.IsNullOrWhiteSpace(_displayValue) || String.IsNullOrWhiteSpace(Value))
+            if (String.IsNullOrWhiteSpace(_displayValue) || String.IsNullOrWhiteSpace(Value) || Value != new string(_displayValue.Where(char.IsDigit).ToArray()))
             {
                 _displayValue = Value ?? String.Empty;
             }

@@ -183,7 +183,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J9_QuavinexPhoneInput_returns_digits_only()
+    public async Task J9_QuavinexPhoneInput_returns_digits_only_and_shows_a_new_bound_number()
     {
         var got = new List<string>();
         var cut = Render<QUAVINEXPhoneInput>(p => p.Add(x => x.Label, "Telefon").Add(x => x.ValueChanged, v => got.Add(v)));
@@ -193,6 +193,9 @@ public class InputsTests : ExampleContext
         Assert.Equal(["5321234567"], got);
         Assert.Equal("(532) 123-45 67", cut.Find("input[type=tel]").GetAttribute("value"));
         JSInterop.VerifyInvoke("phoneInput.initAll");
+
+        cut.Render(p => p.Add(x => x.Value, "5329876543"));
+        Assert.Equal("5329876543", cut.Find("input[type=tel]").GetAttribute("value"));
     }
 
     [Fact]
