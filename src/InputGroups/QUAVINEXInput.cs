@@ -339,7 +339,7 @@ namespace Client.Components.InputGroups
                     __builder.AddComponentParameter(33, "Text", passwordText);
                     __builder.AddComponentParameter(34, "TextChanged", EventCallback.Factory.Create<string>(this, text =>
                     {
-                        Value = (T)Convert.ChangeType(text, typeof(T));
+                        Value = (T)Convert.ChangeType(text, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                         return ValueChanged.InvokeAsync(Value);
                     }));
                     __builder.AddComponentParameter(35, "Password", true);

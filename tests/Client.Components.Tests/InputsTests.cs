@@ -325,14 +325,17 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip11_QUAVINEXInput_password_raises_ValueChanged()
+    public async Task Slip11_QUAVINEXInput_password_raises_ValueChanged_also_for_a_nullable_type()
     {
         var got = new List<string>();
         var cut = Render<QUAVINEXInput<string>>(p => p.Add(x => x.Password, true).Add(x => x.ValueChanged, v => got.Add(v)));
 
         await cut.Find("input[type=password]").ChangeAsync("gizli");
+        var pins = new List<int?>();
+        await Render<QUAVINEXInput<int?>>(p => p.Add(x => x.Password, true).Add(x => x.ValueChanged, v => pins.Add(v))).Find("input[type=password]").ChangeAsync("1234");
 
         Assert.Equal(["gizli"], got);
+        Assert.Equal([1234], pins);
     }
 
     [Fact]
