@@ -24,12 +24,13 @@ public partial class TooltipLabel {
     Guid TooltipId { get; set; } = Guid.NewGuid();
 
     /// <summary>
-    /// Runs on every parameter update and appends the required-marker class to LabelCssClass. When
-    /// no class was passed, the concatenation starts from null and yields the marker class with a
-    /// leading space.
+    /// Runs on every parameter update and appends the required-marker class to LabelCssClass unless
+    /// it already holds it, as a class kept from the last update does when the parent passes none.
+    /// When no class was passed, the concatenation starts from null and yields the marker class
+    /// with a leading space.
     /// </summary>
     protected override void OnParametersSet() {
-        if (Required)
+        if (Required && LabelCssClass?.Contains("quavinex-required-label") != true)
             LabelCssClass += " quavinex-required-label";
         base.OnParametersSet();
     }
