@@ -413,11 +413,11 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
                         const tooltip = document.getElementById('tooltip-{id}');
 
                         if (tooltipIcon && tooltip) {{
-                            tooltipIcon.addEventListener('mouseenter', function() {{
+                            tooltipIcon.onmouseenter = function() {{
                                 const rect = tooltipIcon.getBoundingClientRect();
                                 tooltip.style.left = (rect.right + 10) + 'px';
                                 tooltip.style.top = (rect.top - (tooltip.offsetHeight / 2) + (rect.height / 2)) + 'px';
-                            }});
+                            }};
                         }}
                     }};
                     window.initTooltip_{id}();

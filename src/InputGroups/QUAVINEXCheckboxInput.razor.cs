@@ -295,22 +295,22 @@ namespace Client.Components.InputGroups
                 if (!string.IsNullOrEmpty(InfoTooltip))
                 {
                     // Defines window.initTooltip_{id} and runs it once. The generated id makes the
-                    // name unique per instance. The listener is attached only when both the icon
-                    // and the tooltip div are found, and the div exists only while showTooltip is
-                    // true. Example: icon rect right 200, top 100, height 20 and tooltip height 40
-                    // give left 210px and top 100 − 20 + 10 = 90px, which centres the tooltip
-                    // vertically on the icon.
+                    // name unique per instance. The mouseenter handler is set only when both the
+                    // icon and the tooltip div are found, and each run replaces the handler of an
+                    // earlier run rather than adding another. Example: icon rect right 200, top
+                    // 100, height 20 and tooltip height 40 give left 210px and top 100 − 20 + 10 =
+                    // 90px, which centres the tooltip vertically on the icon.
                     await JS.InvokeVoidAsync("eval", $@"
                     window.initTooltip_{id} = function() {{
                         const tooltipIcon = document.getElementById('tooltip-icon-{id}');
                         const tooltip = document.getElementById('tooltip-{id}');
 
                         if (tooltipIcon && tooltip) {{
-                            tooltipIcon.addEventListener('mouseenter', function() {{
+                            tooltipIcon.onmouseenter = function() {{
                                 const rect = tooltipIcon.getBoundingClientRect();
                                 tooltip.style.left = (rect.right + 10) + 'px';
                                 tooltip.style.top = (rect.top - (tooltip.offsetHeight / 2) + (rect.height / 2)) + 'px';
-                            }});
+                            }};
                         }}
                     }};
                     window.initTooltip_{id}();

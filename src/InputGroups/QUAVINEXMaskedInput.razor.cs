@@ -138,10 +138,10 @@ namespace Client.Components.InputGroups
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             // Runs once, after the elements exist in the DOM. The script defines
-            // window.initTooltip_{id}, which adds a mouseenter listener that puts the tooltip 10px
-            // to the right of the icon and centres it vertically. For an icon with right 200, top
-            // 100 and height 20, and a tooltip 40px high: left = 210px, top = 100 - 20 + 10 =
-            // 90px.
+            // window.initTooltip_{id}, which sets the icon's mouseenter handler (replacing, not
+            // adding to, the one an earlier run set) to put the tooltip 10px to the right of the
+            // icon and centre it vertically. For an icon with right 200, top 100 and height 20,
+            // and a tooltip 40px high: left = 210px, top = 100 - 20 + 10 = 90px.
             if (firstRender && !string.IsNullOrEmpty(InfoTooltip))
             {
                 await JS.InvokeVoidAsync("eval", $@"
@@ -150,11 +150,11 @@ namespace Client.Components.InputGroups
                         const tooltip = document.getElementById('tooltip-{id}');
 
                         if (tooltipIcon && tooltip) {{
-                            tooltipIcon.addEventListener('mouseenter', function() {{
+                            tooltipIcon.onmouseenter = function() {{
                                 const rect = tooltipIcon.getBoundingClientRect();
                                 tooltip.style.left = (rect.right + 10) + 'px';
                                 tooltip.style.top = (rect.top - (tooltip.offsetHeight / 2) + (rect.height / 2)) + 'px';
-                            }});
+                            }};
                         }}
                     }};
                     window.initTooltip_{id}();

@@ -197,9 +197,10 @@ namespace Client.Components.InputGroups
         {
             // Defines and runs window.initTooltip_{id} once, after the first render. Its null
             // check on both elements covers the InGrid layout, where InfoTooltip may be set but no
-            // icon is drawn. Each call adds a mouseenter listener that sets left to the icon's
-            // right edge plus 10px and centres the tooltip vertically. For example, an icon with
-            // top 50 and height 24, and a tooltip 30px high, gives top = 50 - 15 + 12 = 47px.
+            // icon is drawn. Each call sets the icon's one mouseenter handler, replacing the one an
+            // earlier call set, which sets left to the icon's right edge plus 10px and centres the
+            // tooltip vertically. For example, an icon with top 50 and height 24, and a tooltip
+            // 30px high, gives top = 50 - 15 + 12 = 47px.
             if (firstRender && !string.IsNullOrEmpty(InfoTooltip))
             {
                 await JS.InvokeVoidAsync("eval", $@"
@@ -208,11 +209,11 @@ namespace Client.Components.InputGroups
                         const tooltip = document.getElementById('tooltip-{id}');
 
                         if (tooltipIcon && tooltip) {{
-                            tooltipIcon.addEventListener('mouseenter', function() {{
+                            tooltipIcon.onmouseenter = function() {{
                                 const rect = tooltipIcon.getBoundingClientRect();
                                 tooltip.style.left = (rect.right + 10) + 'px';
                                 tooltip.style.top = (rect.top - (tooltip.offsetHeight / 2) + (rect.height / 2)) + 'px';
-                            }});
+                            }};
                         }}
                     }};
                     window.initTooltip_{id}();

@@ -166,11 +166,11 @@ public class QUAVINEXModernPageSelectBoxInput<TModel, TPage> :ModernPageSelectBo
                         const tooltip = document.getElementById('tooltip-{id}');
 
                         if (tooltipIcon && tooltip) {{
-                            tooltipIcon.addEventListener('mouseenter', function() {{
+                            tooltipIcon.onmouseenter = function() {{
                                 const rect = tooltipIcon.getBoundingClientRect();
                                 tooltip.style.left = (rect.right + 10) + 'px';
                                 tooltip.style.top = (rect.top - (tooltip.offsetHeight / 2) + (rect.height / 2)) + 'px';
-                            }});
+                            }};
                         }}
                     }};
                     window.initTooltip_{id}();

@@ -136,19 +136,20 @@ public class QuavinexDateEdit : ComponentBase, IDisposable
         if (firstRender && !string.IsNullOrEmpty(InfoTooltip))
         {
             // On mouseenter the tip sits 10px right of the icon and is centred vertically on it.
-            // For example, an icon with right 200, top 100 and height 20, and a tip 40 high, gives
-            // left 210px and top 100 - 20 + 10 = 90px.
+            // Each run sets the icon's one mouseenter handler, replacing rather than adding to the
+            // handler of an earlier run. For example, an icon with right 200, top 100 and height
+            // 20, and a tip 40 high, gives left 210px and top 100 - 20 + 10 = 90px.
             await JS.InvokeVoidAsync("eval", $@"
                 window.initTooltip_{id} = function() {{
                     const tooltipIcon = document.getElementById('tooltip-icon-{id}');
                     const tooltip = document.getElementById('tooltip-{id}');
 
                     if (tooltipIcon && tooltip) {{
-                        tooltipIcon.addEventListener('mouseenter', function() {{
+                        tooltipIcon.onmouseenter = function() {{
                             const rect = tooltipIcon.getBoundingClientRect();
                             tooltip.style.left = (rect.right + 10) + 'px';
                             tooltip.style.top = (rect.top - (tooltip.offsetHeight / 2) + (rect.height / 2)) + 'px';
-                        }});
+                        }};
                     }}
                 }};
                 window.initTooltip_{id}();
