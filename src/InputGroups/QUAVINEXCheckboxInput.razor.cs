@@ -253,14 +253,15 @@ namespace Client.Components.InputGroups
             __builder.AddAttribute(32, "id", id);
             __builder.AddAttribute(33, "b-wzcr21660v");
             __builder.CloseElement();
-            // The tooltip div exists in the DOM only while showTooltip is true. Fixed positioning
+            // The tooltip div stays in the DOM while InfoTooltip is set, and only its "show" class
+            // follows showTooltip, so the script finds it after the first render. Fixed positioning
             // matches the viewport coordinates that getBoundingClientRect returns in the script,
             // and the large z-index keeps it above surrounding content.
-            if (!String.IsNullOrEmpty(InfoTooltip) && showTooltip)
+            if (!String.IsNullOrEmpty(InfoTooltip))
             {
                 __builder.OpenElement(34, "div");
                 __builder.AddAttribute(35, "id", "tooltip-" + id);
-                __builder.AddAttribute(36, "class", "global-tooltip show");
+                __builder.AddAttribute(36, "class", "global-tooltip " + (showTooltip ? "show" : ""));
                 __builder.AddAttribute(37, "style", "position: fixed; z-index: 999999;");
                 __builder.AddAttribute(38, "b-wzcr21660v");
                 __builder.AddContent(39, InfoTooltip);
