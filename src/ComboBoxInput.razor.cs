@@ -173,15 +173,19 @@ namespace Client.Components
                     JS.InvokeVoidAsync("eval", $"if(window.initTooltip_{id}) window.initTooltip_{id}();");
                 }
                 tooltipTimer?.Dispose();
-                tooltipTimer = new System.Threading.Timer(_ =>
+                tooltipTimer = new System.Threading.Timer(timer => InvokeAsync(() =>
                 {
+                    if (tooltipTimer != timer) return;
                     showTooltip = false;
-                    InvokeAsync(StateHasChanged);
-                }, null, 4000, System.Threading.Timeout.Infinite);
+                    tooltipTimer = null;
+                    StateHasChanged();
+                }));
+                tooltipTimer.Change(4000, System.Threading.Timeout.Infinite);
             }
             else
             {
                 tooltipTimer?.Dispose();
+                tooltipTimer = null;
             }
         }
 

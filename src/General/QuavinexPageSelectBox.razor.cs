@@ -557,11 +557,13 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
             }
 
             tooltipTimer?.Dispose();
-            tooltipTimer = new Timer(HideTooltipAfterDelay, null, 4000, Timeout.Infinite);
+            tooltipTimer = new Timer(HideTooltipAfterDelay);
+            tooltipTimer.Change(4000, Timeout.Infinite);
         }
         else
         {
             tooltipTimer?.Dispose();
+            tooltipTimer = null;
         }
     }
 
@@ -589,8 +591,13 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
 
     private void HideTooltipAfterDelay(object state)
     {
-        showTooltip = false;
-        InvokeAsync(StateHasChanged);
+        InvokeAsync(() =>
+        {
+            if (tooltipTimer != state) return;
+            showTooltip = false;
+            tooltipTimer = null;
+            StateHasChanged();
+        });
     }
 
     private void EndWait()

@@ -188,7 +188,8 @@ namespace Client.Components.InputGroups
         private bool showTooltip = false;
         /// <summary>
         /// This is the one-shot timer created by a click. While it is non-null, HideTooltip ignores
-        /// mouse-leave. It is disposed on a second click or in Dispose but is not cleared.
+        /// mouse-leave. A second click or its own callback disposes and clears it; Dispose
+        /// disposes it.
         /// </summary>
         private Timer tooltipTimer;
 
@@ -362,22 +363,26 @@ namespace Client.Components.InputGroups
                     JS.InvokeVoidAsync("eval", $@"if(window.initTooltip_{id}) window.initTooltip_{id}();");
                 }
 
-                // Disposing any earlier timer means repeated clicks restart the four-second
-                // countdown instead of stacking callbacks.
+                // Disposing any earlier timer keeps callbacks from stacking.
                 tooltipTimer?.Dispose();
                 // A due time of 4000 ms with a period of Timeout.Infinite fires the callback once.
-                // Because it runs on a thread-pool thread, the re-render is marshalled through
-                // InvokeAsync.
-                tooltipTimer = new Timer(_ =>
+                // Because it runs on a thread-pool thread, it hides and clears through InvokeAsync,
+                // and only while the timer (its own state) is still the current one.
+                tooltipTimer = new Timer(timer => InvokeAsync(() =>
                 {
+                    if (tooltipTimer != timer) return;
                     showTooltip = false;
-                    InvokeAsync(StateHasChanged);
-                }, null, 4000, Timeout.Infinite);
+                    tooltipTimer = null;
+                    StateHasChanged();
+                }));
+                tooltipTimer.Change(4000, Timeout.Infinite);
             }
             else
             {
-                // The second click hides the tooltip at once and cancels the pending auto-hide.
+                // The second click hides the tooltip at once and cancels and clears the pending
+                // auto-hide, so mouse-leave hides a later hover's tooltip again.
                 tooltipTimer?.Dispose();
+                tooltipTimer = null;
             }
         }
 
@@ -402,8 +407,8 @@ namespace Client.Components.InputGroups
 
         private void HideTooltip()
         {
-            // Hover-only display, before any click has created a timer, closes on mouse-leave.
-            // After that, hiding is left to the timer or a click.
+            // Hover-only display, while no click has pinned it with a timer, closes on
+            // mouse-leave. A pinned tooltip is left to the timer or a click.
             if (tooltipTimer == null) // Solo se oculta si no está fijado
             {
                 showTooltip = false;

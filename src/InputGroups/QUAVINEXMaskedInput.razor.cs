@@ -181,18 +181,22 @@ namespace Client.Components.InputGroups
 
                 // 4 saniye sonra tooltip'i gizle
                 tooltipTimer?.Dispose();
-                // Disposing any earlier timer first restarts the four-second window.
-                // Timeout.Infinite makes the timer fire once, and because the callback runs off
-                // the render thread, it re-renders through InvokeAsync.
-                tooltipTimer = new System.Threading.Timer(_ =>
+                // Timeout.Infinite makes the timer fire once. The callback runs off the render
+                // thread, so it hides and clears through InvokeAsync, and only while the timer
+                // (its own state) is still the current one.
+                tooltipTimer = new System.Threading.Timer(timer => InvokeAsync(() =>
                 {
+                    if (tooltipTimer != timer) return;
                     showTooltip = false;
-                    InvokeAsync(StateHasChanged);
-                }, null, 4000, System.Threading.Timeout.Infinite);
+                    tooltipTimer = null;
+                    StateHasChanged();
+                }));
+                tooltipTimer.Change(4000, System.Threading.Timeout.Infinite);
             }
             else
             {
                 tooltipTimer?.Dispose();
+                tooltipTimer = null;
             }
         }
 
@@ -215,8 +219,8 @@ namespace Client.Components.InputGroups
         }
 
         /// <summary>
-        /// Hover-out hides the tooltip only while tooltipTimer is null; once a click has created a
-        /// timer, hiding is left to that timer's callback.
+        /// Hover-out hides the tooltip only while tooltipTimer is null; while a click has it
+        /// pinned, hiding is left to that timer's callback or a second click.
         /// </summary>
         private void HideTooltip()
         {

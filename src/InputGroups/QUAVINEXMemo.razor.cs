@@ -269,17 +269,22 @@ namespace Client.Components.InputGroups
                 }
 
                 tooltipTimer?.Dispose();
-                // The timer is restarted on every open and fires once after 4000 ms. It re-renders
-                // through InvokeAsync because the callback runs on a thread-pool thread.
-                tooltipTimer = new Timer(_ =>
+                // The timer is started on every open and fires once after 4000 ms. The callback runs
+                // on a thread-pool thread, so it hides and clears through InvokeAsync, and only
+                // while the timer (its own state) is still the current one.
+                tooltipTimer = new Timer(timer => InvokeAsync(() =>
                 {
+                    if (tooltipTimer != timer) return;
                     showTooltip = false;
-                    InvokeAsync(StateHasChanged);
-                }, null, 4000, System.Threading.Timeout.Infinite);
+                    tooltipTimer = null;
+                    StateHasChanged();
+                }));
+                tooltipTimer.Change(4000, System.Threading.Timeout.Infinite);
             }
             else
             {
                 tooltipTimer?.Dispose();
+                tooltipTimer = null;
             }
         }
 
@@ -301,8 +306,8 @@ namespace Client.Components.InputGroups
 
         private void HideTooltip()
         {
-            // Hover-out hides the tooltip only while no timer exists; once a click has created
-            // one, hiding is left to its callback.
+            // Hover-out hides the tooltip only while no timer exists; while a click has it pinned,
+            // hiding is left to the timer's callback or a second click.
             if (tooltipTimer == null)
             {
                 showTooltip = false;

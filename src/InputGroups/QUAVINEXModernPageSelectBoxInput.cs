@@ -197,12 +197,14 @@ public class QUAVINEXModernPageSelectBoxInput<TModel, TPage> :ModernPageSelectBo
 
             // Автоматическое скрытие через 4 секунды
             tooltipTimer?.Dispose();
-            tooltipTimer = new System.Threading.Timer(_ =>
+            tooltipTimer = new System.Threading.Timer(timer => InvokeAsync(() =>
             {
+                if (tooltipTimer != timer) return;
                 showTooltip = false;
                 tooltipTimer = null;
-                InvokeAsync(StateHasChanged);
-            }, null, 4000, Timeout.Infinite);
+                StateHasChanged();
+            }));
+            tooltipTimer.Change(4000, Timeout.Infinite);
         }
         else
         {

@@ -196,12 +196,14 @@ public class QUAVINEXModernPageSelectBoxInput_1<TModel, TDataModel, TPage> :Mode
 
             // Автоматическое скрытие через 4 секунды
             tooltipTimer?.Dispose();
-            tooltipTimer = new System.Threading.Timer(_ =>
+            tooltipTimer = new System.Threading.Timer(timer => InvokeAsync(() =>
             {
+                if (tooltipTimer != timer) return;
                 showTooltip = false;
                 tooltipTimer = null;
-                InvokeAsync(StateHasChanged);
-            }, null, 4000, Timeout.Infinite);
+                StateHasChanged();
+            }));
+            tooltipTimer.Change(4000, Timeout.Infinite);
         }
         else
         {

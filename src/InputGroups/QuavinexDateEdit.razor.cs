@@ -184,19 +184,22 @@ public class QuavinexDateEdit : ComponentBase, IDisposable
                 JS.InvokeVoidAsync("eval", $"if(window.initTooltip_{id}) window.initTooltip_{id}();");
             }
             tooltipTimer?.Dispose();
-            // A one-shot timer, since the period is Infinite, hides the tip after 4000 ms.
-            // Disposing the previous timer first restarts the countdown on each opening click. The
-            // callback runs off the render thread, so StateHasChanged is marshalled through
-            // InvokeAsync.
-            tooltipTimer = new Timer(_ =>
+            // A one-shot timer, since the period is Infinite, hides the tip after 4000 ms. The
+            // callback runs off the render thread, so it hides and clears through InvokeAsync,
+            // and only while the timer (its own state) is still the current one.
+            tooltipTimer = new Timer(timer => InvokeAsync(() =>
             {
+                if (tooltipTimer != timer) return;
                 showTooltip = false;
-                InvokeAsync(StateHasChanged);
-            }, null, 4000, Timeout.Infinite);
+                tooltipTimer = null;
+                StateHasChanged();
+            }));
+            tooltipTimer.Change(4000, Timeout.Infinite);
         }
         else
         {
             tooltipTimer?.Dispose();
+            tooltipTimer = null;
         }
     }
 
@@ -216,8 +219,8 @@ public class QuavinexDateEdit : ComponentBase, IDisposable
     }
     private void HideTooltip()
     {
-        // Hides on mouse leave only while tooltipTimer is null, that is, before any click has
-        // created a timer. After that, closing is left to the timer or another click.
+        // Hides on mouse leave only while tooltipTimer is null, that is, while no click has
+        // pinned the tip. A pinned tip is closed by its timer or another click.
         if (tooltipTimer == null)
         {
             showTooltip = false;

@@ -207,16 +207,20 @@ namespace Client.Components.InputGroups
                 }
 
                 tooltipTimer?.Dispose();
-                tooltipTimer = new System.Threading.Timer(_ =>
+                tooltipTimer = new System.Threading.Timer(timer => InvokeAsync(() =>
                 {
+                    if (tooltipTimer != timer) return;
                     showTooltip = false;
-                    InvokeAsync(StateHasChanged);
-                }, null, 4000, Timeout.Infinite);
+                    tooltipTimer = null;
+                    StateHasChanged();
+                }));
+                tooltipTimer.Change(4000, Timeout.Infinite);
             }
             else
             {
 
                 tooltipTimer?.Dispose();
+                tooltipTimer = null;
             }
         }
 

@@ -8,6 +8,26 @@ namespace Client.Components.Tests;
 /// </summary>
 public class TooltipTests : ExampleContext
 {
+    private static bool Shown(IRenderedComponent<QUAVINEXMaskedInput<string>> cut) => cut.Find(".global-tooltip").ClassList.Contains("show");
+
+    [Fact]
+    public void J3_QUAVINEXMaskedInput_mouse_leave_hides_again_once_a_pin_ends()
+    {
+        var cut = Render<QUAVINEXMaskedInput<string>>(p => p.Add(x => x.Label, "Kod").Add(x => x.InfoTooltip, "Stok kodu"));
+
+        Act(() => cut.Find(".tooltip-icon").Click());
+        Act(() => cut.Find(".tooltip-icon").Click());
+        Act(() => cut.Find(".tooltip-icon").MouseEnter());
+        Act(() => cut.Find(".tooltip-icon").MouseLeave());
+        Assert.False(Shown(cut));
+
+        Act(() => cut.Find(".tooltip-icon").Click());
+        cut.WaitForAssertion(() => Assert.False(Shown(cut)), TimeSpan.FromSeconds(10));
+        Act(() => cut.Find(".tooltip-icon").MouseEnter());
+        Act(() => cut.Find(".tooltip-icon").MouseLeave());
+        Assert.False(Shown(cut));
+    }
+
     [Fact]
     public void J7_QUAVINEXCheckboxInput_renders_its_tooltip_before_the_first_hover_for_the_placement_script()
     {
