@@ -163,7 +163,7 @@ namespace Client.Components
 
         private void HandleTooltipClick(MouseEventArgs e)
         {
-            showTooltip = !showTooltip;
+            showTooltip = tooltipTimer == null;
             StateHasChanged();
 
             if (showTooltip)

@@ -546,7 +546,7 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
 
     private void HandleTooltipClick(MouseEventArgs e)
     {
-        showTooltip = !showTooltip;
+        showTooltip = tooltipTimer == null;
         StateHasChanged();
 
         if (showTooltip)

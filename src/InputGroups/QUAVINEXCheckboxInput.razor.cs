@@ -349,9 +349,9 @@ namespace Client.Components.InputGroups
         // Métodos para el tooltip
         private void HandleTooltipClick(MouseEventArgs e)
         {
-            // Each click flips the pinned state: the first click shows the tooltip, and a second
-            // one hides it.
-            showTooltip = !showTooltip;
+            // Each click flips the pinned state: a first click pins the tooltip, also one that
+            // hover has already shown, and a second one hides it.
+            showTooltip = tooltipTimer == null;
             StateHasChanged();
 
             if (showTooltip)

@@ -4,7 +4,8 @@
  * render the base input inside it. The icon's click, hover-in and hover-out handlers change the
  * shared showTooltip flag and re-render, and the tooltip div's "show" class follows that flag.
  * After the first render, a script keyed by the random id places the tooltip beside the icon. A
- * one-shot timer started by a click hides the tooltip again after four seconds.
+ * click pins the tooltip, and a one-shot timer started by it hides the tooltip again after four
+ * seconds.
  */
 using Client.Components.General;
 using System;
@@ -166,9 +167,10 @@ namespace Client.Components.InputGroups
 
         private void HandleTooltipClick(MouseEventArgs e)
         {
-            // A click toggles the tooltip. Opening re-runs the placement script and starts the
-            // auto-hide timer; closing disposes the timer.
-            showTooltip = !showTooltip;
+            // A click pins the tooltip open, also one that hover-in has already shown, and a click
+            // on a pinned tooltip closes it. Opening re-runs the placement script and starts the
+            // auto-hide timer; closing disposes and clears the timer.
+            showTooltip = tooltipTimer == null;
             StateHasChanged();
 
             if (showTooltip)

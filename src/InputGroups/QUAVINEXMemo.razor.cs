@@ -5,7 +5,7 @@
  * also receives every text change. Clicking the label focuses the textarea through script, which
  * finds it via the wrapper div carrying the instance's random id. The click and hover handlers
  * share one showTooltip flag, a script defined after the first render positions the tooltip, and a
- * click starts a one-shot timer that hides it after four seconds.
+ * click pins it with a one-shot timer that hides it after four seconds.
  */
 using System;
 using System.Linq;
@@ -256,9 +256,10 @@ namespace Client.Components.InputGroups
 
         private void HandleTooltipClick(MouseEventArgs e)
         {
-            // A click toggles the tooltip. Opening re-runs the placement script and starts the
-            // auto-hide timer; closing disposes any timer.
-            showTooltip = !showTooltip;
+            // A click pins the tooltip open, also one that hover-in has already shown, and a click
+            // on a pinned tooltip closes it. Opening re-runs the placement script and starts the
+            // auto-hide timer; closing disposes and clears the timer.
+            showTooltip = tooltipTimer == null;
             StateHasChanged();
 
             if (showTooltip)

@@ -184,7 +184,7 @@ public class QUAVINEXModernPageSelectBoxInput<TModel, TPage> :ModernPageSelectBo
     }
     private void HandleTooltipClick(MouseEventArgs e)
     {
-        showTooltip = !showTooltip;
+        showTooltip = tooltipTimer == null;
         StateHasChanged();
 
         if (showTooltip)

@@ -183,7 +183,7 @@ public class QUAVINEXModernPageSelectBoxInput_1<TModel, TDataModel, TPage> :Mode
     }
     private void HandleTooltipClick(MouseEventArgs e)
     {
-        showTooltip = !showTooltip;
+        showTooltip = tooltipTimer == null;
         StateHasChanged();
 
         if (showTooltip)

@@ -172,9 +172,9 @@ public class QuavinexDateEdit : ComponentBase, IDisposable
 
     private void HandleTooltipClick(MouseEventArgs e)
     {
-        // A click toggles the flag, so a second click closes a tip opened by hover or by an
-        // earlier click.
-        showTooltip = !showTooltip;
+        // A click pins the tip open, also one that hover has already shown, and a second click
+        // closes the pinned tip.
+        showTooltip = tooltipTimer == null;
         StateHasChanged();
 
         if (showTooltip)

@@ -197,7 +197,7 @@ namespace Client.Components.InputGroups
 
         private void HandleTooltipClick(MouseEventArgs e)
         {
-            showTooltip = !showTooltip;
+            showTooltip = tooltipTimer == null;
             StateHasChanged();
 
             if (showTooltip)

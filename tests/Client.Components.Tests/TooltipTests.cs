@@ -11,6 +11,21 @@ public class TooltipTests : ExampleContext
     private static bool Shown(IRenderedComponent<QUAVINEXMaskedInput<string>> cut) => cut.Find(".global-tooltip").ClassList.Contains("show");
 
     [Fact]
+    public void J3_QUAVINEXMaskedInput_click_pins_the_tooltip_that_hover_has_shown()
+    {
+        var cut = Render<QUAVINEXMaskedInput<string>>(p => p.Add(x => x.Label, "Kod").Add(x => x.InfoTooltip, "Stok kodu"));
+
+        Act(() => cut.Find(".tooltip-icon").MouseEnter());
+        Act(() => cut.Find(".tooltip-icon").Click());
+        Assert.True(Shown(cut));
+        Act(() => cut.Find(".tooltip-icon").MouseLeave());
+        Assert.True(Shown(cut));
+
+        Act(() => cut.Find(".tooltip-icon").Click());
+        Assert.False(Shown(cut));
+    }
+
+    [Fact]
     public void J3_QUAVINEXMaskedInput_mouse_leave_hides_again_once_a_pin_ends()
     {
         var cut = Render<QUAVINEXMaskedInput<string>>(p => p.Add(x => x.Label, "Kod").Add(x => x.InfoTooltip, "Stok kodu"));
