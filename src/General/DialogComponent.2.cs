@@ -13,18 +13,15 @@ public class DialogComponent<T> : ComponentBase
     protected virtual async Task<T> WaitAsync()
     {
         T Out;
-        AutoResetEvent waitHandle = new AutoResetEvent(false);
+        var waitHandle = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         Out = default(T);
         Closing += (sender, e) =>
         {
             Out = e;
             Closing = null;
-            waitHandle.Set();
+            waitHandle.TrySetResult();
         };
-        await Task.Run(() =>
-        {
-            waitHandle.WaitOne();
-        });
+        await waitHandle.Task;
         return Out;
     }
 }

@@ -12,15 +12,12 @@ public class DialogComponent : ComponentBase
 
     protected virtual async Task WaitAsync()
     {
-        AutoResetEvent waitHandle = new AutoResetEvent(false);
+        var waitHandle = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         wx += (object sender, EventArgs e) =>
         {
             wx = null;
-            waitHandle.Set();
+            waitHandle.TrySetResult();
         };
-        await Task.Run(() =>
-        {
-            waitHandle.WaitOne();
-        });
+        await waitHandle.Task;
     }
 }

@@ -48,6 +48,27 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
+    public async Task Dialogs_left_open_hold_no_pool_thread_while_they_wait()
+    {
+        ThreadPool.GetMinThreads(out int open, out _);
+        open += 20;
+        ThreadPool.GetAvailableThreads(out int free, out _);
+        for (int i = 0; i < open; i++)
+        {
+            var popup = Render<Popup>();
+            _ = popup.InvokeAsync(() => popup.Instance.ShowWait());
+            await Waiting(popup.Instance);
+            var box = Render<MessageBox>();
+            _ = box.InvokeAsync(() => box.Instance.Show("Kaydedilsin mi?", "Soru", MessageBoxButtons.OKCancel));
+            await Waiting(box.Instance);
+        }
+        await Task.Run(() => { });
+
+        ThreadPool.GetAvailableThreads(out int left, out _);
+        Assert.True(free - left < open / 2, $"{free - left} pool threads taken by {2 * open} open dialogs");
+    }
+
+    [Fact]
     public async Task J43_MessageBoxManager_ShowQuestion_returns_the_button_clicked()
     {
         var cut = Render<MessageBoxModal>();
