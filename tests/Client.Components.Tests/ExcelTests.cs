@@ -31,6 +31,19 @@ public class ExcelTests : ExampleContext
         await cut.InvokeAsync(() => upload.Uploaded("uretim.xlsx"));
     }
 
+    [Fact]
+    public async Task ExcelImportViewer_reads_a_row_whose_number_cell_is_empty()
+    {
+        ProjectPathManager.WWWROOT_PATH = Directory.CreateTempSubdirectory().FullName;
+        var folder = Directory.CreateDirectory(ExcelImportRequestAccessModel.GetExcelFolderPath(1)).FullName;
+        MiniExcel.SaveAs(Path.Combine(folder, "uretim.xlsx"), new[] { Enumerable.Range(0, 34).ToDictionary(i => "c" + i, i => i == 7 ? null : (object)i) });
+        var cut = Render<ExcelImportViewer>(p => p.Add(x => x.ImportName, "stok"));
+
+        await cut.InvokeAsync(() => cut.Instance.Show());
+        var upload = cut.FindComponent<DxUpload>().Instance;
+        await cut.InvokeAsync(() => upload.Uploaded("uretim.xlsx"));
+    }
+
     async Task<IRenderedComponent<ToastProvider>> ImportToast(Func<string, ExcelImportStatusModel> status)
     {
         Services.GetRequiredService<ComponentsHelper>().ExcelImportStatus = status;

@@ -120,6 +120,7 @@ namespace Client.Components.Imports.Excel {
 
         protected List<UretimEmriModel> RenderUretimEmri(DataTable ur_table) {
             List<UretimEmriModel> uretimEmriModels = new();
+            static double ToDouble(object cell) => cell is DBNull ? 0 : Convert.ToDouble(cell);
 
             for (int i = 1; i < ur_table.Rows.Count; i++) {
                 DataRow dataRow = ur_table.Rows[i];
@@ -129,13 +130,13 @@ namespace Client.Components.Imports.Excel {
                 UretimEmriMamulModel mamulModel = new UretimEmriMamulModel();
                 mamulModel.aciklama = "TEST";
 
-                mamulModel.miktar = Convert.ToDouble(dataRow["Column7"]);
-                mamulModel.boyu = Convert.ToDouble(dataRow["Column9"]);
-                mamulModel.eni = Convert.ToDouble(dataRow["Column8"]);
+                mamulModel.miktar = ToDouble(dataRow["Column7"]);
+                mamulModel.boyu = ToDouble(dataRow["Column9"]);
+                mamulModel.eni = ToDouble(dataRow["Column8"]);
                 mamulModel.stok_kod = dataRow["Column5"].ToString();
                 mamulModel.stok_adi = dataRow["Column4"].ToString();
-                mamulModel.birim_fiyati = Convert.ToDouble(dataRow["Column33"]);
-                mamulModel.tutar = Convert.ToDouble(dataRow["Column32"]);
+                mamulModel.birim_fiyati = ToDouble(dataRow["Column33"]);
+                mamulModel.tutar = ToDouble(dataRow["Column32"]);
 
                 uretimEmriModels.Add(model);
 
