@@ -102,6 +102,8 @@ namespace Client.Components.Imports.Excel {
                 } catch (Exception) {
 
                     throw;
+                } finally {
+                    reader?.Dispose();
                 }
                 MemoryManager.ClearMemory();
 
