@@ -228,7 +228,8 @@ namespace Client.Components.General
                     }
                 }
             }
-            
+            if (!ExcelToasts.ContainsKey(requestId))
+                ToastService.CloseToast(requestId.ToString());
         }
     }
 }

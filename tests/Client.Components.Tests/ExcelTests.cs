@@ -70,6 +70,18 @@ public class ExcelTests : ExampleContext
     }
 
     [Fact]
+    public async Task Excel_import_toast_closes_when_the_request_is_not_the_users()
+    {
+        var requestId = Guid.NewGuid();
+        RequestAccessManager.StokExcelRequestAccesses[requestId] = new() { UserID = 2, UserToken = "t", jobId = "iş-2" };
+        var cut = Render<ToastProvider>(p => p.Add(x => x.Name, "Toasts"));
+
+        await cut.InvokeAsync(() => cut.Instance.ShowExcelImportToast(requestId));
+        await cut.InvokeAsync(() => cut.Instance.ShowExcelImportToast(Guid.NewGuid()));
+        Assert.Empty(cut.FindAll(".toast"));
+    }
+
+    [Fact]
     public async Task Slip13_Excel_import_toast_fails_when_the_status_is_missing()
     {
         var cut = await ImportToast(_ => null);
