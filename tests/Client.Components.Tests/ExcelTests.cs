@@ -44,6 +44,15 @@ public class ExcelTests : ExampleContext
         await cut.InvokeAsync(() => upload.Uploaded("uretim.xlsx"));
     }
 
+    [Fact]
+    public void Each_user_has_an_import_folder_of_their_own()
+    {
+        ProjectPathManager.WWWROOT_PATH = Directory.CreateTempSubdirectory().FullName;
+
+        Assert.NotEqual(ExcelImportRequestAccessModel.GetExcelFolderPath(1), ExcelImportRequestAccessModel.GetExcelFolderPath(2560));
+        Assert.NotEqual(ProjectPathManager.WWWROOT_PATH, ExcelImportRequestAccessModel.GetExcelFolderPath(0));
+    }
+
     async Task<IRenderedComponent<ToastProvider>> ImportToast(Func<string, ExcelImportStatusModel> status)
     {
         Services.GetRequiredService<ComponentsHelper>().ExcelImportStatus = status;

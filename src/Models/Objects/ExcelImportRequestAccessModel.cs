@@ -13,7 +13,7 @@ public class ExcelImportRequestAccessModel : ImportRequestAccessModel
 
     public static string GetExcelFolderPath(int userId)
     {
-        var userPath = string.Join("",BitConverter.GetBytes(userId)).TrimStart('0');
+        var userPath = userId.ToString();
         return Path.Combine(ProjectPathManager.WWWROOT_PATH, userPath);
     }
 }
