@@ -50,7 +50,7 @@ namespace Client.Components.General
             {
                 Value = Selected.varsayilan_deger;
             }
-            if (Selected.zorunlu != 0 && Value == null)
+            if (Selected.zorunlu != 0 && string.IsNullOrEmpty(Value))
             {
                 await MessageBox?.ShowWarning("Zorunlu bir gerekçedir, lütfen açıklama kısmını doldurmalısınız.", "Uyarı");
                 return;

@@ -203,4 +203,22 @@ public class DialogTests : ExampleContext
         Act(() => cut.FindAll(".modal-footer button").Single(b => b.TextContent == "İptal").Click());
         Assert.Null(await result.WaitAsync(Wait));
     }
+
+    [Fact]
+    public async Task QuavinexOperasyonDurumSecimleri_refuses_a_required_explanation_typed_and_cleared()
+    {
+        var gerekceler = new List<UretimGerekceModel> { new() { aciklama = "Arıza", tur = (short)UretimGerekceDegerTurleri.String, zorunlu = 1 } };
+        var cut = Render<QuavinexOperasyonDurumSecimleri>();
+
+        var result = cut.InvokeAsync(() => cut.Instance.Show(gerekceler));
+        await Waiting(cut.Instance);
+        Act(() => cut.Find(".dxbl-combobox .dropdown-toggle").Click());
+        Act(() => cut.FindAll(".dropdown-item").Single(li => li.TextContent == "Arıza").Click());
+        Act(() => cut.Find(".modal-body .dxbl-text-edit input").Change("motor yandı"));
+        Act(() => cut.Find(".modal-body .dxbl-text-edit input").Change(""));
+        Act(() => cut.FindAll(".modal-footer button").Single(b => b.TextContent == "Tamam").Click());
+
+        cut.WaitForAssertion(() => Assert.Contains("Zorunlu bir gerekçedir", cut.Markup));
+        Assert.False(result.IsCompleted);
+    }
 }
