@@ -32,16 +32,22 @@ public class ExcelTests : ExampleContext
     }
 
     [Fact]
-    public async Task ExcelImportViewer_reads_a_row_whose_number_cell_is_empty()
+    public async Task ExcelImportViewer_reads_empty_number_cells_and_a_capitalised_extension()
     {
         ProjectPathManager.WWWROOT_PATH = Directory.CreateTempSubdirectory().FullName;
         var folder = Directory.CreateDirectory(ExcelImportRequestAccessModel.GetExcelFolderPath(1)).FullName;
-        MiniExcel.SaveAs(Path.Combine(folder, "uretim.xlsx"), new[] { Enumerable.Range(0, 34).ToDictionary(i => "c" + i, i => i == 7 ? null : (object)i) });
         var cut = Render<ExcelImportViewer>(p => p.Add(x => x.ImportName, "stok"));
-
         await cut.InvokeAsync(() => cut.Instance.Show());
         var upload = cut.FindComponent<DxUpload>().Instance;
-        await cut.InvokeAsync(() => upload.Uploaded("uretim.xlsx"));
+
+        foreach (var name in new[] { "uretim.xlsx", "URETIM.XLSX" })
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "uretim.xlsx");
+            MiniExcel.SaveAs(file, new[] { Enumerable.Range(0, 34).ToDictionary(i => "c" + i, i => i == 7 ? null : (object)i) });
+            foreach (var old in Directory.GetFiles(folder)) File.Delete(old);
+            File.Move(file, Path.Combine(folder, name));
+            await cut.InvokeAsync(() => upload.Uploaded(name));
+        }
     }
 
     [Fact]

@@ -86,9 +86,9 @@ namespace Client.Components.Imports.Excel {
             String path = GetFilePath();
             using (System.IO.FileStream stream = new(path, System.IO.FileMode.Open)) {
                 IExcelDataReader? reader = null;
-                if (path.EndsWith(".xls")) {
+                if (path.EndsWith(".xls", StringComparison.OrdinalIgnoreCase)) {
                     reader = ExcelReaderFactory.CreateBinaryReader(stream);
-                } else if (path.EndsWith(".xlsx")) {
+                } else if (path.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase)) {
                     reader = ExcelReaderFactory.CreateOpenXmlReader(stream);
                 }
 
