@@ -1012,6 +1012,8 @@ namespace Client.Components.General
 
             // İndekslerin geçerli sınırlar içinde kaldığından emin ol
             int totalRows = await GetRowCount();
+            if (totalRows == 0)
+                return;
             // The focused row stays within the rows present, while the anchor stays where the
             // range began.
             _focusedRowIndex = Math.Clamp(newIndex, 0, totalRows - 1);

@@ -205,6 +205,18 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
+    public async Task ModernPageSelectBox_1_Shift_arrow_on_an_empty_grid_selects_nothing()
+    {
+        var cut = Render<ModernPageSelectBox_1<StokModel, StokModel, StokSecimPage>>(p => p.Add(x => x.IsMultipleSelect, true)
+            .Add(x => x.CustomDataSource, () => []));
+
+        Act(() => cut.Find("[id^=selectbox_] button").Click());
+        await cut.InvokeAsync(() => cut.Find("[id^=selectbox_] input").KeyUpAsync(new KeyboardEventArgs { Key = "ArrowDown", ShiftKey = true }));
+
+        Assert.Empty(cut.FindAll("tr.dxbl-grid-row"));
+    }
+
+    [Fact]
     public void J18_QuavinexSelectBoxGridDataSource_fills_the_dropdown_grid_from_the_server()
     {
         var source = new QuavinexSelectBoxGridDataSource<StokModel>((_, _) => Task.FromResult<Stream>(new MemoryStream(Encoding.UTF8.GetBytes(
