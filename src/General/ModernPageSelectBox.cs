@@ -189,7 +189,8 @@ namespace Client.Components.General
                 }
 
                 // The dropdown is closed before the page opens, so it is not left open over the
-                // page.
+                // page; a waiting OpenAsync then completes with the page's pick.
+                openClosed = null;
                 await dropdown?.CloseAsync();
 
                 // PageParameters null degilse parametreli ac yaz
@@ -329,7 +330,7 @@ namespace Client.Components.General
                 // including closings the component did not start.
                 builder.AddComponentParameter(4, "Shown", EventCallback.Factory.Create<DropDownShownEventArgs>(this, () => { isDropdownActive = true; }));
                 // Turning IsLoadGridData off on close stops the grid from loading while hidden.
-                builder.AddComponentParameter(5, "Closed", EventCallback.Factory.Create<DropDownClosedEventArgs>(this, () => { isDropdownActive = false; IsLoadGridData = false; }));
+                builder.AddComponentParameter(5, "Closed", EventCallback.Factory.Create<DropDownClosedEventArgs>(this, () => { isDropdownActive = false; IsLoadGridData = false; openClosed?.Invoke(); }));
                 // Strict close mode with target clicks ignored keeps the dropdown open while the
                 // user clicks into the text box to refine the search.
                 builder.AddComponentParameter(6, "PreventCloseOnPositionTargetClick", true);
@@ -1495,14 +1496,24 @@ namespace Client.Components.General
 
         #region Public API
         /// <summary>
+        /// Set by OpenAsync while it waits; the dropdown's Closed handler runs it.
+        /// </summary>
+        private Action? openClosed;
+
+        /// <summary>
         /// Opens the dropdown and waits for the next SelectedItemChanged, returning that record, or
         /// null if the selection is cleared. While it waits, SelectedItemChanged is replaced by a
         /// wrapper that calls the original callback, completes the task and then puts the original
-        /// back.
+        /// back. Closing the dropdown without a pick (cancel, Escape, an outside click, a cancelled
+        /// Selecting, OK with no row) also returns null and puts the original back, except through
+        /// the add button, whose page's pick completes the task; a read-only or text-only box opens
+        /// nothing and returns null.
         /// </summary>
         public async Task<TModel?> OpenAsync()
         {
             await OnDropdownButtonClick(true);
+            if (!isDropdownActive)
+                return null;
 
             var tcs = new TaskCompletionSource<TModel?>();
             // The original callback is kept so the parent still receives the change before the
@@ -1517,6 +1528,12 @@ namespace Client.Components.General
                 // longer touch this TaskCompletionSource.
                 SelectedItemChanged = originalCallback;
             });
+            openClosed = () =>
+            {
+                openClosed = null;
+                if (tcs.TrySetResult(null))
+                    SelectedItemChanged = originalCallback;
+            };
 
             return await tcs.Task;
         }

@@ -343,7 +343,9 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
             }
         }
 
-        // Closes the dropdown before the page opens.
+        // Closes the dropdown before the page opens; a waiting OpenAsync then completes with the
+        // page's pick.
+        openClosed = null;
         await dropdown?.CloseAsync();
 
         if (PageParameters != null)
@@ -1140,14 +1142,24 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
     }
 
     /// <summary>
+    /// Set by OpenAsync while it waits; the dropdown's Closed handler runs it.
+    /// </summary>
+    private Action openClosed;
+
+    /// <summary>
     /// Lets code await a pick. It opens the dropdown and wraps SelectedItemChanged so the next
     /// invocation calls the original callback, completes the returned task and restores the
     /// original. Any path that invokes it completes the task, including ClearSelectionAsync, which
-    /// yields null.
+    /// yields null. Closing the dropdown without a pick (cancel, Escape, an outside click, a
+    /// cancelled Selecting, OK with no row) also yields null and restores the original, except
+    /// through the add button, whose page's pick completes the task; a read-only or text-only box
+    /// opens nothing and yields null.
     /// </summary>
     public async Task<TModel> OpenAsync()
     {
         await OnDropdownButtonClick(true);
+        if (!isDropdownActive)
+            return null;
 
         var tcs = new TaskCompletionSource<TModel>();
 
@@ -1164,6 +1176,12 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
             // Callback'i geri al
             SelectedItemChanged = originalCallback;
         });
+        openClosed = () =>
+        {
+            openClosed = null;
+            if (tcs.TrySetResult(null))
+                SelectedItemChanged = originalCallback;
+        };
 
         return await tcs.Task;
     }

@@ -182,6 +182,7 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
             // until it is opened again.
             isDropdownActive = false;
             IsLoadGridData = false;
+            openClosed?.Invoke();
         }));
         // Clicking the text box leaves the popup open, so the user can keep typing to narrow the
         // search.
@@ -1042,13 +1043,21 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
         }
     }
     /// <summary>
+    /// Set by OpenAsync while it waits; the popup's Closed handler runs it.
+    /// </summary>
+    private Action openClosed;
+    /// <summary>
     /// Opens the popup and loads rows, then completes with the next item that passes through
     /// SelectedItemChanged. It does this by wrapping that callback; the parent's handler still runs
-    /// first, and the wrapper puts the original back after one use.
+    /// first, and the wrapper puts the original back after one use. A popup closed without a pick
+    /// (cancel, Escape, an outside click, a cancelled Selecting) completes it with null and puts the
+    /// original back too; a read-only or text-only box opens nothing and completes with null.
     /// </summary>
     public async Task<TModel> OpenAsync()
     {
         await OnDropdownButtonClick();
+        if (!isDropdownActive)
+            return null;
 
         var tcs = new TaskCompletionSource<TModel>();
 
@@ -1061,6 +1070,12 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
 
             this.SelectedItemChanged = originalCallback;
         });
+        openClosed = () =>
+        {
+            openClosed = null;
+            if (tcs.TrySetResult(null))
+                this.SelectedItemChanged = originalCallback;
+        };
         return await tcs.Task;
     }
     /// <summary>

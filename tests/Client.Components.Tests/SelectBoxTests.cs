@@ -217,6 +217,35 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
+    public async Task OpenAsync_completes_with_null_when_the_dropdown_closes_without_a_pick()
+    {
+        var wait = TimeSpan.FromSeconds(5);
+        var modern = Render<ModernSelectBox<StokModel>>();
+        var page = Render<ModernPageSelectBox<StokModel, StokSecimPage>>(p => p.Add(x => x.Selecting, e => e.Cancel = true));
+        var page1 = Render<ModernPageSelectBox_1<StokModel, StokModel, StokSecimPage>>();
+        var readOnly = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.IsReadOnly, true));
+
+        var escaped = modern.InvokeAsync(() => modern.Instance.OpenAsync());
+        modern.WaitForAssertion(() => Assert.Equal(4, modern.FindAll("tr.dxbl-grid-row").Count));
+        await modern.InvokeAsync(() => modern.Find("[id^=selectbox_] input").KeyUpAsync(new KeyboardEventArgs { Key = "Escape" }));
+        Assert.Null(await escaped.WaitAsync(wait));
+
+        var vetoed = page.InvokeAsync(() => page.Instance.OpenAsync());
+        page.WaitForAssertion(() => Assert.Equal(4, page.FindAll("tr.dxbl-grid-row").Count));
+        Act(() => page.FindAll("tr.dxbl-grid-row")[1].Click());
+        Press(page, "Tamam");
+        Assert.Null(await vetoed.WaitAsync(wait));
+        Assert.False(page.Instance.SelectedItemChanged.HasDelegate);
+
+        var empty = page1.InvokeAsync(() => page1.Instance.OpenAsync());
+        page1.WaitForAssertion(() => Assert.Equal(4, page1.FindAll("tr.dxbl-grid-row").Count));
+        Press(page1, "Tamam");
+        Assert.Null(await empty.WaitAsync(wait));
+
+        Assert.Null(await readOnly.InvokeAsync(() => readOnly.Instance.OpenAsync()).WaitAsync(wait));
+    }
+
+    [Fact]
     public void J18_QuavinexSelectBoxGridDataSource_fills_the_dropdown_grid_from_the_server()
     {
         var source = new QuavinexSelectBoxGridDataSource<StokModel>((_, _) => Task.FromResult<Stream>(new MemoryStream(Encoding.UTF8.GetBytes(
