@@ -107,6 +107,7 @@ namespace Client.Components.General
                 __builder.AddAttribute(3, "HeaderCssClass", "fs-4");
                 __builder.AddAttribute(4, "Body", (RenderFragment<IPopupElementInfo>)PopupBody);
                 __builder.AddAttribute(52, "FooterTemplate", (RenderFragment<IPopupElementInfo>)PopupFooter);
+                __builder.AddAttribute(82, "Closing", EventCallback.Factory.Create<PopupClosingEventArgs>(this, e => { if (e.CloseReason != PopupCloseReason.Programmatically) EndWait(); }));
                 __builder.AddComponentReferenceCapture(66, __value => popup = (Popup)__value);
                 __builder.CloseComponent();
             }
@@ -417,8 +418,8 @@ namespace Client.Components.General
             }
         }
 
-        protected virtual async Task ClickedCancelButton() => await Cancel();
-        protected virtual async Task ClickedOkButton() => await SelectedItem();
+        protected virtual async Task ClickedCancelButton() { await Cancel(); EndWait(); }
+        protected virtual async Task ClickedOkButton() { await SelectedItem(); EndWait(); }
 
         protected virtual async Task DoubleClickedRow(GridRowClickEventArgs e)
         {

@@ -79,6 +79,31 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
+    public async Task QuavinexSelectBox_SelectFromList_returns_after_OK_or_a_close()
+    {
+        var wait = TimeSpan.FromSeconds(5);
+        var single = Render<QuavinexSelectBox<StokModel>>();
+        var multiple = Render<QuavinexSelectBox<StokModel>>(p => p.Add(x => x.IsMultipleSelect, true).Add(x => x.MultipleValues, [1]));
+
+        var picked = single.InvokeAsync(() => single.Instance.SelectFromList());
+        single.WaitForAssertion(() => Assert.Equal(4, single.FindAll("tr.dxbl-grid-row").Count));
+        Act(() => single.FindAll("tr.dxbl-grid-row")[2].Click());
+        Press(single, "Tamam");
+        Assert.Equal("Pul M4", (await picked.WaitAsync(wait)).stok_adi);
+
+        var closed = single.InvokeAsync(() => single.Instance.SelectFromList());
+        single.WaitForElement(".btn-close");
+        Act(() => single.Find(".btn-close").Click());
+        Assert.Equal("Pul M4", (await closed.WaitAsync(wait)).stok_adi);
+
+        var ticked = multiple.InvokeAsync(() => multiple.Instance.MultipleSelectFromList());
+        multiple.WaitForAssertion(() => Assert.Single(multiple.FindAll("input[type=checkbox]:checked")));
+        Act(() => multiple.FindAll("input[type=checkbox]")[3].Change(true));
+        Press(multiple, "Tamam");
+        Assert.Equal([1, 4], (await ticked.WaitAsync(wait)).Select(m => m.stok_id).Order());
+    }
+
+    [Fact]
     public void QuavinexSelectBox_cancel_leaves_the_hosts_list_whole()
     {
         var cut = Render<QuavinexSelectBox<StokModel>>();
