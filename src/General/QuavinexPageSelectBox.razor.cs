@@ -333,8 +333,8 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
             if (data is List<TModel> datum)
             {
                 MultipleValues.Clear();
-                MultipleValues = datum.Select(l => SelectBoxHelper.GetIdentityColumnValue(l) ?? -1)
-                    .Where(id => id != -1).ToList();
+                MultipleValues.AddRange(datum.Select(l => SelectBoxHelper.GetIdentityColumnValue(l) ?? -1)
+                    .Where(id => id != -1));
                 _isInternalChange = true;
                 Text = SelectBoxHelper.GetMultipleTextColumnValue(typeof(TModel), MultipleValues.Count);
                 _isInternalChange = false;
@@ -437,6 +437,7 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
             {
                 Value = SelectBoxHelper.GetIdentityColumnValue(selectedObjectByText);
                 var selectionValue = Value;
+                await ValueChanged.InvokeAsync(Value);
 
                 if (Selected.HasDelegate)
                 {

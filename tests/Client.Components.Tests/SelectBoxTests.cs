@@ -135,6 +135,27 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
+    public async Task QuavinexPageSelectBox_hands_typed_codes_and_page_lists_to_the_parent()
+    {
+        var values = new List<int?>();
+        var grid = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
+            .Add(x => x.InGrid, true).Add(x => x.ValueChanged, v => values.Add(v)));
+        Act(() => grid.Find("input").Change("STK003"));
+        Assert.Equal([3], values);
+
+        var functions = new List<Func<object, Task>>();
+        List<int> parents = [1];
+        var data = Services.GetRequiredService<ExampleData>();
+        var multiple = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
+            .Add(x => x.IsMultipleSelect, true).Add(x => x.MultipleValues, parents).Add(x => x.PageFunctions, functions));
+        Act(() => multiple.Find("button").Click());
+        await multiple.InvokeAsync(() => functions.Single()(new List<StokModel> { data.Stoklar[1], data.Stoklar[3] }));
+
+        Assert.Equal([2, 4], parents);
+        Assert.Equal("2 stok seçildi", multiple.Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
     public async Task Slip6_QuavinexPageSelectBox_picked_item_goes_through_Selecting_and_sets_the_value()
     {
         var functions = new List<Func<object, Task>>();
