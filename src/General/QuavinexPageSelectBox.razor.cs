@@ -225,6 +225,11 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
     public void Dispose()
     {
         tooltipTimer?.Dispose();
+        if (fieldIdentifier.HasValue && CascadedEditContext != null)
+        {
+            CascadedEditContext.OnFieldChanged -= HandleFieldChanged;
+            CascadedEditContext.OnValidationRequested -= HandleValidationRequest;
+        }
     }
 
     private static string GenerateGuid()
