@@ -789,7 +789,7 @@ namespace Client.Components.General
             bool shouldReload = _previousValue != Value;
             // A lookup runs whenever the bound id differs from the loaded record's id; for
             // example, Value changing from 5 to 7 while record 5 is loaded calls
-            // LoadValueAsync(7).
+            // LoadValueAsync(7), which empties the field when there is no record 7.
             if (Value != null && (selectedItem == null || SelectBoxHelper.GetIdentityColumnValue(selectedItem) != Value))
             {
                 await LoadValueAsync(Value.Value);
@@ -863,7 +863,8 @@ namespace Client.Components.General
         /// <summary>
         /// Resolves a new bound id from OnParametersSetAsync. It fills the text without raising
         /// ValueChanged, so the parent's own change is not echoed back, and it raises
-        /// SelectedItemChanged with the record.
+        /// SelectedItemChanged with the record. An id with no record empties the field, again
+        /// without notifying the parent.
         /// </summary>
         private async Task LoadValueAsync(int value)
         {
@@ -877,6 +878,10 @@ namespace Client.Components.General
                 {
                     await SetSelectedItemAsync(item, notifyParent: false);
                     await SelectedItemChanged.InvokeAsync(item);
+                }
+                else
+                {
+                    await ClearSelectionAsync(false);
                 }
             }
             finally

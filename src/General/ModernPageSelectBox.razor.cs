@@ -477,7 +477,8 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
         bool valueChanged = _previousValue != Value;
 
         // Example: the parent changes Value from 5 to 7. Record 7 is loaded and shown without
-        // notifying the parent back, since the parent caused the change.
+        // notifying the parent back, since the parent caused the change; with no record 7 the box
+        // is emptied.
         if (Value.HasValue && (selectedItem == null || SelectBoxHelper.GetIdentityColumnValue(selectedItem) != Value))
         {
             await LoadValueAsync((int)Value);
@@ -540,7 +541,8 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
 
     /// <summary>
     /// Same lookup as LoadInitialValueAsync, but exceptions propagate. isInternalUpdate stays
-    /// raised for the whole call and is always lowered in finally.
+    /// raised for the whole call and is always lowered in finally. An id with no record empties
+    /// the box without notifying the parent.
     /// </summary>
     private async Task LoadValueAsync(int value)
     {
@@ -553,6 +555,10 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
             {
                 await SetSelectedItemAsync(item, false);
                 await SelectedItemChanged.InvokeAsync(item);
+            }
+            else
+            {
+                await ClearSelectionAsync(false);
             }
         }
         finally

@@ -489,8 +489,8 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
             Value = null;
 
         // Loads when the parent's value differs from the held item's identity, for example Value 7
-        // while item 5 is shown. When Value goes from 5 to null, the box clears without notifying
-        // the parent, since the parent made the change.
+        // while item 5 is shown; a Value with no record empties the box. When Value goes from 5 to
+        // null, the box clears without notifying the parent, since the parent made the change.
         if (Value.HasValue && (selectedItem == null || SelectBoxHelper.GetIdentityColumnValue(selectedItem) != Value))
             await LoadValueAsync(Value.Value);
         else if (_previousValue != Value && (Value == null || (!SelectBoxHelper.GetIdentityColumnAllowZero(typeof(TModel)) && Value == 0)))
@@ -545,7 +545,8 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
 
     /// <summary>
     /// Same lookup as the initial load, but isInternalUpdate stays raised for the whole call and
-    /// exceptions are not caught.
+    /// exceptions are not caught. An id with no record empties the box without notifying the
+    /// parent.
     /// </summary>
     private async Task LoadValueAsync(int value)
     {
@@ -558,6 +559,8 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
                 await SetSelectedItemAsync(item, notifyParent: false);
                 await SelectedItemChanged.InvokeAsync(item);
             }
+            else
+                await ClearSelectionAsync(false);
         }
         finally
         {

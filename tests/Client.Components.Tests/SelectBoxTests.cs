@@ -292,6 +292,21 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
+    public void Modern_select_boxes_empty_for_a_Value_with_no_record()
+    {
+        var modern = Render<ModernSelectBox<StokModel>>(p => p.Add(x => x.Value, 2));
+        var page = Render<ModernPageSelectBox<StokModel, StokSecimPage>>(p => p.Add(x => x.Value, 3));
+        var page1 = Render<ModernPageSelectBox_1<StokModel, StokModel, StokSecimPage>>(p => p.Add(x => x.Value, 4));
+        Assert.Equal("Somun M4", modern.Find("[id^=selectbox_] input").GetAttribute("value"));
+
+        modern.Render(p => p.Add(x => x.Value, 99));
+        page.Render(p => p.Add(x => x.Value, 99));
+        page1.Render(p => p.Add(x => x.Value, 99));
+
+        Assert.All(new IRenderedComponent<IComponent>[] { modern, page, page1 }, c => Assert.Empty(c.Find("[id^=selectbox_] input").GetAttribute("value") ?? ""));
+    }
+
+    [Fact]
     public void J18_QuavinexSelectBoxGridDataSource_fills_the_dropdown_grid_from_the_server()
     {
         var source = new QuavinexSelectBoxGridDataSource<StokModel>((_, _) => Task.FromResult<Stream>(new MemoryStream(Encoding.UTF8.GetBytes(
