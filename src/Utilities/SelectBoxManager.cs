@@ -19,6 +19,11 @@ public class SelectBoxManager
         getActions.TryAdd(type, func);
     }
 
+    public void AddGetAction(Type type, Func<int, int, object?> func)
+    {
+        getSiraActions.TryAdd(type, func);
+    }
+
     public void AddInputGetAction(Type type, Func<object?, object?> func)
     {
         InputGetActions.TryAdd(type, func);
@@ -38,8 +43,8 @@ public class SelectBoxManager
 
     public TModel? Get<TModel>(int id, int sira) where TModel : class, IBYMApiModel
     {
-        getActions.TryGetValue(typeof(TModel), out Func<int, object?>? func);
-        return func?.Invoke(id) as TModel;
+        getSiraActions.TryGetValue(typeof(TModel), out Func<int, int, object?>? func);
+        return func?.Invoke(id, sira) as TModel;
     }
 
     public TModel? GetFromInput<TModel>(object inputValue) where TModel : class, IBYMApiModel
@@ -67,5 +72,6 @@ public class SelectBoxManager
     private Dictionary<Type, Func<object?>> actions = [];
     private Dictionary<(Type, string), Func<string, object?>> searchActions = [];
     private Dictionary<Type, Func<int, object?>> getActions = [];
+    private Dictionary<Type, Func<int, int, object?>> getSiraActions = [];
     private Dictionary<Type, Func<object?, object?>> InputGetActions = [];
 }

@@ -59,6 +59,18 @@ public class ModelsTests
     }
 
     [Fact]
+    public void J19_SelectBoxManager_fetches_by_id_and_sequence_number()
+    {
+        var rows = new List<StokTestModel> { new() { stok_id = 1, stok_kodu = "A1" }, new() { stok_id = 1, stok_kodu = "A2" } };
+        var manager = new SelectBoxManager();
+        manager.AddGetAction(typeof(StokTestModel), id => rows.First(r => r.stok_id == id));
+        manager.AddGetAction(typeof(StokTestModel), (id, sira) => rows.Where(r => r.stok_id == id).ElementAtOrDefault(sira - 1));
+
+        Assert.Equal("A2", manager.Get<StokTestModel>(1, 2).stok_kodu);
+        Assert.Equal("A1", manager.Get<StokTestModel>(1).stok_kodu);
+    }
+
+    [Fact]
     public void J39_Constants_date_presets_cover_this_week_from_monday()
     {
         var presets = Constants.GetDateSelectionDates();
