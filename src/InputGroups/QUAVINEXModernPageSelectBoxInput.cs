@@ -123,7 +123,7 @@ public class QUAVINEXModernPageSelectBoxInput<TModel, TPage> :ModernPageSelectBo
         var attrs = AdditionalAttributes != null
             ? new Dictionary<string, object>(AdditionalAttributes)
             : new Dictionary<string, object>();
-        attrs["onkeydown"] = EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown);
+        attrs.TryAdd("onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
         AdditionalAttributes = attrs;
         base.OnInitialized();
     }
