@@ -29,9 +29,6 @@ namespace Client.Components.Grid
         // Edit işlemi sırasında event tekrarlanmasını önlemek için flag
         private bool _isProcessingEdit = false;
 
-        private GridColumnConfig _currentEditColumn;
-        private object _currentModel;
-
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
@@ -456,8 +453,10 @@ namespace Client.Components.Grid
 
       int seq = 0;
 
-      _currentEditColumn = column;
-      _currentModel = model;
+      // Editörde basılan tuş, editörün kendi sütununa ve satırına gider; ızgarayı ızgaranın kendi onkeydown'u yeniden çizer
+      builder.OpenElement(seq++, "div");
+      builder.AddAttribute(seq++, "style", "display: contents");
+      builder.AddAttribute(seq++, "onkeydown", (Action<KeyboardEventArgs>)(args => column.OnKeyDown?.Invoke(model, args)));
 
       switch (column.EditorType)
       {
@@ -750,12 +749,7 @@ namespace Client.Components.Grid
               
               var genericMethod = method.MakeGenericMethod(selectBoxModelType);
 
-              var listType = typeof(List<>).MakeGenericType(selectBoxModelType);
-
-              var actionDelegate = Delegate.CreateDelegate(
-                  typeof(Action<>).MakeGenericType(listType),
-                  this, 
-                  genericMethod);
+              var actionDelegate = genericMethod.Invoke(this, new object[] { column, model });
 
               var createMethod = this.GetType()
                   .GetMethod("CreateEventCallback", 
@@ -810,6 +804,7 @@ namespace Client.Components.Grid
           }
           break;
       }
+      builder.CloseElement();
     };
   }
 
@@ -819,15 +814,9 @@ namespace Client.Components.Grid
     return EventCallback.Factory.Create(this, action);
   }
 
-  private void MultipleSelectedProxy<T>(List<T> list)
+  private Action<List<T>> MultipleSelectedProxy<T>(GridColumnConfig column, object model)
   {
-    if(_currentEditColumn == null)
-      return;
-
-    if(_currentModel == null)
-      return;
-    
-    _currentEditColumn.OnMultipleSelected?.Invoke(_currentModel, list);
+    return list => column.OnMultipleSelected?.Invoke(model, list);
   }
 
   // 1) Tekil seçim için
@@ -1012,9 +1001,6 @@ namespace Client.Components.Grid
     
     if(Config.OnKeyDown.HasValue)
       await Config.OnKeyDown.Value.InvokeAsync(args);
-    
-    if(_currentEditColumn is not null && _currentModel is not null)
-      _currentEditColumn.OnKeyDown?.Invoke(_currentModel, args);
   }
 
   // Satır geçerlilik kontrolü

@@ -86,6 +86,26 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
+    public async Task J22_YGrid_row_editor_keys_reach_their_own_column_and_row()
+    {
+        var rows = Stoklar();
+        var pressed = new List<(string, string)>();
+        var builder = new GridColumnsBuilder();
+        builder.AddTextColumn("Stok Kodu", "stok_kodu").OnKeyDown((m, e) => pressed.Add(("stok_kodu", ((StokModel)m).stok_kodu)));
+        builder.AddTextColumn("Stok Adı", "stok_adi").OnKeyDown((m, e) => pressed.Add(("stok_adi", ((StokModel)m).stok_kodu)));
+        var cut = Render<YGrid<StokModel>>(p => p.Add(x => x.Config, new GridConfig { ShowSelectionColumn = false, EditMode = Client.Components.General.Y_Grid.GridEditMode.EditRow })
+            .Add(x => x.Columns, builder.Build()).Add(x => x.DataSource, rows));
+
+        await cut.InvokeAsync(() => cut.Instance.StartEditRowAsync(1));
+        await cut.FindAll("tr.dxbl-grid-edit-row input")[0].KeyDownAsync(new KeyboardEventArgs { Key = "a" });
+        Assert.Equal([("stok_kodu", "STK002")], pressed);
+
+        await cut.InvokeAsync(cut.Instance.CancelEditAsync);
+        await cut.FindAll("tr.dxbl-grid-row")[0].KeyDownAsync(new KeyboardEventArgs { Key = "a" });
+        Assert.Single(pressed);
+    }
+
+    [Fact]
     public void J23_GridColumnsBuilder_sorts_by_Order_and_the_modifiers_reach_the_grid()
     {
         var builder = new GridColumnsBuilder();
