@@ -29,6 +29,9 @@ namespace Client.Components.Grid
         // Edit işlemi sırasında event tekrarlanmasını önlemek için flag
         private bool _isProcessingEdit = false;
 
+        // Sütun başına, düzenlenen satırın zaman uyumsuz combo box verisi
+        private readonly Dictionary<GridColumnConfig, (object Model, Task<IEnumerable<object>> Data)> _comboBoxLoads = new();
+
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
@@ -565,7 +568,14 @@ namespace Client.Components.Grid
             }
             if (column.ComboBoxDataSourceAsync != null)
             {
-              dataSourceObj = column.ComboBoxDataSourceAsync((default, model)).GetAwaiter().GetResult();
+              // Çizim beklemez: satır için bir kez yüklenir, yüklenince ızgara yeniden çizilir
+              if (!_comboBoxLoads.TryGetValue(column, out var load) || !ReferenceEquals(load.Model, model))
+              {
+                _comboBoxLoads[column] = load = (model, column.ComboBoxDataSourceAsync((default, model)));
+                if (!load.Data.IsCompleted)
+                  _ = load.Data.ContinueWith(_ => InvokeAsync(StateHasChanged), TaskScheduler.Default);
+              }
+              dataSourceObj = load.Data.IsCompleted ? load.Data.GetAwaiter().GetResult() : Enumerable.Empty<object>();
             }
             Type elementType = dataSourceObj.FirstOrDefault()?.GetType() ?? typeof(object);
             Type valueType = GetPropertyType(column.FieldName);

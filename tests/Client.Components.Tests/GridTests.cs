@@ -106,6 +106,22 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
+    public void J22_YGrid_combo_box_editor_shows_its_async_data_once_loaded_without_holding_the_render()
+    {
+        var data = new TaskCompletionSource<IEnumerable<object>>();
+        var builder = new GridColumnsBuilder();
+        builder.AddComboBoxColumn("Stok Adı", "stok_adi").DataSourceAsync(_ => data.Task);
+        var cut = RenderYGrid(Stoklar(), builder.Build());
+
+        var edit = Task.Run(() => cut.InvokeAsync(() => cut.Instance.StartEditRowAsync(0)));
+        bool drawn = edit.Wait(TimeSpan.FromSeconds(5));
+        data.SetResult(["Vida M4", "Somun M4"]);
+
+        Assert.True(drawn);
+        cut.WaitForAssertion(() => Assert.Equal("Vida M4", cut.Find("tr.dxbl-grid-edit-row .dxbl-combobox input").GetAttribute("value")));
+    }
+
+    [Fact]
     public void J23_GridColumnsBuilder_sorts_by_Order_and_the_modifiers_reach_the_grid()
     {
         var builder = new GridColumnsBuilder();
