@@ -294,9 +294,10 @@ namespace Client.Components.General {
                 var editTemplate = EditCellEditTemplates.FirstOrDefault(p => p.FieldName == fieldName);
                 var editInput = editTemplate?.ChildContent ??
                                 GetCellInput(context.DataItem.GetType().GetProperty(fieldName), editTemplate);
-                if (focusElement?.Key == fieldName && focusElement?.Value == context.DataItem)
+                // Editörü olmayan tipte (bool, enum...) hücre, odakta da değerini gösterir
+                if (focusElement?.Key == fieldName && focusElement?.Value == context.DataItem && editInput?.Invoke(context.DataItem) is RenderFragment input)
                 {
-                    builder.AddContent(100, editInput?.Invoke(context.DataItem));
+                    builder.AddContent(100, input);
                 }
                 else
                 {

@@ -232,6 +232,28 @@ public class GridTests : ExampleContext
         Assert.Equal("Vida M4", cut.Find("b.custom").TextContent);
     }
 
+    public class AktifSatir
+    {
+        public string kod { get; set; }
+        public bool aktif { get; set; }
+    }
+
+    [Fact]
+    public void J25_EditableGridView_keeps_showing_a_focused_cell_whose_type_has_no_editor()
+    {
+        var cut = Render<EditableGridView>(p => p.Add(x => x.Data, new List<AktifSatir> { new() { kod = "A1", aktif = true } })
+            .Add(x => x.Columns, b =>
+            {
+                b.OpenComponent<DxGridDataColumn>(0);
+                b.AddAttribute(1, "FieldName", "aktif");
+                b.CloseComponent();
+            }));
+
+        Act(() => cut.Find("tr.dxbl-grid-row td span[tabindex]").Focus());
+
+        Assert.Equal("True", cut.Find("tr.dxbl-grid-row td").TextContent.Trim());
+    }
+
     IRenderedComponent<GridViewTemplate> RenderTemplate(GridView grid, Action<ComponentParameterCollectionBuilder<GridViewTemplate>> more = null) =>
         Render<GridViewTemplate>(p => { p.Add(x => x.grid, grid).Add(x => x.ShowFooterText, true); more?.Invoke(p); });
 
