@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Net;
 using Bunit;
@@ -137,6 +138,24 @@ public class GridTests : ExampleContext
         Assert.Equal(["Kod", "Fiyat", "Stok Adı"], headers.Select(h => h.TextContent.Trim()));
         Assert.Contains("width:200px", headers[2].GetAttribute("style"));
         Assert.Equal("STK001!", cut.Find("tr.dxbl-grid-row td").TextContent.Trim());
+    }
+
+    [Fact]
+    public void J23_Grid_Kolon_Ekle_reads_lower_case_editor_types_under_the_Turkish_culture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+        try
+        {
+            var builder = new GridColumnsBuilder();
+            builder.Grid_Kolon_Ekle("integer", 1, "Adet", "stok_id");
+            builder.Grid_Kolon_Ekle("tarih", 2, "Tarih", "tarih");
+            Assert.Equal([GridEditorType.Integer, GridEditorType.Date], builder.Build().Select(c => c.EditorType));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     /// <summary>The host's page: a YGrid over the base's DataSource, Config and Columns.</summary>

@@ -243,7 +243,7 @@ public class GridColumnsBuilder
     // String ile editor tipi belirleme (backward compatibility)
     public GridColumnBuilder Grid_Kolon_Ekle(string editorType, int siraNo, string gorunecekAd, string modelAdi)
     {
-        GridEditorType editorTypeEnum = editorType.ToUpper() switch
+        GridEditorType editorTypeEnum = editorType.ToUpperInvariant() switch
         {
             "TEXT" or "METIN" => GridEditorType.Text,
             "INT" or "INTEGER" or "TAMSAYI" => GridEditorType.Integer,
