@@ -9,7 +9,7 @@ namespace Client.Components.General
         [Parameter]
         public string FieldName { get; set; }
         [Parameter,DefaultValue(true)]
-        public bool ShowSearchBox { get; set; }
+        public bool ShowSearchBox { get; set; } = true;
         [Parameter]
         public string Format { get; set; }
         [Parameter]
