@@ -1,5 +1,6 @@
 using Client.Components.Utilities;
 using System.Collections.Concurrent;
+using Microsoft.Extensions.Logging;
 
 namespace Client.Utilities;
 
@@ -8,10 +9,12 @@ public class GridViewTemplateStateService
     public ComponentsHelper ComponentsHelper { get; set; }
 
     private readonly ConcurrentDictionary<Type, ConcurrentBag<Action>> _listeners = new();
+    private readonly ILogger<GridViewTemplateStateService>? _logger;
 
-    public GridViewTemplateStateService(ComponentsHelper componentsHelper)
+    public GridViewTemplateStateService(ComponentsHelper componentsHelper, ILogger<GridViewTemplateStateService>? logger = null)
     {
         ComponentsHelper = componentsHelper;
+        _logger = logger;
     }
 
     public void Subscribe(Action listener)
@@ -51,8 +54,9 @@ public class GridViewTemplateStateService
                 {
                     listener?.Invoke();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _logger?.LogError(ex, "A grid template state listener failed.");
                 }
             }
         }
