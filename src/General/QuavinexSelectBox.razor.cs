@@ -588,13 +588,13 @@ namespace Client.Components.General
 
         private async Task WaitAsync()
         {
-            var waitHandle = new AutoResetEvent(initialState: false);
+            var waitHandle = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
             SelectionEvent += (sender, args) =>
             {
                 SelectionEvent = null;
-                waitHandle.Set();
+                waitHandle.TrySetResult();
             };
-            await Task.Run(() => waitHandle.WaitOne());
+            await waitHandle.Task;
         }
 
         private void EndWait() => SelectionEvent?.Invoke(this, EventArgs.Empty);
