@@ -28,7 +28,7 @@ namespace Client.Components
         [Parameter] public bool InGrid { get; set; }
         [Parameter] public bool AllowNull { get; set; } = true;
         [Parameter] public List<string> Shortcuts { get; set; } = new List<string>();
-        [Inject] private LoadingManager LoginManager { get; set; }
+        [Inject] private LoadingManager LoadingManager { get; set; }
         [Parameter] public EventCallback<KeyboardEventArgs> ShortcutPressed { get; set; }
         [Parameter] public bool AllowSearch { get; set; } = true;
         [Parameter] public bool RequiredField { get; set; }

@@ -20,7 +20,7 @@ namespace Client.Components
         [Parameter] public string toastId { get; set; }
         [Parameter] public ExcelImportStatusModel status { get; set; } = new ExcelImportStatusModel();
         [Inject] private ShortcutManager ShortcutManager { get; set; }
-        [Inject] private LoadingManager LoginManager { get; set; }
+        [Inject] private LoadingManager LoadingManager { get; set; }
 
         #endregion Parameters
 

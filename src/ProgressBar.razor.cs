@@ -16,7 +16,7 @@ namespace Client.Components
         [Inject] private PermissionManager permissionManager { get; set; }
         [Inject] private NavigationManager Navigation { get; set; }
         [Inject] private ShortcutManager ShortcutManager { get; set; }
-        [Inject] private LoadingManager LoginManager { get; set; }
+        [Inject] private LoadingManager LoadingManager { get; set; }
 
         #endregion Parameters
 

@@ -108,7 +108,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
     private ShortcutManager ShortcutManager { get; set; }
 
     [Inject]
-    private LoadingManager LoginManager { get; set; }
+    private LoadingManager LoadingManager { get; set; }
 
     protected override async Task OnInitializedAsync()
     {

@@ -31,7 +31,7 @@ namespace Client.Components.FilterComponent
 		[Inject] PermissionManager permissionManager { get; set; }
 		[Inject] NavigationManager Navigation { get; set; }
 		[Inject] ShortcutManager ShortcutManager { get; set; }
-		[Inject] Client.Services.LoadingManager LoginManager { get; set; }
+		[Inject] Client.Services.LoadingManager LoadingManager { get; set; }
 
 		// Accordion state management
 		protected bool IsOpen { get; set; } = false;

@@ -56,7 +56,7 @@ namespace Client.Components.FilterComponent
         private ShortcutManager ShortcutManager { get; set; }
 
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
 
         [Parameter]
         public string Caption { get; set; }

@@ -26,7 +26,7 @@ namespace Client.Components.FilterComponent
         [Inject]
         private ShortcutManager ShortcutManager { get; set; }
         [Inject]
-        Client.Services.LoadingManager LoginManager { get; set; }
+        Client.Services.LoadingManager LoadingManager { get; set; }
 
         [Parameter]
         public List<string> selectedFilters { get; set; } = new List<string>();

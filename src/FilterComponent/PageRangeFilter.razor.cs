@@ -37,7 +37,7 @@ namespace Client.Components.FilterComponent
 		[Inject] PermissionManager permissionManager { get; set; }
 		[Inject] NavigationManager Navigation { get; set; }
 		[Inject] ShortcutManager ShortcutManager { get; set; }
-		[Inject] Client.Services.LoadingManager LoginManager { get; set; }
+		[Inject] Client.Services.LoadingManager LoadingManager { get; set; }
 
 		// Unique ID for this accordion instance
 		protected string AccordionId = Guid.NewGuid().ToString();

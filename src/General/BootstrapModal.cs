@@ -15,7 +15,7 @@ namespace Client.Components.General
         [Inject] PermissionManager permissionManager { get; set; } = default!;
         [Inject] private NavigationManager Navigation { get; set; } = default!;
         [Inject] private ShortcutManager ShortcutManager { get; set; } = default!;
-        [Inject] Client.Services.LoadingManager LoginManager { get; set; } = default!;
+        [Inject] Client.Services.LoadingManager LoadingManager { get; set; } = default!;
         protected Popup? Popup { get; set; }
         protected string Mesaj { get; set; } = "";
 

@@ -25,7 +25,7 @@ namespace Client.Components.General
         [Inject]
         private ShortcutManager ShortcutManager { get; set; }
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
         public async Task ShowAsync(MouseEventArgs e)
         {
             menu?.ShowAsync(e);

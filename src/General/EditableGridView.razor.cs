@@ -351,7 +351,7 @@ namespace Client.Components.General {
         [Inject]
         ShortcutManager ShortcutManager { get; set; }
         [Inject]
-        LoadingManager LoginManager { get; set; }
+        LoadingManager LoadingManager { get; set; }
 
     }
 }

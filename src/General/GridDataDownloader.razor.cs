@@ -17,7 +17,7 @@ namespace Client.Components.General
         [Inject] private PermissionManager? permissionManager { get; set; } = default!;
         [Inject] private NavigationManager? Navigation { get; set; } = default!;
         [Inject] private ShortcutManager? ShortcutManager { get; set; } = default!;
-        [Inject] private LoadingManager LoginManager { get; set; } = default!;
+        [Inject] private LoadingManager LoadingManager { get; set; } = default!;
 
         private bool ComponentActive = false;
         private bool DownloadData = false;

@@ -170,7 +170,7 @@ namespace Client.Components.General
         [Inject] ShortcutManager ShortcutManager { get; set; }
 
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
 
         /// <summary>
         /// Fixed per instance and used as the prefix of element ids in both the markup and the

@@ -15,7 +15,7 @@ namespace Client.Components.General
         [Inject] private PermissionManager? permissionManager { get; set; } = default!;
         [Inject] private NavigationManager? Navigation { get; set; } = default!;
         [Inject] private ShortcutManager? ShortcutManager { get; set; } = default!;
-        [Inject] private LoadingManager LoginManager { get; set; } = default!;
+        [Inject] private LoadingManager LoadingManager { get; set; } = default!;
 
         private Popup popup;
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)

@@ -22,7 +22,7 @@ namespace Client.Components.General
         [Inject] ShortcutManager ShortcutManager { get; set; }
 
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
 
 
 

@@ -16,7 +16,7 @@ namespace Client.Components.General
         [Inject] private PermissionManager? permissionManager { get; set; } = default!;
         [Inject] private NavigationManager? Navigation { get; set; } = default!;
         [Inject] private ShortcutManager? ShortcutManager { get; set; } = default!;
-        [Inject] private LoadingManager LoginManager { get; set; } = default!;
+        [Inject] private LoadingManager LoadingManager { get; set; } = default!;
 
         private SizeMode buttonSize => SizeMode.Medium;
         private string Text { get; set; } = string.Empty;

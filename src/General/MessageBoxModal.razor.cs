@@ -26,7 +26,7 @@ public class MessageBoxModal : ComponentBase
     private ShortcutManager ShortcutManager { get; set; }
 
     [Inject]
-    private LoadingManager LoginManager { get; set; }
+    private LoadingManager LoadingManager { get; set; }
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {

@@ -49,7 +49,7 @@ namespace Client.Components.General
         [Inject] private PermissionManager permissionManager { get; set; } = default!;
         [Inject] private NavigationManager Navigation { get; set; } = default!;
         [Inject] private ShortcutManager ShortcutManager { get; set; } = default!;
-        [Inject] private LoadingManager LoginManager { get; set; } = default!;
+        [Inject] private LoadingManager LoadingManager { get; set; } = default!;
         /// <summary>
         /// Decides which callback OpenPopupPage registers in single mode, and whether
         /// PopupItemSelectedList expects a List&lt;TModel&gt; or a List&lt;TGridDataModel&gt; back

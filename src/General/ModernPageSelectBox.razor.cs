@@ -37,7 +37,7 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
     [Inject] private PermissionManager permissionManager { get; set; }
     [Inject] private NavigationManager Navigation { get; set; }
     [Inject] private ShortcutManager ShortcutManager { get; set; }
-    [Inject] private LoadingManager LoginManager { get; set; }
+    [Inject] private LoadingManager LoadingManager { get; set; }
 
     #region ana parametreler
 

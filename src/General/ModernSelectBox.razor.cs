@@ -45,7 +45,7 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
     [Inject] private PermissionManager permissionManager { get; set; }
     [Inject] private NavigationManager Navigation { get; set; }
     [Inject] private ShortcutManager ShortcutManager { get; set; }
-    [Inject] LoadingManager LoginManager { get; set; }
+    [Inject] LoadingManager LoadingManager { get; set; }
 
     #endregion
 

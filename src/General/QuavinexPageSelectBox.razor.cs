@@ -52,7 +52,7 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
     private ShortcutManager ShortcutManager { get; set; }
 
     [Inject]
-    private LoadingManager LoginManager { get; set; }
+    private LoadingManager LoadingManager { get; set; }
 
     [Parameter]
     public TPage TPage_ { get; set; }

@@ -29,7 +29,7 @@ namespace Client.Components.General
         [Inject] private PermissionManager permissionManager { get; set; }
         [Inject] private NavigationManager Navigation { get; set; }
         [Inject] private ShortcutManager ShortcutManager { get; set; }
-        [Inject] private Client.Services.LoadingManager LoginManager { get; set; }
+        [Inject] private Client.Services.LoadingManager LoadingManager { get; set; }
 
         [CascadingParameter] private EditContext CascadedEditContext { get; set; }
 

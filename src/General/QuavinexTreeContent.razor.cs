@@ -30,7 +30,7 @@ public partial class QuavinexTreeContent : ComponentBase
 	[Inject]
 	private ShortcutManager ShortcutManager { get; set; }
 	[Inject]
-	private LoadingManager LoginManager { get; set; }
+	private LoadingManager LoadingManager { get; set; }
 	Guid AccordionId = Guid.NewGuid();
 
 }

@@ -298,7 +298,7 @@ namespace Client.Components.General
 
 
 
-            await LoginManager.Show();
+            await LoadingManager.Show();
             var pageGuid = Guid.NewGuid();
 
             RenderFragment yeniPage = builder =>
@@ -327,7 +327,7 @@ namespace Client.Components.General
 
                     await InvokeAsync(async () =>
                     {
-                        await LoginManager.Hide();
+                        await LoadingManager.Hide();
                         await RefreshLayout();
                         StateHasChanged();
                     });
@@ -1104,7 +1104,7 @@ namespace Client.Components.General
         [Inject]
         ShortcutManager ShortcutManager { set; get; }
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
 
         public async ValueTask DisposeAsync()
         {

@@ -1283,7 +1283,7 @@ namespace Client.Components.Grid
   private ShortcutManager ShortcutManager { get; set; }
 
   [Inject]
-  private LoadingManager LoginManager { get; set; }
+  private LoadingManager LoadingManager { get; set; }
 
   public void DisableEditing()
   {

@@ -48,7 +48,7 @@ namespace Client.Components.InputGroups
         #endregion
 
         #region parameters
-        [Inject] private LoadingManager LoginManager { get; set; }
+        [Inject] private LoadingManager LoadingManager { get; set; }
 
         /// <summary>
         /// Id 

@@ -35,7 +35,7 @@ namespace Client.Components.InputGroups
         [Inject]
         private ShortcutManager ShortcutManager { get; set; }
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
         // Properties
         [Parameter]
         public string DivCssClass { get; set; } = "align-items-center d-flex form-floating p-2";

@@ -126,7 +126,7 @@ namespace Client.Components.InputGroups
         [Inject]
         private ShortcutManager ShortcutManager { get; set; }
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
 
 
 

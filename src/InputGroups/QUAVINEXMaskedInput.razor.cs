@@ -42,7 +42,7 @@ namespace Client.Components.InputGroups
         [Inject] private PermissionManager permissionManager { get; set; }
         [Inject] private NavigationManager Navigation { get; set; }
         [Inject] private ShortcutManager ShortcutManager { get; set; }
-        [Inject] private LoadingManager LoginManager { get; set; }
+        [Inject] private LoadingManager LoadingManager { get; set; }
         [Parameter]
         public string Label { get; set; }
         [Parameter]

@@ -41,7 +41,7 @@ namespace Client.Components.InputGroups
         [Inject] private PermissionManager permissionManager { get; set; } = null!;
         [Inject] private NavigationManager Navigation { get; set; } = null!;
         [Inject] private ShortcutManager ShortcutManager { get; set; } = null!;
-        [Inject] private LoadingManager LoginManager { get; set; } = null!;
+        [Inject] private LoadingManager LoadingManager { get; set; } = null!;
 
         /// <summary>
         /// Twelve random lowercase letters, used as the wrapper div's id, as the suffix of the icon

@@ -116,7 +116,7 @@ public class QUAVINEXModernPageSelectBoxInput<TModel, TPage> :ModernPageSelectBo
     [Inject] PermissionManager permissionManager { get; set; } = default!;
     [Inject] NavigationManager Navigation { get; set; } = default!;
     [Inject] ShortcutManager ShortcutManager { get; set; } = default!;
-    [Inject] LoadingManager LoginManager { get; set; } = default!;
+    [Inject] LoadingManager LoadingManager { get; set; } = default!;
 
     protected override void OnInitialized()
     {

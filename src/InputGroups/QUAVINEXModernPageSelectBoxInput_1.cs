@@ -115,7 +115,7 @@ public class QUAVINEXModernPageSelectBoxInput_1<TModel, TDataModel, TPage> :Mode
     [Inject] PermissionManager permissionManager { get; set; } = default!;
     [Inject] NavigationManager Navigation { get; set; } = default!;
     [Inject] ShortcutManager ShortcutManager { get; set; } = default!;
-    [Inject] LoadingManager LoginManager { get; set; } = default!;
+    [Inject] LoadingManager LoadingManager { get; set; } = default!;
 
     protected override void OnInitialized()
     {

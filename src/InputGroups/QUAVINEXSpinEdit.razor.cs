@@ -22,7 +22,7 @@ public class QUAVINEXSpinEdit<TModel> : DxSpinEdit<TModel>
     [Inject]
     private ShortcutManager ShortcutManager { get; set; }
     [Inject]
-    private LoadingManager LoginManager { get; set; }
+    private LoadingManager LoadingManager { get; set; }
 
     /// <summary>
     /// Optional CSS class for the outer container.

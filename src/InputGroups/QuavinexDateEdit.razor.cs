@@ -26,7 +26,7 @@ public class QuavinexDateEdit : ComponentBase, IDisposable
     [Inject] private Utilities.PermissionManager permissionManager { get; set; }
     [Inject] private NavigationManager Navigation { get; set; }
     [Inject] private Utilities.ShortcutManager ShortcutManager { get; set; }
-    [Inject] private Services.LoadingManager LoginManager { get; set; }
+    [Inject] private Services.LoadingManager LoadingManager { get; set; }
     [Parameter] public DateTime Value { get; set; }
     [Parameter] public EventCallback<DateTime> ValueChanged { get; set; }
     [Parameter] public bool ReadOnly { get; set; }

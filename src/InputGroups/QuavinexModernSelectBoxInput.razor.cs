@@ -120,7 +120,7 @@ namespace Client.Components.InputGroups
 
 
         [Inject]
-        private Client.Services.LoadingManager LoginManager { get; set; }
+        private Client.Services.LoadingManager LoadingManager { get; set; }
 
         protected override void OnInitialized()
         {

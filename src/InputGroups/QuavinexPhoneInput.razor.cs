@@ -58,7 +58,7 @@ namespace Client.Components.InputGroups
 
 
         [Inject]
-        private Client.Services.LoadingManager LoginManager { get; set; }
+        private Client.Services.LoadingManager LoadingManager { get; set; }
 
         private readonly string _inputId = $"quavinex-phone-{Guid.NewGuid():N}";
         private readonly string _flagButtonId = $"quavinex-phone-flag-{Guid.NewGuid():N}";

@@ -30,7 +30,7 @@ namespace Client.Components.Uretim
         [Inject]
         private ShortcutManager ShortcutManager { get; set; }
         [Inject]
-        private LoadingManager LoginManager { get; set; }
+        private LoadingManager LoadingManager { get; set; }
 
         [Parameter]
         public T? NullableValue { get => Value; set => Value = value ?? default; }

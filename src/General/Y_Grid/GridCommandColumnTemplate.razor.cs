@@ -18,7 +18,7 @@ namespace Client.Components.General.Y_Grid
         [Inject] private NavigationManager Navigation { get; set; }
         
         [Inject] private ShortcutManager ShortcutManager { get; set; }
-		[Inject] private LoadingManager LoginManager { get; set; }
+		[Inject] private LoadingManager LoadingManager { get; set; }
 
 		protected override void OnAfterRender(bool firstRender)
         {

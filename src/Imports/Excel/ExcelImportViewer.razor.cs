@@ -37,7 +37,7 @@ namespace Client.Components.Imports.Excel {
         [Inject]
         private ShortcutManager ShortcutManager { get; set; } = null!;
         [Inject]
-        private LoadingManager LoginManager { get; set; } = null!;
+        private LoadingManager LoadingManager { get; set; } = null!;
 
         [Parameter]
         public string ImportName { get; set; } = "uretim";
