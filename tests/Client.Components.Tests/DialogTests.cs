@@ -32,7 +32,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J42_J50_Popup_ShowWait_lasts_until_Close()
+    public async Task Popup_ShowWait_lasts_until_Close()
     {
         var cut = Render<Popup>(p => p.Add(x => x.HeaderText, "Başlık").Add(x => x.Body, _ => "<b>içerik</b>"));
 
@@ -69,7 +69,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J43_MessageBoxManager_ShowQuestion_returns_the_button_clicked()
+    public async Task MessageBoxManager_ShowQuestion_returns_the_button_clicked()
     {
         var cut = Render<MessageBoxModal>();
         var manager = Services.GetRequiredService<MessageBoxManager>();
@@ -86,7 +86,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip16_MessageBox_returns_the_clicked_button_and_Cancel_on_close()
+    public async Task MessageBox_returns_the_clicked_button_and_Cancel_on_close()
     {
         var cut = Render<MessageBox>();
 
@@ -107,7 +107,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J44_BootstrapModal_ShowMessage_waits_for_Okudum_anladim()
+    public async Task BootstrapModal_ShowMessage_waits_for_Okudum_anladim()
     {
         var cut = Render<BootstrapModal>();
 
@@ -125,7 +125,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J45_LoadingManager_shows_and_hides_the_LoadingModal()
+    public async Task LoadingManager_shows_and_hides_the_LoadingModal()
     {
         var cut = Render<LoadingModal>();
         var manager = Services.GetRequiredService<LoadingManager>();
@@ -138,7 +138,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public void J46_LoadingPanelComponent_forces_a_shaded_blocking_overlay()
+    public void LoadingPanelComponent_forces_a_shaded_blocking_overlay()
     {
         var cut = Render<LoadingPanelComponent>(p => p.Add(x => x.Visible, true).Add(x => x.ApplyBackgroundShading, false)
             .Add(x => x.IsContentBlocked, false).Add(x => x.Text, "başka"));
@@ -151,7 +151,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J47_ToastProvider_ShowError_shows_a_themed_toast_on_Toasts()
+    public async Task ToastProvider_ShowError_shows_a_themed_toast_on_Toasts()
     {
         JSInterop.Setup<string>("KTThemeMode.getMode").SetResult("dark");
         var cut = Render<ToastProvider>(p => p.Add(x => x.Name, "Toasts"));
@@ -165,7 +165,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J48_ProgressBar_SetValue_steps_up_to_the_target_and_drops_at_once()
+    public async Task ProgressBar_SetValue_steps_up_to_the_target_and_drops_at_once()
     {
         var cut = Render<ProgressBar>();
         int renders = cut.RenderCount;
@@ -179,7 +179,7 @@ public class DialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task J49_QuavinexOperasyonDurumSecimleri_returns_the_reason_or_null()
+    public async Task QuavinexOperasyonDurumSecimleri_returns_the_reason_or_null()
     {
         var gerekceler = new List<UretimGerekceModel>
         {

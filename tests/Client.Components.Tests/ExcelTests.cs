@@ -13,7 +13,7 @@ namespace Client.Components.Tests;
 public class ExcelTests : ExampleContext
 {
     [Fact]
-    public async Task J58_ExcelImportViewer_posts_to_the_import_url_and_reads_the_users_file()
+    public async Task ExcelImportViewer_posts_to_the_import_url_and_reads_the_users_file()
     {
         ProjectPathManager.WWWROOT_PATH = Directory.CreateTempSubdirectory().FullName;
         var folder = Directory.CreateDirectory(ExcelImportRequestAccessModel.GetExcelFolderPath(1)).FullName;
@@ -71,7 +71,7 @@ public class ExcelTests : ExampleContext
     }
 
     [Fact]
-    public async Task J59_Excel_import_toast_polls_the_job_and_lists_the_rows()
+    public async Task Excel_import_toast_polls_the_job_and_lists_the_rows()
     {
         string job = null;
         var cut = await ImportToast(id => { job = id; return new() { percent = 100, errorLines = { [3] = "Stok kodu yok" }, succesLines = { 2 } }; });
@@ -97,7 +97,7 @@ public class ExcelTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip13_Excel_import_toast_fails_when_the_status_is_missing()
+    public async Task Excel_import_toast_fails_when_the_status_is_missing()
     {
         var cut = await ImportToast(_ => null);
 

@@ -43,7 +43,7 @@ public class FilterTests : ExampleContext
         cut.WaitForAssertion(() => Act(() => cut.FindAll(".dxbl-popup button").Single(b => b.TextContent == "Evet").Click()), TimeSpan.FromSeconds(5));
 
     [Fact]
-    public void J33_J66_FilterComponent_applies_saves_and_deletes_filters_through_the_host_delegates()
+    public void FilterComponent_applies_saves_and_deletes_filters_through_the_host_delegates()
     {
         var cut = Filters(Range("fiyat", InputGroupType.Double));
         Act(() => cut.Find("input[placeholder=Max]").Input("1"));
@@ -65,7 +65,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void J33_FilterComponent_applies_the_default_filter_on_load_and_updates_one_saved_under_its_name()
+    public void FilterComponent_applies_the_default_filter_on_load_and_updates_one_saved_under_its_name()
     {
         Data.SaveFilter(new() { master = new() { kod = "Ucuz", ondeger = 1, sayfaadi = "stok-liste", grid = "stok-grid" }, detayList = [new() { adi = "fiyat", deger1 = "2", filtre_tur = 3 }] });
         var cut = Filters(Range("fiyat", InputGroupType.Double));
@@ -100,7 +100,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void J34_CustomFilterComponent_makes_a_value_list_filter_quoted_for_strings()
+    public void CustomFilterComponent_makes_a_value_list_filter_quoted_for_strings()
     {
         var cut = Filters(b =>
         {
@@ -156,7 +156,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void J35_CustomRangeFilterComponent_makes_a_range_filter_from_text_inputs()
+    public void CustomRangeFilterComponent_makes_a_range_filter_from_text_inputs()
     {
         var cut = Filters(Range("stok_kodu", InputGroupType.AllowAll));
         Act(() => cut.FindAll(".accordion-body input")[0].Input("STK001"));
@@ -170,7 +170,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void J36_PageRangeFilterComponent_makes_a_code_range_from_its_two_boxes()
+    public void PageRangeFilterComponent_makes_a_code_range_from_its_two_boxes()
     {
         var cut = Filters(b =>
         {
@@ -215,7 +215,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void J37_DateFilterComponent_stores_a_preset_key_or_a_custom_range()
+    public void DateFilterComponent_stores_a_preset_key_or_a_custom_range()
     {
         var cut = Filters(b =>
         {
@@ -234,7 +234,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void J38_QuavinexDropdownBox_joins_texts_selects_all_and_inverts()
+    public void QuavinexDropdownBox_joins_texts_selects_all_and_inverts()
     {
         var raised = new List<IEnumerable<StokModel>>();
         var cut = Render<QuavinexDropdownBox<StokModel>>(p => p
@@ -256,7 +256,7 @@ public class FilterTests : ExampleContext
     }
 
     [Fact]
-    public void Slip8_FilterComponent_chip_of_an_upper_bound_reads_less_or_equal()
+    public void FilterComponent_chip_of_an_upper_bound_reads_less_or_equal()
     {
         var cut = Render<GridViewTemplate>(p => p.Add(x => x.Filters, Range("fiyat", InputGroupType.Double)));
         Act(() => cut.Find("input[placeholder=Max]").Input("5"));

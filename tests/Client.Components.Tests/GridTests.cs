@@ -48,7 +48,7 @@ public class GridTests : ExampleContext
     static Task ClickTrash(IRenderedComponent<YGrid<StokModel>> cut, int row) => cut.FindAll("tr.dxbl-grid-row")[row].QuerySelector(".fa-trash-alt").ParentElement.ClickAsync(new());
 
     [Fact]
-    public async Task J22_YGrid_adds_edits_and_deletes_rows()
+    public async Task YGrid_adds_edits_and_deletes_rows()
     {
         var rows = Stoklar().Take(2).ToList();
         GridRowDeleteEventArgs deleted = null;
@@ -75,7 +75,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public async Task J22_YGrid_edits_a_cell_clicked_by_the_user_and_saves_on_Enter()
+    public async Task YGrid_edits_a_cell_clicked_by_the_user_and_saves_on_Enter()
     {
         var rows = Stoklar().Take(2).ToList();
         var cut = RenderYGrid(rows, Columns());
@@ -87,7 +87,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public async Task J22_YGrid_row_editor_keys_reach_their_own_column_and_row()
+    public async Task YGrid_row_editor_keys_reach_their_own_column_and_row()
     {
         var rows = Stoklar();
         var pressed = new List<(string, string)>();
@@ -107,7 +107,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J22_YGrid_combo_box_editor_shows_its_async_data_once_loaded_without_holding_the_render()
+    public void YGrid_combo_box_editor_shows_its_async_data_once_loaded_without_holding_the_render()
     {
         var data = new TaskCompletionSource<IEnumerable<object>>();
         var builder = new GridColumnsBuilder();
@@ -123,7 +123,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J23_GridColumnsBuilder_sorts_by_Order_and_the_modifiers_reach_the_grid()
+    public void GridColumnsBuilder_sorts_by_Order_and_the_modifiers_reach_the_grid()
     {
         var builder = new GridColumnsBuilder();
         builder.AddTextColumn("Stok Adı", "stok_adi", 3).Width(200).ReadOnly();
@@ -141,7 +141,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J23_Grid_Kolon_Ekle_reads_lower_case_editor_types_under_the_Turkish_culture()
+    public void Grid_Kolon_Ekle_reads_lower_case_editor_types_under_the_Turkish_culture()
     {
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
@@ -181,7 +181,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public async Task J24_GridPageBase_adds_rows_and_moves_deleted_ones_to_DeletedItems()
+    public async Task GridPageBase_adds_rows_and_moves_deleted_ones_to_DeletedItems()
     {
         var rows = Stoklar();
         var page = Render<StokGridPage>(p => p.Add(x => x.Rows, rows));
@@ -196,7 +196,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip14_YGrid_and_GridPageBase_act_on_the_visible_rows_item_when_sorted()
+    public async Task YGrid_and_GridPageBase_act_on_the_visible_rows_item_when_sorted()
     {
         var rows = Stoklar();
         rows.Add(new StokModel { stok_id = 9, stok_kodu = "STK999" }); // no price: invalid, first when sorted descending
@@ -218,7 +218,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J25_EditableGridView_turns_a_focused_cell_into_the_editor_of_its_type()
+    public void EditableGridView_turns_a_focused_cell_into_the_editor_of_its_type()
     {
         var rows = Stoklar();
         var cut = Render<EditableGridView>(p => p.Add(x => x.Data, rows)
@@ -258,7 +258,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J25_EditableGridView_keeps_showing_a_focused_cell_whose_type_has_no_editor()
+    public void EditableGridView_keeps_showing_a_focused_cell_whose_type_has_no_editor()
     {
         var cut = Render<EditableGridView>(p => p.Add(x => x.Data, new List<AktifSatir> { new() { kod = "A1", aktif = true } })
             .Add(x => x.Columns, b =>
@@ -277,7 +277,7 @@ public class GridTests : ExampleContext
         Render<GridViewTemplate>(p => { p.Add(x => x.grid, grid).Add(x => x.ShowFooterText, true); more?.Invoke(p); });
 
     [Fact]
-    public void J26_GridViewTemplate_shows_filter_chips_the_count_and_the_column_menu()
+    public void GridViewTemplate_shows_filter_chips_the_count_and_the_column_menu()
     {
         var grid = Render<GridView>(p => p.Add(x => x.Data, Stoklar()).Add(x => x.Columns, KodColumn));
         int applied = 0;
@@ -320,7 +320,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void Slip2_GridViewTemplate_scripts_look_up_the_rendered_settings_button()
+    public void GridViewTemplate_scripts_look_up_the_rendered_settings_button()
     {
         var cut = RenderTemplate(null);
         var id = cut.Find("button.btn-icon").Id;
@@ -331,7 +331,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J27_GridDataDownloader_exports_a_list_as_xlsx_through_the_script()
+    public void GridDataDownloader_exports_a_list_as_xlsx_through_the_script()
     {
         var module = JSInterop.SetupModule("./_content/DevExpress.Blazor/dx-grid.js");
         module.SetupVoid("downloadFile").SetVoidResult();
@@ -353,7 +353,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public async Task J28_GridHelper_posts_the_filters_as_camelCase_json_and_refuses_401()
+    public async Task GridHelper_posts_the_filters_as_camelCase_json_and_refuses_401()
     {
         var uri = new Uri("http://host/api/stok/grid?skip=0&take=10");
         (HttpMethod, string) sent = default;
@@ -375,7 +375,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J28_GetSelectedDatas_gives_the_selection_else_the_focused_row_else_null()
+    public void GetSelectedDatas_gives_the_selection_else_the_focused_row_else_null()
     {
         var rows = Stoklar();
         var grid = Render<GridView>(p => p.Add(x => x.Data, rows).Add(x => x.Columns, KodColumn));
@@ -388,7 +388,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J28_AddCustomItem_hides_row_menu_items_the_user_may_not_use()
+    public void AddCustomItem_hides_row_menu_items_the_user_may_not_use()
     {
         var manager = Services.GetRequiredService<PermissionManager>();
         bool added = false;
@@ -406,7 +406,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J29_row_context_menu_items_register_per_row_through_the_grid()
+    public void row_context_menu_items_register_per_row_through_the_grid()
     {
         var grid = Render<GridView>(p => p.Add(x => x.Data, Stoklar()).Add(x => x.Columns, KodColumn).Add(x => x.ShowRowContextMenu, true));
         int clicked = 0;
@@ -451,7 +451,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J30_GridCommandColumnTemplate_link_raises_the_rows_double_click()
+    public void GridCommandColumnTemplate_link_raises_the_rows_double_click()
     {
         var builder = new GridColumnsBuilder();
         builder.AddOpenDocumentCommandColumn();
@@ -465,7 +465,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public async Task J31_GridViewTemplateStateService_rerenders_the_listeners_of_the_current_page()
+    public async Task GridViewTemplateStateService_rerenders_the_listeners_of_the_current_page()
     {
         var page = typeof(StokListePage);
         Services.GetRequiredService<ComponentsHelper>().GetCurrentPage = () => page;
@@ -488,7 +488,7 @@ public class GridTests : ExampleContext
     }
 
     [Fact]
-    public void J32_GridRowClickEventArgsHelper_creates_args_for_the_given_row()
+    public void GridRowClickEventArgsHelper_creates_args_for_the_given_row()
     {
         var grid = new GridView();
         var e = GridRowClickEventArgsHelper.Create(grid, 3, null, false, true, InputDevice.Keyboard);

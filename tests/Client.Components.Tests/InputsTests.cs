@@ -14,7 +14,7 @@ namespace Client.Components.Tests;
 public class InputsTests : ExampleContext
 {
     [Fact]
-    public async Task J1_QUAVINEXInput_edits_a_percentage_and_raises_shortcuts()
+    public async Task QUAVINEXInput_edits_a_percentage_and_raises_shortcuts()
     {
         var got = new List<int>();
         var keys = new List<string>();
@@ -36,7 +36,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J1_QUAVINEXInput_masks_follow_the_Type()
+    public async Task QUAVINEXInput_masks_follow_the_Type()
     {
         foreach (var (type, good, bad) in new[] {
             (InputGroupType.Tckn, "12345678901", "1234567890a"), (InputGroupType.Vkn, "1234567890", "123456789012"),
@@ -54,7 +54,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public void J1_QUAVINEXInput_clamps_Value_to_MaxValue_and_MinValue()
+    public void QUAVINEXInput_clamps_Value_to_MaxValue_and_MinValue()
     {
         var got = new List<int>();
         var cut = Render<QUAVINEXInput<int>>(p => p.Add(x => x.Value, 150).Add(x => x.MaxValue, 100).Add(x => x.ValueChanged, v => got.Add(v)));
@@ -66,7 +66,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J1_QUAVINEXInput_in_grid_renders_bare_and_focused()
+    public async Task QUAVINEXInput_in_grid_renders_bare_and_focused()
     {
         var cut = Render<QUAVINEXInput<string>>(p => p.Add(x => x.InGrid, true).Add(x => x.Label, "Kod"));
 
@@ -77,7 +77,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J2_QUAVINEXFloatingInput_shows_label_and_tooltip_and_binds_value()
+    public async Task QUAVINEXFloatingInput_shows_label_and_tooltip_and_binds_value()
     {
         var got = new List<string>();
         var cut = Render<QUAVINEXFloatingInput<string>>(p => p.Add(x => x.Label, "Ad").Add(x => x.InputTooltip, "Adınız").Add(x => x.ValueChanged, v => got.Add(v)));
@@ -91,7 +91,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J3_QUAVINEXMaskedInput_labels_the_input_and_toggles_its_info_tooltip()
+    public async Task QUAVINEXMaskedInput_labels_the_input_and_toggles_its_info_tooltip()
     {
         var got = new List<string>();
         var cut = Render<QUAVINEXMaskedInput<string>>(p => p.Add(x => x.Label, "Kod").Add(x => x.InfoTooltip, "Stok kodu").Add(x => x.ValueChanged, v => got.Add(v)));
@@ -105,7 +105,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J4_QUAVINEXTextInput_binds_text_and_raises_its_shortcuts()
+    public async Task QUAVINEXTextInput_binds_text_and_raises_its_shortcuts()
     {
         var texts = new List<string>();
         var keys = new List<string>();
@@ -122,7 +122,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J5_QUAVINEXSpinEdit_labels_and_binds_the_number()
+    public async Task QUAVINEXSpinEdit_labels_and_binds_the_number()
     {
         var got = new List<int>();
         var cut = Render<QUAVINEXSpinEdit<int>>(p => p.Add(x => x.Label, "Adet").Add(x => x.Value, 2).Add(x => x.ValueChanged, v => got.Add(v)));
@@ -134,7 +134,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J6_QUAVINEXMemo_raises_TextChangedEvent_after_TextChanged_and_renders_bare_in_grid()
+    public async Task QUAVINEXMemo_raises_TextChangedEvent_after_TextChanged_and_renders_bare_in_grid()
     {
         var log = new List<string>();
         var cut = Render<QUAVINEXMemo>(p => p.Add(x => x.Label, "Not").Add(x => x.TextChanged, t => log.Add("TextChanged " + t)).Add(x => x.TextChangedEvent, t => log.Add("Event " + t)));
@@ -154,7 +154,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J7_QUAVINEXCheckboxInput_reports_the_state_through_each_binding()
+    public async Task QUAVINEXCheckboxInput_reports_the_state_through_each_binding()
     {
         var log = new List<object>();
         var cut = Render<QUAVINEXCheckboxInput>(p => p.Add(x => x.Label, "Aktif").Add(x => x.CheckboxValueInt, 1)
@@ -170,7 +170,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J8_QuavinexDateEdit_labels_and_binds_the_date()
+    public async Task QuavinexDateEdit_labels_and_binds_the_date()
     {
         var got = new List<DateTime>();
         var cut = Render<QuavinexDateEdit>(p => p.Add(x => x.Label, "Tarih").Add(x => x.Value, new DateTime(2024, 5, 1)).Add(x => x.ValueChanged, v => got.Add(v)));
@@ -183,7 +183,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J9_QuavinexPhoneInput_returns_digits_only_and_shows_a_new_bound_number()
+    public async Task QuavinexPhoneInput_returns_digits_only_and_shows_a_new_bound_number()
     {
         var got = new List<string>();
         var cut = Render<QUAVINEXPhoneInput>(p => p.Add(x => x.Label, "Telefon").Add(x => x.ValueChanged, v => got.Add(v)));
@@ -199,7 +199,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J10_ComboBoxInput_wraps_the_combo_with_label_and_tooltip_and_searches()
+    public async Task ComboBoxInput_wraps_the_combo_with_label_and_tooltip_and_searches()
     {
         var got = new List<int>();
         var stoklar = Services.GetService(typeof(ExampleData)) is ExampleData data ? data.Stoklar : null;
@@ -221,7 +221,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J10_ComboBoxInput_registers_its_Shortcuts_with_the_key_script()
+    public async Task ComboBoxInput_registers_its_Shortcuts_with_the_key_script()
     {
         var keys = new List<string>();
         var cut = Render<ComboBoxInput<StokModel, int>>(p => p.Add(x => x.Shortcuts, ["F2"]).Add(x => x.ShortcutPressed, e => keys.Add(e.Key)));
@@ -234,7 +234,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J11_BymIstasyon_combos_list_their_statuses_and_operations()
+    public async Task BymIstasyon_combos_list_their_statuses_and_operations()
     {
         var got = new List<int>();
         var durum = Render<BymIstasyonDurumComboBox<int>>(p => p.Add(x => x.Value, (int)OPERASYON_BUTTONS.BASLADI)
@@ -256,7 +256,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J11_BymIstasyon_combos_show_Value_for_UretimMaster_and_raise_NullableValueChanged()
+    public async Task BymIstasyon_combos_show_Value_for_UretimMaster_and_raise_NullableValueChanged()
     {
         var master = Render<BymIstasyonDurumComboBox<int>>(p => p.Add(x => x.ForUretimMaster, true).Add(x => x.Value, (int)OPERASYON_BUTTONS.TAMAMLANDI));
         Assert.Equal("Tamamlandı", master.Find("span").TextContent);
@@ -275,7 +275,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task J12_GridCheckboxColumn_shows_badges_and_filters_with_the_filter_row_checkbox()
+    public async Task GridCheckboxColumn_shows_badges_and_filters_with_the_filter_row_checkbox()
     {
         var cut = Render<DxGrid>(p => p.Add(x => x.ShowFilterRow, true).Add(x => x.Data, new[] { new { Ad = "A", Aktif = true }, new { Ad = "B", Aktif = false } })
             .Add(x => x.Columns, b => { b.OpenComponent<GridCheckboxColumn>(0); b.AddAttribute(1, "FieldName", "Aktif"); b.CloseComponent(); }));
@@ -289,7 +289,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip9_QUAVINEXFloatingInput_keeps_the_decimals_of_a_double()
+    public async Task QUAVINEXFloatingInput_keeps_the_decimals_of_a_double()
     {
         var events = new List<string>();
         var values = new List<double>();
@@ -303,7 +303,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip10_MaxCharacter_longer_than_the_text_still_raises_TextChangedEvent()
+    public async Task MaxCharacter_longer_than_the_text_still_raises_TextChangedEvent()
     {
         var events = new List<string>();
         await Render<QUAVINEXInput<string>>(p => p.Add(x => x.MaxCharacter, 10).Add(x => x.TextChangedEvent, t => events.Add(t))).Find("input").InputAsync("abc");
@@ -325,7 +325,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip11_QUAVINEXInput_password_raises_ValueChanged_also_for_a_nullable_type()
+    public async Task QUAVINEXInput_password_raises_ValueChanged_also_for_a_nullable_type()
     {
         var got = new List<string>();
         var cut = Render<QUAVINEXInput<string>>(p => p.Add(x => x.Password, true).Add(x => x.ValueChanged, v => got.Add(v)));
@@ -339,7 +339,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip12_QUAVINEXCheckboxInput_raises_CheckboxValueShortChanged()
+    public async Task QUAVINEXCheckboxInput_raises_CheckboxValueShortChanged()
     {
         var got = new List<short?>();
         var cut = Render<QUAVINEXCheckboxInput>(p => p.Add(x => x.CheckboxValueShortChanged, v => got.Add(v)));
@@ -350,7 +350,7 @@ public class InputsTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip15_BymIstasyonDurumComboBox_IgnoreDurums_leaves_the_named_statuses_out()
+    public async Task BymIstasyonDurumComboBox_IgnoreDurums_leaves_the_named_statuses_out()
     {
         var cut = Render<BymIstasyonDurumComboBox<int>>(p => p.Add(x => x.IgnoreDurums, OPERASYON_BUTTONS.PARK | OPERASYON_BUTTONS.KAPALI));
         cut.Render(p => p.Add(x => x.Data, cut.Instance.DefaultDatas));

@@ -12,7 +12,7 @@ namespace Client.Components.Tests;
 public class MenuTests : ExampleContext
 {
     [Fact]
-    public async Task J57_ShortcutHeader_passes_ctrl_alt_and_shift_to_the_manager_in_order()
+    public async Task ShortcutHeader_passes_ctrl_alt_and_shift_to_the_manager_in_order()
     {
         var pressed = new List<ShortcutEventArgs>();
         ShortcutManager.AddFilter("F5", shiftKey: true);
@@ -26,7 +26,7 @@ public class MenuTests : ExampleContext
     }
 
     [Fact]
-    public async Task J51_ContextMenu_shows_added_items_and_runs_the_clicked_ones_callback()
+    public async Task ContextMenu_shows_added_items_and_runs_the_clicked_ones_callback()
     {
         var cut = Render<ContextMenu>();
         string clicked = null;
@@ -42,7 +42,7 @@ public class MenuTests : ExampleContext
     }
 
     [Fact]
-    public void J52_TooltipElement_puts_the_tip_on_data_attributes()
+    public void TooltipElement_puts_the_tip_on_data_attributes()
     {
         var cut = Render<TooltipElement>(p => p.Add(x => x.Text, "Kaydet").Add(x => x.Side, TooltipSides.Bottom).Add(x => x.Delay, 300)
             .Add(x => x.Theme, TooltipTheme.Dark).Add(x => x.ChildContent, "<button>K</button>"));
@@ -53,7 +53,7 @@ public class MenuTests : ExampleContext
     }
 
     [Fact]
-    public void J53_TooltipLabel_titles_with_the_label_marks_required_and_clicks()
+    public void TooltipLabel_titles_with_the_label_marks_required_and_clicks()
     {
         bool clicked = false;
         var cut = Render<TooltipLabel>(p => p.Add(x => x.Label, "Stok Kodu").Add(x => x.For, "kod").Add(x => x.Required, true)
@@ -72,7 +72,7 @@ public class MenuTests : ExampleContext
     }
 
     [Fact]
-    public void J54_QuavinexTooltipButton_hides_without_the_permission()
+    public void QuavinexTooltipButton_hides_without_the_permission()
     {
         var allowed = Render<QuavinexTooltipButton>(p => p.Add(x => x.Text, "Sil").Add(x => x.Permission, "stok.sil"));
         var denied = Render<QuavinexTooltipButton>(p => p.Add(x => x.Text, "Sil").Add(x => x.Permission, "cari.sil"));
@@ -82,7 +82,7 @@ public class MenuTests : ExampleContext
     }
 
     [Fact]
-    public void J55_QuavinexTreeContent_shows_a_titled_section_open_or_collapsed()
+    public void QuavinexTreeContent_shows_a_titled_section_open_or_collapsed()
     {
         var cut = Render<QuavinexTreeContent>(p => p.Add(x => x.Title, "Fiyatlar").Add(x => x.TreeViewOpened, false).Add(x => x.ChildContent, "<p>liste</p>"));
 
@@ -98,7 +98,7 @@ public class MenuTests : ExampleContext
     }
 
     [Fact]
-    public void J56_VerticalSeparator_draws_a_right_border_with_extra_classes()
+    public void VerticalSeparator_draws_a_right_border_with_extra_classes()
     {
         var rule = Render<VerticalSeparator>(p => p.Add(x => x.CssClass, "mx-2")).Find("div");
 

@@ -23,7 +23,7 @@ public class StokTestModel : IBYMApiModel
 public class ModelsTests
 {
     [Fact]
-    public void J20_SelectBoxHelper_reads_the_model_attributes()
+    public void SelectBoxHelper_reads_the_model_attributes()
     {
         var model = new StokTestModel { stok_id = 7, stok_kodu = "A1", stok_adi = "Vida" };
 
@@ -39,7 +39,7 @@ public class ModelsTests
     }
 
     [Fact]
-    public void J19_SelectBoxManager_dispatches_to_the_registered_lookups()
+    public void SelectBoxManager_dispatches_to_the_registered_lookups()
     {
         var rows = new List<StokTestModel> { new() { stok_id = 1, stok_kodu = "A1" }, new() { stok_id = 2, stok_kodu = "B2" } };
         var manager = new SelectBoxManager();
@@ -59,7 +59,7 @@ public class ModelsTests
     }
 
     [Fact]
-    public void J19_SelectBoxManager_fetches_by_id_and_sequence_number()
+    public void SelectBoxManager_fetches_by_id_and_sequence_number()
     {
         var rows = new List<StokTestModel> { new() { stok_id = 1, stok_kodu = "A1" }, new() { stok_id = 1, stok_kodu = "A2" } };
         var manager = new SelectBoxManager();
@@ -71,7 +71,7 @@ public class ModelsTests
     }
 
     [Fact]
-    public void J39_Constants_date_presets_cover_this_week_from_monday()
+    public void Constants_date_presets_cover_this_week_from_monday()
     {
         var presets = Constants.GetDateSelectionDates();
         var (name, start, end) = presets[4];

@@ -24,7 +24,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public async Task J13_QuavinexSelectBox_resolves_a_typed_code_on_Enter_after_a_cancelled_selecting()
+    public async Task QuavinexSelectBox_resolves_a_typed_code_on_Enter_after_a_cancelled_selecting()
     {
         var log = new List<string>();
         bool cancel = true;
@@ -44,7 +44,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public void Slip7_QuavinexSelectBoxInput_OK_commits_the_row_picked_in_the_list()
+    public void QuavinexSelectBoxInput_OK_commits_the_row_picked_in_the_list()
     {
         int? value = null;
         var cut = Render<QUAVINEXSelectBoxInput<StokModel>>(p => p.Add(x => x.ValueChanged, v => value = v));
@@ -116,7 +116,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public void J14_QuavinexPageSelectBox_shows_the_loaded_record_and_resolves_codes_in_grid_mode()
+    public void QuavinexPageSelectBox_shows_the_loaded_record_and_resolves_codes_in_grid_mode()
     {
         var selected = new List<StokModel>();
         var cut = Render<QuavinexPageSelectBox<StokModel, StokSecimPage>>(p => p
@@ -156,7 +156,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip6_QuavinexPageSelectBox_picked_item_goes_through_Selecting_and_sets_the_value()
+    public async Task QuavinexPageSelectBox_picked_item_goes_through_Selecting_and_sets_the_value()
     {
         var functions = new List<Func<object, Task>>();
         var models = new List<StokModel>();
@@ -178,7 +178,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public async Task J15_QuavinexModernSelectBoxInput_filters_as_you_type_resolves_codes_on_Enter_and_clears()
+    public async Task QuavinexModernSelectBoxInput_filters_as_you_type_resolves_codes_on_Enter_and_clears()
     {
         var log = new List<string>();
         var cut = Render<QuavinexModernSelectBoxInput<StokModel>>(p => p
@@ -201,7 +201,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public async Task J16_ModernPageSelectBox_ekle_opens_the_picker_page_and_takes_its_pick()
+    public async Task ModernPageSelectBox_ekle_opens_the_picker_page_and_takes_its_pick()
     {
         var layout = Render<TabPageLayout>(p => p.Add(x => x.SaveAndLoadPages, false));
         await layout.InvokeAsync(() => Services.GetRequiredService<TabLayoutManager>().GetTabLayout().OpenPage<StokListePage>());
@@ -217,7 +217,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public void J17_ModernPageSelectBoxInput_1_maps_the_grid_row_to_the_model_by_identity()
+    public void ModernPageSelectBoxInput_1_maps_the_grid_row_to_the_model_by_identity()
     {
         StokModel item = null;
         var cut = Render<QUAVINEXModernPageSelectBoxInput_1<StokModel, StokModel, StokSecimPage>>(p => p
@@ -307,7 +307,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public void J18_QuavinexSelectBoxGridDataSource_fills_the_dropdown_grid_from_the_server()
+    public void QuavinexSelectBoxGridDataSource_fills_the_dropdown_grid_from_the_server()
     {
         var source = new QuavinexSelectBoxGridDataSource<StokModel>((_, _) => Task.FromResult<Stream>(new MemoryStream(Encoding.UTF8.GetBytes(
             """{"data":[{"stok_id":7,"stok_kodu":"S7","stok_adi":"Uzak Vida"},{"stok_id":8,"stok_kodu":"S8","stok_adi":"Uzak Somun"}],"totalCount":2}"""))),
@@ -321,7 +321,7 @@ public class SelectBoxTests : ExampleContext
     }
 
     [Fact]
-    public void J21_ModernSelectBoxGridColumns_show_localized_captions()
+    public void ModernSelectBoxGridColumns_show_localized_captions()
     {
         ModernSelectBoxGridColumns.ServiceProvider = Services;
         var columns = ModernSelectBoxGridColumns.Stok();

@@ -26,7 +26,7 @@ public class TabLayoutTests : ExampleContext
     static string[] Titles(IRenderedComponent<TabPageLayout> cut) => cut.FindAll(".responsive-title").Select(l => l.TextContent).ToArray();
 
     [Fact]
-    public async Task J40_TabPageLayout_opens_tabs_reactivates_equal_pages_and_picks_from_a_popup()
+    public async Task TabPageLayout_opens_tabs_reactivates_equal_pages_and_picks_from_a_popup()
     {
         var cut = Host();
         var layout = cut.Instance;
@@ -51,7 +51,7 @@ public class TabLayoutTests : ExampleContext
     }
 
     [Fact]
-    public async Task J40_TabPageLayout_refuses_the_21st_tab_with_a_message()
+    public async Task TabPageLayout_refuses_the_21st_tab_with_a_message()
     {
         var cut = Host();
         for (int i = 0; i <= 20; i++)
@@ -62,7 +62,7 @@ public class TabLayoutTests : ExampleContext
     }
 
     [Fact]
-    public async Task J40_TabPageLayout_saves_open_tabs_encrypted_and_restores_them()
+    public async Task TabPageLayout_saves_open_tabs_encrypted_and_restores_them()
     {
         var cut = Host();
         await cut.InvokeAsync(() => cut.Instance.OpenPage<StokSecimPage>(("n", 7)));
@@ -85,7 +85,7 @@ public class TabLayoutTests : ExampleContext
     }
 
     [Fact]
-    public async Task J41_DefaultFooterButtons_Geri_closes_the_page_and_Sil_is_disabled()
+    public async Task DefaultFooterButtons_Geri_closes_the_page_and_Sil_is_disabled()
     {
         var cut = Host();
         await cut.InvokeAsync(() => cut.Instance.OpenPage<StokSecimPage>());
@@ -100,7 +100,7 @@ public class TabLayoutTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip3_TabPageLayout_reopening_a_second_page_type_activates_its_own_tab()
+    public async Task TabPageLayout_reopening_a_second_page_type_activates_its_own_tab()
     {
         var cut = Host();
         await cut.InvokeAsync(() => cut.Instance.OpenPage<StokListePage>());
@@ -113,7 +113,7 @@ public class TabLayoutTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip4_TabPageLayout_closing_a_popup_page_runs_its_OnClosingPage_which_can_cancel()
+    public async Task TabPageLayout_closing_a_popup_page_runs_its_OnClosingPage_which_can_cancel()
     {
         var cut = Host();
         await cut.InvokeAsync(() => cut.Instance.OpenPage<KeepOpenPage>(null, true));
@@ -125,7 +125,7 @@ public class TabLayoutTests : ExampleContext
     }
 
     [Fact]
-    public async Task Slip5_TabPageLayout_drag_drop_reorder_keeps_every_tab()
+    public async Task TabPageLayout_drag_drop_reorder_keeps_every_tab()
     {
         var cut = Host();
         foreach (var title in new[] { "A", "B", "C" })

@@ -11,7 +11,7 @@ public class TooltipTests : ExampleContext
     private static bool Shown(IRenderedComponent<QUAVINEXMaskedInput<string>> cut) => cut.Find(".global-tooltip").ClassList.Contains("show");
 
     [Fact]
-    public void J3_QUAVINEXMaskedInput_click_pins_the_tooltip_that_hover_has_shown()
+    public void QUAVINEXMaskedInput_click_pins_the_tooltip_that_hover_has_shown()
     {
         var cut = Render<QUAVINEXMaskedInput<string>>(p => p.Add(x => x.Label, "Kod").Add(x => x.InfoTooltip, "Stok kodu"));
 
@@ -26,7 +26,7 @@ public class TooltipTests : ExampleContext
     }
 
     [Fact]
-    public void J3_QUAVINEXMaskedInput_mouse_leave_hides_again_once_a_pin_ends()
+    public void QUAVINEXMaskedInput_mouse_leave_hides_again_once_a_pin_ends()
     {
         var cut = Render<QUAVINEXMaskedInput<string>>(p => p.Add(x => x.Label, "Kod").Add(x => x.InfoTooltip, "Stok kodu"));
 
@@ -44,7 +44,7 @@ public class TooltipTests : ExampleContext
     }
 
     [Fact]
-    public void J7_QUAVINEXCheckboxInput_renders_its_tooltip_before_the_first_hover_for_the_placement_script()
+    public void QUAVINEXCheckboxInput_renders_its_tooltip_before_the_first_hover_for_the_placement_script()
     {
         var cut = Render<QUAVINEXCheckboxInput>(p => p.Add(x => x.Label, "Aktif").Add(x => x.InfoTooltip, "Kart kullanımda"));
         var tooltip = cut.Find(".global-tooltip");

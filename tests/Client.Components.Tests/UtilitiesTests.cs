@@ -9,7 +9,7 @@ namespace Client.Components.Tests;
 public class UtilitiesTests
 {
     [Fact]
-    public void J60_MD5_encrypts_and_decrypts_with_the_same_key_only()
+    public void MD5_encrypts_and_decrypts_with_the_same_key_only()
     {
         string secret = MD5.TextToMD5("{\"tabs\":[1,2]}", "user-1");
 
@@ -20,13 +20,13 @@ public class UtilitiesTests
     }
 
     [Fact]
-    public void J61_SHA256Hasher_gives_the_hex_digest()
+    public void SHA256Hasher_gives_the_hex_digest()
     {
         Assert.Equal("2cf24dba5fb0a30e26e83b2ac5b9e29e1b161e5c1fa7425e73043362938b9824", SHA256Hasher.Encrypt("hello"));
     }
 
     [Fact]
-    public void J64_PermissionManager_denies_everything_until_initialized()
+    public void PermissionManager_denies_everything_until_initialized()
     {
         var manager = new PermissionManager();
         Assert.False(manager.HasPermission("stok.ekle"));
@@ -42,7 +42,7 @@ public class UtilitiesTests
     }
 
     [Fact]
-    public void J57_ShortcutManager_forwards_only_filtered_combinations()
+    public void ShortcutManager_forwards_only_filtered_combinations()
     {
         var manager = new ShortcutManager();
         var pressed = new List<ShortcutEventArgs>();
@@ -58,7 +58,7 @@ public class UtilitiesTests
     }
 
     [Fact]
-    public void J63_DynamicPropertyHelper_reads_and_parses_by_name()
+    public void DynamicPropertyHelper_reads_and_parses_by_name()
     {
         var model = new StokTestModel { stok_kodu = "A1" };
 
@@ -70,14 +70,14 @@ public class UtilitiesTests
     }
 
     [Fact]
-    public void J62_EnumHelper_finds_a_flag_only_when_all_its_bits_are_set()
+    public void EnumHelper_finds_a_flag_only_when_all_its_bits_are_set()
     {
         Assert.True((FileAttributes.ReadOnly | FileAttributes.Hidden).FindFromEnum(FileAttributes.Hidden));
         Assert.False(FileAttributes.ReadOnly.FindFromEnum(FileAttributes.ReadOnly | FileAttributes.Hidden));
     }
 
     [Fact]
-    public void J65_ComponentConfigManager_reads_the_excel_limit_from_the_configuration()
+    public void ComponentConfigManager_reads_the_excel_limit_from_the_configuration()
     {
         ComponentConfigManager.SetConfig(new ConfigurationManager());
         Assert.Equal(0, ComponentConfigManager.ExcelMaxSize);
