@@ -12,17 +12,17 @@ namespace Client.Components.Utilities {
             if (String.IsNullOrEmpty(value))
                 return returnValue;
 
-            byte[] keybytes = UTF8Encoding.UTF8.GetBytes(value);
+            byte[] valueBytes = UTF8Encoding.UTF8.GetBytes(value);
 
             using (System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider()) {
-                byte[] key_1 = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
+                byte[] keyHash = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
                 using (TripleDESCryptoServiceProvider desMD5 = new TripleDESCryptoServiceProvider {
-                    Key = key_1,
+                    Key = keyHash,
                     Mode = CipherMode.ECB,
                     Padding = PaddingMode.PKCS7,
                 }) {
                     var transform = desMD5.CreateEncryptor();
-                    var result = transform.TransformFinalBlock(keybytes, 0, keybytes.Length);
+                    var result = transform.TransformFinalBlock(valueBytes, 0, valueBytes.Length);
                     returnValue = Convert.ToBase64String(result, 0, result.Length);
 
                 }
@@ -41,18 +41,18 @@ namespace Client.Components.Utilities {
             if (String.IsNullOrEmpty(value))
                 return returnValue;
 
-            byte[] keybytes = Convert.FromBase64String(value);
+            byte[] valueBytes = Convert.FromBase64String(value);
 
             using (System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider()) {
-                byte[] key_1 = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
+                byte[] keyHash = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
 
                 using (TripleDESCryptoServiceProvider desMD5 = new TripleDESCryptoServiceProvider {
-                    Key = key_1,
+                    Key = keyHash,
                     Mode = CipherMode.ECB,
                     Padding = PaddingMode.PKCS7,
                 }) {
                     var transform = desMD5.CreateDecryptor();
-                    var result = transform.TransformFinalBlock(keybytes, 0, keybytes.Length);
+                    var result = transform.TransformFinalBlock(valueBytes, 0, valueBytes.Length);
                     returnValue = UTF8Encoding.UTF8.GetString(result);
                 }
             }
