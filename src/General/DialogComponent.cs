@@ -4,18 +4,18 @@ using Microsoft.AspNetCore.Components;
 
 public class DialogComponent : ComponentBase
 {
-    protected EventHandler wx;
+    protected EventHandler Closing;
     protected virtual void EndWait()
     {
-        wx?.Invoke(this, EventArgs.Empty);
+        Closing?.Invoke(this, EventArgs.Empty);
     }
 
     protected virtual async Task WaitAsync()
     {
         var waitHandle = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        wx += (object sender, EventArgs e) =>
+        Closing += (object sender, EventArgs e) =>
         {
-            wx = null;
+            Closing = null;
             waitHandle.TrySetResult();
         };
         await waitHandle.Task;

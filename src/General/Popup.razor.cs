@@ -36,7 +36,7 @@ public partial class Popup : DialogComponent {
     [Parameter] public bool CloseOnEscape { get; set; } = true;
     [Parameter] public EventCallback<PopupShowingEventArgs> Showing { get; set; }
     [Parameter] public EventCallback<PopupShownEventArgs> Shown { get; set; }
-    [Parameter] public EventCallback<PopupClosingEventArgs> Closing { get; set; }
+    [Parameter] public new EventCallback<PopupClosingEventArgs> Closing { get; set; }
     [Parameter] public EventCallback<PopupClosedEventArgs> Closed { get; set; }
     [Parameter] public bool Scrollable { get; set; }
     [Parameter] public bool ShowFooter { get; set; } = true;

@@ -22,7 +22,7 @@ public class DialogTests : ExampleContext
     {
         var type = dialog.GetType();
         while (type.Name is not ("DialogComponent" or "DialogComponent`1")) type = type.BaseType!;
-        var handler = type.GetField(type.IsGenericType ? "Closing" : "wx", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var handler = type.GetField("Closing", BindingFlags.NonPublic | BindingFlags.Instance)!;
         var until = DateTime.Now + Wait;
         while (handler.GetValue(dialog) == null)
         {
