@@ -7,8 +7,8 @@ namespace Client.Services
     {
         MessageBox? MessageBox { get; set; }
 
-        public void SetMessageBox(MessageBox toast) =>
-            MessageBox = toast;
+        public void SetMessageBox(MessageBox messageBox) =>
+            MessageBox = messageBox;
 
         public async Task Show(string message)
         {
