@@ -89,7 +89,7 @@ namespace Client.Components.General
                 return (__builder2) => {
                     __builder2.OpenComponent<DxButton>(26);
                     __builder2.AddComponentParameter(27, "CssClass", "ms-2");
-                    __builder2.AddComponentParameter(28, "SizeMode", (SizeMode?)buttonSize);
+                    __builder2.AddComponentParameter(28, "SizeMode", buttonSize);
                     __builder2.AddComponentParameter(29, "RenderStyle", ButtonRenderStyle.Primary);
                     __builder2.AddComponentParameter(30, "Text", button1.Item1);
                     __builder2.AddComponentParameter(31, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await clicked(button1.Item2); }));
@@ -98,7 +98,7 @@ namespace Client.Components.General
                     {
                         __builder2.OpenComponent<DxButton>(32);
                         __builder2.AddComponentParameter(33, "CssClass", "ms-2");
-                        __builder2.AddComponentParameter(34, "SizeMode", (SizeMode?)buttonSize);
+                        __builder2.AddComponentParameter(34, "SizeMode", buttonSize);
                         __builder2.AddComponentParameter(35, "RenderStyle", ButtonRenderStyle.Secondary);
                         __builder2.AddComponentParameter(36, "Text", button2.Value.Item1);
                         __builder2.AddComponentParameter(37, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await clicked(button2.Value.Item2); }));
@@ -108,7 +108,7 @@ namespace Client.Components.General
                     {
                         __builder2.OpenComponent<DxButton>(38);
                         __builder2.AddComponentParameter(39, "CssClass", "ms-2");
-                        __builder2.AddComponentParameter(40, "SizeMode", (SizeMode?)buttonSize);
+                        __builder2.AddComponentParameter(40, "SizeMode", buttonSize);
                         __builder2.AddComponentParameter(41, "RenderStyle", ButtonRenderStyle.Secondary);
                         __builder2.AddComponentParameter(42, "Text", button3.Value.Item1);
                         __builder2.AddComponentParameter(43, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await clicked(button3.Value.Item2); }));
