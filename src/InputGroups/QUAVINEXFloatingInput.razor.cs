@@ -126,7 +126,7 @@ namespace Client.Components.InputGroups
                 var tempData = new TempDataHolder<T>(Value);
                 builder.OpenElement(30, "div");
                 builder.AddAttribute(31, "class", "w-100");
-                builder.AddAttribute(32, "title", (object)Value);
+                builder.AddAttribute(32, "title", Value);
                 builder.AddAttribute(33, "id", id);
                 builder.OpenComponent<DxDateEdit<T>>(34);
                 builder.AddComponentParameter(35, "Mask", DateTime_Mask);
@@ -203,7 +203,7 @@ namespace Client.Components.InputGroups
                 {
                     if (MaxCharacter != null)
                     {
-                        string changedText2 = string.Concat(val.ToString().Take(MaxCharacter ?? 20));
+                        string text = string.Concat(val.ToString().Take(MaxCharacter ?? 20));
 
                         if (typeof(T) == typeof(int))
                         {
@@ -213,30 +213,26 @@ namespace Client.Components.InputGroups
                             }
                             else
                             {
-                                Value = (dynamic)Convert.ToInt32(changedText2);
+                                Value = (dynamic)Convert.ToInt32(text);
                             }
                         }
                         else if (typeof(T) == typeof(double))
                         {
-                            Value = (dynamic)Convert.ToDouble(changedText2);
+                            Value = (dynamic)Convert.ToDouble(text);
                         }
                         else
                         {
-                            Value = (dynamic)changedText2;
+                            Value = (dynamic)text;
                         }
-                        var events = ValueChanged;
-                        if (events.HasDelegate)
+                        if (ValueChanged.HasDelegate)
                         {
-                            events = ValueChanged;
-                            events.InvokeAsync(Value);
+                            ValueChanged.InvokeAsync(Value);
                         }
                     }
                 }
-                var events1 = TextChangedEvent;
-                if (events1.HasDelegate)
+                if (TextChangedEvent.HasDelegate)
                 {
-                    events1 = TextChangedEvent;
-                    events1.InvokeAsync(Value.ToString());
+                    TextChangedEvent.InvokeAsync(Value.ToString());
                 }
 
             }
@@ -252,8 +248,8 @@ namespace Client.Components.InputGroups
 
         protected override void OnParametersSet()
         {
-            var _val = Attributes?.FirstOrDefault(l => l.Key == "tabindex").Value ?? "0";
-            tabindex = Convert.ToInt32(_val);
+            var tabindexValue = Attributes?.FirstOrDefault(l => l.Key == "tabindex").Value ?? "0";
+            tabindex = Convert.ToInt32(tabindexValue);
             base.OnParametersSet();
         }
 
@@ -405,39 +401,39 @@ namespace Client.Components.InputGroups
                 // Render text input (with format)
                 int MAX_CHARACTER = MaxCharacter ?? Vkn_Length;
                 MaxCharacter = MAX_CHARACTER;
-                string button = "[0-9]{1," + MAX_CHARACTER + "}?";
+                string mask = "[0-9]{1," + MAX_CHARACTER + "}?";
                 MaskMode = MaskMode.RegEx;
-                Mask = button;
+                Mask = mask;
             }
             else if (Type == InputGroupType.Tckn)
             {
                 // Render text input (with format)
                 int MAX_CHARACTER = MaxCharacter ?? Tckn_Length;
                 MaxCharacter = MAX_CHARACTER;
-                string button = "[0-9]{1," + MAX_CHARACTER + "}";
+                string mask = "[0-9]{1," + MAX_CHARACTER + "}";
                 MaskMode = MaskMode.RegEx;
-                Mask = button;
+                Mask = mask;
             }
             else if (Type == InputGroupType.Iban)
             {
                 // Render text input (with format)
-                string button = "(TR)[0-9]{1,2} [0-9]{1,4} [0-9]{1,4} [0-9]{1,4} [0-9]{1,4} [0-9]{1,4} [0-9]{1,2}";
+                string mask = "(TR)[0-9]{1,2} [0-9]{1,4} [0-9]{1,4} [0-9]{1,4} [0-9]{1,4} [0-9]{1,4} [0-9]{1,2}";
                 MaskMode = MaskMode.RegEx;
-                Mask = button;
+                Mask = mask;
             }
             else if (Type == InputGroupType.TelefonNumarasi)
             {
                 // Render text input (with format)
-                string button = "(0)?[0-9]{1,3}?[0-9]{1,3}?[0-9]{1,2}?[0-9]{1,2}?";
+                string mask = "(0)?[0-9]{1,3}?[0-9]{1,3}?[0-9]{1,2}?[0-9]{1,2}?";
                 MaskMode = MaskMode.RegEx;
-                Mask = button;
+                Mask = mask;
             }
             else if (Type == InputGroupType.PostaKodu)
             {
                 // Render text input (with format)
-                string button = "\\d{5}?";
+                string mask = "\\d{5}?";
                 MaskMode = MaskMode.RegEx;
-                Mask = button;
+                Mask = mask;
             }
 
             NullText = NullText ?? "";
@@ -459,8 +455,7 @@ namespace Client.Components.InputGroups
             Attributes.TryAdd("id", id);
             try
             {
-                string js = $"var tooltip = new bootstrap.Tooltip(document.getElementById('{id.ToString()}'))";
-                _ = JS.InvokeVoidAsync("eval", js);
+                _ = JS.InvokeVoidAsync("eval", $"var tooltip = new bootstrap.Tooltip(document.getElementById('{id}'))");
             }
             catch (Exception e)
             {
@@ -477,8 +472,7 @@ namespace Client.Components.InputGroups
 
             if (firstRender)
             {
-                var objRef = DotNetObjectReference.Create(this);
-                object x = await JS.InvokeAsync<object>("window.handleInputKeyPress", objRef, id);
+                await JS.InvokeAsync<object>("window.handleInputKeyPress", DotNetObjectReference.Create(this), id);
 
                 if (Type == InputGroupType.Date || Type == InputGroupType.DateTime || Type == InputGroupType.Time)
                 {
