@@ -159,20 +159,20 @@ namespace Client.Components.InputGroups
             {
                 try
                 {
-                    int text = (int)(dynamic)Value;
+                    int yuzde = (int)(dynamic)Value;
                     if (Key == "ArrowUp")
                     {
                         {
-                            if (text < 100 && (text >= 0))
-                                text++;
+                            if (yuzde < 100 && (yuzde >= 0))
+                                yuzde++;
                         }
                     }
-                    else if (Key == "ArrowDown" && text <= 100 && (text > 0))
-                        text--;
+                    else if (Key == "ArrowDown" && yuzde <= 100 && (yuzde > 0))
+                        yuzde--;
 
-                    if (text == (int)(dynamic)Value)
+                    if (yuzde == (int)(dynamic)Value)
                         return;
-                    Value = (dynamic)text;
+                    Value = (dynamic)yuzde;
                     ValueChanged.InvokeAsync(Value);
                     StateHasChanged();
                 }
@@ -404,7 +404,7 @@ namespace Client.Components.InputGroups
 
                 __builder.OpenElement(60, "div");
                 __builder.AddAttribute(61, "class", "w-100");
-                __builder.AddAttribute(62, "title", (object)Value);
+                __builder.AddAttribute(62, "title", Value);
                 __builder.AddAttribute(63, "id", id);
 
                 __builder.OpenComponent<DxDateEdit<T>>(64);
@@ -757,8 +757,7 @@ namespace Client.Components.InputGroups
                 //SETUP INPUTs and GRIDs on Load events after rerendering a component 
 
                 //This just listens for custon on.. events on main input 
-                var dotNetObject = DotNetObjectReference.Create(this);
-                await JS.InvokeAsync<object>("window.handleInputKeyPress", dotNetObject, id);
+                await JS.InvokeAsync<object>("window.handleInputKeyPress", DotNetObjectReference.Create(this), id);
 
 
                 if (InGrid && OnLoadFocus)
