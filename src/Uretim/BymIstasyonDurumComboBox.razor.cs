@@ -50,7 +50,7 @@ namespace Client.Components.Uretim
                 base.BuildRenderTree(__builder);
                 return;
             }
-            var durumData = DefaultDatas.FirstOrDefault(p1 => p1.Value.Equals(Value));
+            var durumData = DefaultDatas.FirstOrDefault(item => item.Value.Equals(Value));
             if (durumData == null)
             {
                 durumData = new DurumModel<T>
@@ -75,13 +75,13 @@ namespace Client.Components.Uretim
             {
                 if (defaultDatas != null)
                     return defaultDatas;
-                var dataList = Enum.GetValues(typeof(OPERASYON_BUTTONS)).Cast<OPERASYON_BUTTONS>().Select(p1 => new DurumModel<T>
+                var dataList = Enum.GetValues(typeof(OPERASYON_BUTTONS)).Cast<OPERASYON_BUTTONS>().Select(btn => new DurumModel<T>
                 {
-                    Text = GetButtonText(p1),
-                    Value = (T)(object)p1
+                    Text = GetButtonText(btn),
+                    Value = (T)(object)btn
                 });
                 if (IgnoreDurums.HasValue)
-                    dataList = dataList.Where(p1 => ((int)IgnoreDurums.Value & p1.Value.ToInt32(null)) == 0);
+                    dataList = dataList.Where(item => ((int)IgnoreDurums.Value & item.Value.ToInt32(null)) == 0);
                 return defaultDatas = dataList;
             }
             set => defaultDatas = value;
@@ -122,7 +122,7 @@ namespace Client.Components.Uretim
         {
             if (durum == null)
             {
-                durum = DefaultDatas.FirstOrDefault(p1 => p1.Value.Equals(DefaultValue)) ?? new DurumModel<T>
+                durum = DefaultDatas.FirstOrDefault(item => item.Value.Equals(DefaultValue)) ?? new DurumModel<T>
                 {
                     Text = GetButtonText(OPERASYON_BUTTONS.BASLANMADI),
                     Value = (T)(object)OPERASYON_BUTTONS.BASLANMADI

@@ -50,10 +50,10 @@ namespace Client.Components.Uretim
             {
                 if (defaultDatas != null)
                     return defaultDatas;
-                var dataList = Enum.GetValues(typeof(OPERASYON_ISLEMLERI)).Cast<OPERASYON_ISLEMLERI>().Select(p1 => new IslemModel<T>
+                var dataList = Enum.GetValues(typeof(OPERASYON_ISLEMLERI)).Cast<OPERASYON_ISLEMLERI>().Select(btn => new IslemModel<T>
                 {
-                    Text = GetButtonText(p1),
-                    Value = (T)(object)p1
+                    Text = GetButtonText(btn),
+                    Value = (T)(object)btn
                 });
                 return defaultDatas = dataList;
             }
@@ -90,11 +90,11 @@ namespace Client.Components.Uretim
             return base.OnParametersSetAsync();
         }
 
-        protected virtual RenderFragment GetButton(IslemModel<T> durum)
+        protected virtual RenderFragment GetButton(IslemModel<T> islem)
         {
-            if (durum == null)
+            if (islem == null)
             {
-                durum = DefaultDatas.FirstOrDefault(p1 => p1.Value.Equals(DefaultValue)) ?? new IslemModel<T>
+                islem = DefaultDatas.FirstOrDefault(item => item.Value.Equals(DefaultValue)) ?? new IslemModel<T>
                 {
                     Text = GetButtonText(YENI_URETIM),
                     Value = (T)Convert.ChangeType(YENI_URETIM, typeof(T))
@@ -104,10 +104,10 @@ namespace Client.Components.Uretim
             {
                 __builder.OpenElement(2, "div");
                 __builder.AddAttribute(3, "class", "align-items-center d-flex");
-                __builder.AddContent(4, GetButtonIcon((OPERASYON_ISLEMLERI)(object)durum.Value));
+                __builder.AddContent(4, GetButtonIcon((OPERASYON_ISLEMLERI)(object)islem.Value));
                 __builder.AddMarkupContent(5, "\r\n                ");
                 __builder.OpenElement(6, "span");
-                __builder.AddContent(7, durum?.Text);
+                __builder.AddContent(7, islem?.Text);
                 __builder.CloseElement();
                 __builder.CloseElement();
             }
