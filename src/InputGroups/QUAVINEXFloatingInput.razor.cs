@@ -207,7 +207,7 @@ namespace Client.Components.InputGroups
 
                         if (typeof(T) == typeof(int))
                         {
-                            if (Convert.ToInt64(Value) > 2147483647)
+                            if (Convert.ToInt64(Value) > int.MaxValue)
                             {
                                 Value = (dynamic)Int32.MaxValue;
                             }
@@ -399,18 +399,18 @@ namespace Client.Components.InputGroups
             else if (Type == InputGroupType.Vkn)
             {
                 // Render text input (with format)
-                int MAX_CHARACTER = MaxCharacter ?? Vkn_Length;
-                MaxCharacter = MAX_CHARACTER;
-                string mask = "[0-9]{1," + MAX_CHARACTER + "}?";
+                int maxlen = MaxCharacter ?? Vkn_Length;
+                MaxCharacter = maxlen;
+                string mask = "[0-9]{1," + maxlen + "}?";
                 MaskMode = MaskMode.RegEx;
                 Mask = mask;
             }
             else if (Type == InputGroupType.Tckn)
             {
                 // Render text input (with format)
-                int MAX_CHARACTER = MaxCharacter ?? Tckn_Length;
-                MaxCharacter = MAX_CHARACTER;
-                string mask = "[0-9]{1," + MAX_CHARACTER + "}";
+                int maxlen = MaxCharacter ?? Tckn_Length;
+                MaxCharacter = maxlen;
+                string mask = "[0-9]{1," + maxlen + "}";
                 MaskMode = MaskMode.RegEx;
                 Mask = mask;
             }
