@@ -313,9 +313,9 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
         }
     }
 
-    protected virtual void DateRange_EndDateChanged(DateTime? EndDate)
+    protected virtual void DateRange_EndDateChanged(DateTime? endDate)
     {
-        _EndDate = EndDate;
+        _EndDate = endDate;
         StateHasChanged();
         FilterContext.Filters
             .Where(f => f.FilterName == Name).ToList().ForEach((l) => { FilterContext.Filters.Remove(l); });

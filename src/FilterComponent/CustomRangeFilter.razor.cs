@@ -121,9 +121,9 @@ namespace Client.Components.FilterComponent
 
 			StateHasChanged();
 		}
-		protected virtual void String_EndValueChanged(string EndValue)
+		protected virtual void String_EndValueChanged(string endValue)
 		{
-			_EndValue = EndValue;
+			_EndValue = endValue;
 
 			FilterContext.Filters.Where(f => f.FilterName == Name).ToList().ForEach(l => FilterContext.Filters.Remove(l));
 

@@ -322,9 +322,9 @@ namespace Client.Components.FilterComponent
         /// Mirrors the start handler but tests _EndDate, so a null end date removes this Name's
         /// entry without adding one.
         /// </summary>
-        protected virtual void DateRange_EndDateChanged(DateTime? EndDate)
+        protected virtual void DateRange_EndDateChanged(DateTime? endDate)
         {
-            _EndDate = EndDate;
+            _EndDate = endDate;
             StateHasChanged();
             FilterContext.Filters.Where(f => f.FilterName == Name).ToList().ForEach(l => { FilterContext.Filters.Remove(l); });
             if (_EndDate != null)

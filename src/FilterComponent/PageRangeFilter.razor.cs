@@ -152,12 +152,12 @@ namespace Client.Components.FilterComponent
 
 			StateHasChanged();
 		}
-		protected virtual void String_EndValueChanged(string EndValue)
+		protected virtual void String_EndValueChanged(string endValue)
 		{
-			if (string.IsNullOrEmpty(EndValue))
-				EndValue = null;
+			if (string.IsNullOrEmpty(endValue))
+				endValue = null;
 
-			_EndValue = EndValue;
+			_EndValue = endValue;
 
 			FilterContext.Filters?.Where(f => f.FilterName == Name).ToList().ForEach(l => FilterContext.Filters?.Remove(l));
 
