@@ -1,3 +1,4 @@
+using QUAVINEXModels.Models.Api;
 using Client.Components;
 using Client.Components.General;
 using Client.Components.InputGroups;
@@ -308,7 +309,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
                 FilterName = Name,
                 FilterValue1 = _StartDate?.ToString("yyyy-MM-dd"),
                 FilterValue2 = _EndDate?.ToString("yyyy-MM-dd"),
-                FilterType = 2,
+                FilterType = (int)Enums.Filter.FilterType.DateRange,
             });
         }
     }
@@ -326,7 +327,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
                 FilterName = Name,
                 FilterValue1 = _StartDate?.ToString("yyyy-MM-dd"),
                 FilterValue2 = _EndDate?.ToString("yyyy-MM-dd"),
-                FilterType = 2,
+                FilterType = (int)Enums.Filter.FilterType.DateRange,
             });
         }
     }

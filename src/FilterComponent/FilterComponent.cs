@@ -407,11 +407,11 @@ namespace Client.Components.FilterComponent
             model.detayList.CloneObject()?.ForEach(l =>
             {
                 int val = 0;
-                if (l.filtre_tur == 2)
+                if (l.filtre_tur == (int)Enums.Filter.FilterType.DateRange)
                 {
                     val = -1;
                 }
-                if (l.filtre_tur == 4)
+                if (l.filtre_tur == (int)Enums.Filter.FilterType.DateRange_ID)
                 {
                     val = Convert.ToInt32(l.deger1);
                     var filter = Constants.GetDateSelectionDates().Where(l2 => l2.Key == val);
@@ -575,7 +575,7 @@ namespace Client.Components.FilterComponent
                 var val = FilterContext.Filters.Where(l => l.FilterActive).ToList().CloneObject();
                 val.ForEach(l =>
                 {
-                    if (l.FilterType == 4)
+                    if (l.FilterType == (int)Enums.Filter.FilterType.DateRange_ID)
                     {
                         var filter = Constants.GetDateSelectionDates().Where(l2 => l2.Key == Convert.ToInt32(l.FilterValue1));
                         if (filter.Any())
@@ -646,7 +646,7 @@ namespace Client.Components.FilterComponent
                 }
             }
             // aralık için
-            else if (filter.FilterType == 2)
+            else if (filter.FilterType == (int)Enums.Filter.FilterType.DateRange)
             {
                 string val1 = !string.IsNullOrEmpty(filter.FilterValue1) ? filter.FilterValue1 : "";
                 string val2 = !string.IsNullOrEmpty(filter.FilterValue2) ? filter.FilterValue2 : "";
@@ -684,7 +684,7 @@ namespace Client.Components.FilterComponent
                 }
 
             }
-            else if (filter.FilterType == 4)
+            else if (filter.FilterType == (int)Enums.Filter.FilterType.DateRange_ID)
             {
                 var val = Constants.GetDateSelectionDates().Where(l => l.Key == Convert.ToInt32(filter.FilterValue1));
                 return val.FirstOrDefault().Value.Item1;
