@@ -73,8 +73,7 @@ namespace Client.Components.FilterComponent
                 if (FilterList.Where(a => a.master.ondeger == 1).Any())
                 {
                     DefaultFilter = true;
-                    FiltreModel defaultfilter = FilterList.Where(a => a.master.ondeger == 1).First();
-                    SelectedFilter = defaultfilter;
+                    SelectedFilter = FilterList.Where(a => a.master.ondeger == 1).First();
                 }
                 await ItemChanged(SelectedFilter);
 
@@ -345,13 +344,12 @@ namespace Client.Components.FilterComponent
                         List<FiltreDetModel> lines = new();
                         foreach (var item in filters)
                         {
-                            var filtertype = item.FilterType;
                             lines.Add(new FiltreDetModel
                             {
                                 adi = item.FilterName,
                                 deger1 = item.FilterValue1,
                                 deger2 = item.FilterValue2,
-                                filtre_tur = filtertype
+                                filtre_tur = item.FilterType
                             });
                         }
                         FiltreModel model = new()
@@ -419,10 +417,8 @@ namespace Client.Components.FilterComponent
                         try
                         {
                             var selectedDate = filter.FirstOrDefault().Value;
-                            DateTime date1 = selectedDate.Item2;
-                            l.deger1 = date1.ToString("yyyy-MM-dd");
-                            DateTime date2 = selectedDate.Item3;
-                            l.deger2 = date2.ToString("yyyy-MM-dd");
+                            l.deger1 = selectedDate.Item2.ToString("yyyy-MM-dd");
+                            l.deger2 = selectedDate.Item3.ToString("yyyy-MM-dd");
                         }
                         catch (Exception ex)
                         {
@@ -478,13 +474,12 @@ namespace Client.Components.FilterComponent
             }
             foreach (var item in filters)
             {
-                var filtertype = item.FilterType;
                 lines.Add(new FiltreDetModel
                 {
                     adi = item.FilterName,
                     deger1 = item.FilterValue1,
                     deger2 = item.FilterValue2,
-                    filtre_tur = filtertype
+                    filtre_tur = item.FilterType
                 });
             }
             FiltreModel model = new()
@@ -567,8 +562,7 @@ namespace Client.Components.FilterComponent
         {
             if (withDb)
             {
-                var val = FilterContext.Filters.Where(l => l.FilterActive).ToList();
-                return val;
+                return FilterContext.Filters.Where(l => l.FilterActive).ToList();
             }
             else
             {
@@ -582,10 +576,8 @@ namespace Client.Components.FilterComponent
                             try
                             {
                                 var selectedDate = filter.FirstOrDefault().Value;
-                                DateTime date1 = selectedDate.Item2;
-                                l.FilterValue1 = date1.ToString("yyyy-MM-dd");
-                                DateTime date2 = selectedDate.Item3;
-                                l.FilterValue2 = date2.ToString("yyyy-MM-dd");
+                                l.FilterValue1 = selectedDate.Item2.ToString("yyyy-MM-dd");
+                                l.FilterValue2 = selectedDate.Item3.ToString("yyyy-MM-dd");
                             }
                             catch (Exception ex)
                             {
