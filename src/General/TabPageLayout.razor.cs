@@ -235,8 +235,6 @@ namespace Client.Components.General
 
             if (hasActivePopup || popup)
             {
-                var context = GetCurrentPage();
-
                 var popupGuid = Guid.NewGuid();
 
                 RenderFragment page = builder =>
@@ -343,10 +341,6 @@ namespace Client.Components.General
 
             Pages.Add(pagesMax, pageGuid);
             PageFragments.Add(pageGuid, yeniPage);
-
-            Pages.ToArray();
-            PageContents.ToArray();
-            PageFragments.ToArray();
 
             SelectedIndex = Pages.Keys.Max();
 
@@ -724,9 +718,7 @@ namespace Client.Components.General
         {
             try
             {
-                var page = GetCurrentPage();
-
-                return page;
+                return GetCurrentPage();
             }
             catch (Exception)
             {
@@ -1044,8 +1036,7 @@ namespace Client.Components.General
                             _ = PageContents;
                             return;
                         });
-                        DotNetObjectReference<TabPageLayout> dotNetReference = DotNetObjectReference.Create(this);
-                        await JS.InvokeVoidAsync("window.setDraggableTabs", dotNetReference);
+                        await JS.InvokeVoidAsync("window.setDraggableTabs", DotNetObjectReference.Create(this));
                         await InvokeAsync(StateHasChanged);
                     }
                 }
