@@ -514,11 +514,11 @@ namespace Client.Components.General
                         return false;
                     }
 
-                    var eventObj_ = CreateAnyClosingEvent(pageId, index);
+                    var anyClosingEvent = CreateAnyClosingEvent(pageId, index);
                     foreach (var anyPage in PageContents.Values)
                     {
-                        await anyPage.OnClosingAnyPage(eventObj_);
-                        if (eventObj_.Cancel)
+                        await anyPage.OnClosingAnyPage(anyClosingEvent);
+                        if (anyClosingEvent.Cancel)
                         {
                             return false;
                         }
@@ -552,11 +552,11 @@ namespace Client.Components.General
                         return false;
                     }
 
-                    var eventObj_ = CreateAnyClosingEvent(id, index);
+                    var anyClosingEvent = CreateAnyClosingEvent(id, index);
                     foreach (var anyPage in PageContents.Values)
                     {
-                        await anyPage.OnClosingAnyPage(eventObj_);
-                        if (eventObj_.Cancel)
+                        await anyPage.OnClosingAnyPage(anyClosingEvent);
+                        if (anyClosingEvent.Cancel)
                         {
                             return false;
                         }
@@ -599,11 +599,11 @@ namespace Client.Components.General
 
                     if (closingPageEvent)
                     {
-                        var eventObj_ = CreateAnyClosingEvent(pageId, index);
+                        var anyClosingEvent = CreateAnyClosingEvent(pageId, index);
                         foreach (var anyPage in PageContents.Values)
                         {
-                            await anyPage.OnClosingAnyPage(eventObj_);
-                            if (eventObj_.Cancel)
+                            await anyPage.OnClosingAnyPage(anyClosingEvent);
+                            if (anyClosingEvent.Cancel)
                             {
                                 return false;
                             }
@@ -630,11 +630,11 @@ namespace Client.Components.General
                         return false;
                     }
 
-                    var eventObj_ = CreateAnyClosingEvent(page.GUID, foundPopups.First().Key);
+                    var anyClosingEvent = CreateAnyClosingEvent(page.GUID, foundPopups.First().Key);
                     foreach (var anyPage in PageContents.Values)
                     {
-                        await anyPage.OnClosingAnyPage(eventObj_);
-                        if (eventObj_.Cancel)
+                        await anyPage.OnClosingAnyPage(anyClosingEvent);
+                        if (anyClosingEvent.Cancel)
                         {
                             return false;
                         }
