@@ -495,7 +495,7 @@ public class CustomFilterComponent<TModel> : ComponentBase, IDisposable
             builder.OpenComponent<QuavinexDropdownBox<TModel>>(50);
             builder.AddComponentParameter(51, "TextFieldName", TextFieldName);
             builder.AddComponentParameter(52, "ValueFieldName", ValueFieldName);
-            builder.AddComponentParameter(53, "ListBoxData", (IEnumerable<TModel>)Items);
+            builder.AddComponentParameter(53, "ListBoxData", Items);
             builder.AddComponentParameter(54, "SelectedValues", SelectedItems);
             builder.AddComponentParameter(55, "ListboxRenderMode", Items.Count > 50 ? ListRenderMode.Virtual : ListRenderMode.Entire);
             builder.AddComponentParameter(56, "ListboxValuesChangedE", EventCallback.Factory.Create<IEnumerable<TModel>>(this, ValuesChanged));

@@ -144,7 +144,7 @@ namespace Client.Components.FilterComponent
             builder.AddComponentParameter(30, "DivCssClass", "align-items-center d-flex p-2 w-100");
             builder.AddComponentParameter(31, "Id", guid);
             builder.AddComponentParameter(32, "TextFieldName", "Value.Item1");
-            builder.AddComponentParameter(33, "Data", (IEnumerable<KeyValuePair<int, Tuple<string, DateTime, DateTime>>>)Constants.GetDateSelectionDates());
+            builder.AddComponentParameter(33, "Data", Constants.GetDateSelectionDates());
             // When id is 0 the combo box falls back to the default preset for its bound value,
             // even though no filter is active.
             builder.AddComponentParameter(34, "Value", id != 0
