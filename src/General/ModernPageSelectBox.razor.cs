@@ -503,14 +503,14 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
             GridColumnsBuilder builder = new();
             columns.ForEach(l =>
             {
-                var c = builder.AddReadOnlyColumn(l.attribute.caption, l.fieldName, index++).MinWidth(l.attribute.minWidth).Width(l.attribute.width);
+                var column = builder.AddReadOnlyColumn(l.attribute.caption, l.fieldName, index++).MinWidth(l.attribute.minWidth).Width(l.attribute.width);
 
                 if (l.attribute.visable is false)
                 {
-                    c.Hidden();
+                    column.Hidden();
                 }
 
-                GridColumns.Add((GridColumnConfig)c);
+                GridColumns.Add(column);
             }
             );
         }

@@ -819,7 +819,7 @@ namespace Client.Components.General
                 var builder = new GridColumnsBuilder();
                 columns.ForEach(l =>
                 {
-                    var bycolumn = builder
+                    var column = builder
                     .AddReadOnlyColumn(l.attribute.caption, l.propertyName, index++)
                     .MinWidth(l.attribute.minWidth)
                     .Width(l.attribute.width);
@@ -827,9 +827,9 @@ namespace Client.Components.General
                     // Hidden columns stay in GridColumns, so LoadGridData still searches their
                     // fields.
                     if (!l.attribute.visable)
-                        bycolumn.Hidden();
+                        column.Hidden();
 
-                    GridColumns.Add(bycolumn);
+                    GridColumns.Add(column);
                 });
             }
 

@@ -507,16 +507,16 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
 
             var columns = SelectBoxHelper.GetColumns(typeof(TModel));
             int index = 0;
-            var b = new GridColumnsBuilder();
+            var builder = new GridColumnsBuilder();
             columns.ForEach(l =>
             {
-                var k = b.AddReadOnlyColumn(l.attribute.caption, l.propertyName, index++)
+                var column = builder.AddReadOnlyColumn(l.attribute.caption, l.propertyName, index++)
                     .MinWidth(l.attribute.minWidth)
                     .Width(l.attribute.width);
                 if (!l.attribute.visable)
-                    k.Hidden();
+                    column.Hidden();
 
-                GridColumns.Add(k);
+                GridColumns.Add(column);
             });
         }
         await base.OnParametersSetAsync();
