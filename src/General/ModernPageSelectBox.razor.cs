@@ -945,19 +945,19 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
                 {
                     // A missing id becomes 0 for the lookup. A null result aborts the
                     // confirmation, and the finally block still closes the dropdown.
-                    var c = SelectBoxHelper.GetIdentityColumnValue(item) ?? 0;
-                    TModel? _item = CustomGetItem(c);
-                    if (_item is null)
+                    var id = SelectBoxHelper.GetIdentityColumnValue(item) ?? 0;
+                    TModel? fetchedItem = CustomGetItem(id);
+                    if (fetchedItem is null)
                         return;
 
-                    item = _item;
+                    item = fetchedItem;
                 }
 
-                var data = new SelectBoxSelectingEventArgs<TModel>(item);
+                var args = new SelectBoxSelectingEventArgs<TModel>(item);
 
-                await Selecting.InvokeAsync(data);
+                await Selecting.InvokeAsync(args);
 
-                if (data.Cancel)
+                if (args.Cancel)
                 {
                     return;
                 }

@@ -847,11 +847,10 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
                     selectedItems = new List<TModel>();
                     SelectedValues.ForEach(l =>
                     {
-                        var val = l;
-                        var k = CustomGetItem(val);
-                        if (k == null)
+                        var item = CustomGetItem(l);
+                        if (item == null)
                             return;
-                        selectedItems.Add(k);
+                        selectedItems.Add(item);
                     });
                 }
                 await SelectedValuesChanged.InvokeAsync(SelectedValues);

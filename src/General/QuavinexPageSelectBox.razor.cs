@@ -335,17 +335,17 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
     {
         if (IsMultipleSelect)
         {
-            if (data is List<TModel> datum)
+            if (data is List<TModel> items)
             {
                 MultipleValues.Clear();
-                MultipleValues.AddRange(datum.Select(l => SelectBoxHelper.GetIdentityColumnValue(l) ?? -1)
+                MultipleValues.AddRange(items.Select(l => SelectBoxHelper.GetIdentityColumnValue(l) ?? -1)
                     .Where(id => id != -1));
                 _isInternalChange = true;
                 Text = SelectBoxHelper.GetMultipleTextColumnValue(typeof(TModel), MultipleValues.Count);
                 _isInternalChange = false;
                 await TextChanged.InvokeAsync(Text);
 
-                MultipleSelected?.Invoke(datum);
+                MultipleSelected?.Invoke(items);
                 EndWait();
             }
         }
@@ -441,7 +441,6 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
             if (selectedObjectByText != null)
             {
                 Value = SelectBoxHelper.GetIdentityColumnValue(selectedObjectByText);
-                var selectionValue = Value;
                 await ValueChanged.InvokeAsync(Value);
 
                 if (Selected.HasDelegate)
