@@ -334,12 +334,12 @@ public partial class ModernPageSelectBox<TModel, TPage> : ComponentBase, IAsyncD
         {
             if (PageParameters == null)
             {
-                PageParameters = [("MultipleValues", (object)selectedItems)];
+                PageParameters = [("MultipleValues", selectedItems)];
             }
             else
             {
                 // önceki seçimleri çıkarıp güncel seçimleri ekle
-                PageParameters = [.. PageParameters.Where(l => l.Item1 != "MultipleValues"), ("MultipleValues", (object)selectedItems)];
+                PageParameters = [.. PageParameters.Where(l => l.Item1 != "MultipleValues"), ("MultipleValues", selectedItems)];
             }
         }
 

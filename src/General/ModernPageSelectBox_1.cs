@@ -394,7 +394,7 @@ namespace Client.Components.General
                     footerBuilder.OpenComponent<QuavinexTooltipButton>(41);
                     footerBuilder.AddComponentParameter(42, "Text", Localizer["ekle"].Value);
                     footerBuilder.AddComponentParameter(43, "RenderStyle", ButtonRenderStyle.Primary);
-                    footerBuilder.AddComponentParameter(44, "SizeMode", (SizeMode?)SizeMode.Medium);
+                    footerBuilder.AddComponentParameter(44, "SizeMode", SizeMode.Medium);
                     // The add button leads to OpenPopupPage, so a missing record can be created on
                     // the full page.
                     footerBuilder.AddComponentParameter(45, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, OpenPopupPage));
@@ -406,14 +406,14 @@ namespace Client.Components.General
                     footerBuilder.OpenComponent<QuavinexTooltipButton>(48);
                     footerBuilder.AddComponentParameter(49, "Text", Localizer["tamam"].Value);
                     footerBuilder.AddComponentParameter(50, "RenderStyle", ButtonRenderStyle.Primary);
-                    footerBuilder.AddComponentParameter(51, "SizeMode", (SizeMode?)SizeMode.Medium);
+                    footerBuilder.AddComponentParameter(51, "SizeMode", SizeMode.Medium);
                     footerBuilder.AddComponentParameter(52, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, OnOkClicked));
                     footerBuilder.CloseComponent();
 
                     footerBuilder.OpenComponent<QuavinexTooltipButton>(53);
                     footerBuilder.AddComponentParameter(54, "Text", Localizer["iptal"].Value);
                     footerBuilder.AddComponentParameter(55, "RenderStyle", ButtonRenderStyle.Secondary);
-                    footerBuilder.AddComponentParameter(56, "SizeMode", (SizeMode?)SizeMode.Medium);
+                    footerBuilder.AddComponentParameter(56, "SizeMode", SizeMode.Medium);
                     footerBuilder.AddComponentParameter(57, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelClicked));
                     footerBuilder.CloseComponent();
 
@@ -431,7 +431,7 @@ namespace Client.Components.General
                 // OnInput mode raises TextChanged on every keystroke, which feeds the DisplayText
                 // setter and its debounce.
                 builder.AddComponentParameter(61, "BindValueMode", BindValueMode.OnInput);
-                builder.AddComponentParameter(62, "ShowValidationIcon", (bool?)false);
+                builder.AddComponentParameter(62, "ShowValidationIcon", false);
                 builder.AddComponentParameter(63, "ClearButtonDisplayMode", DataEditorClearButtonDisplayMode.Never);
                 builder.AddComponentParameter(64, "CssClass", CssClass);
                 builder.AddComponentParameter(65, "NullText", NullText);

@@ -220,7 +220,7 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
                 // With a remote data source the in-memory list is not passed, so the grid always
                 // has exactly one row source.
                 content.AddComponentParameter(30, "DataSource", DevExtremeDataSource != null ? null : DataSource);
-                content.AddComponentParameter(31, "DevExtremeDataSource", (GridDevExtremeDataSource<TModel>)DevExtremeDataSource);
+                content.AddComponentParameter(31, "DevExtremeDataSource", DevExtremeDataSource);
                 content.AddComponentParameter(32, "LoadData", IsLoadGridData);
                 content.AddComponentParameter(33, "style", $"height: {GridHeight}; max-height: {GridMaxHeight}; min-height: {GridMinHeight};");
                 // Selection changes matter only in multi-select mode; single mode reads
@@ -241,13 +241,13 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
             footer.OpenComponent<DxButton>(40);
             footer.AddComponentParameter(41, "Text", "Tamam");
             footer.AddComponentParameter(42, "RenderStyle", ButtonRenderStyle.Primary);
-            footer.AddComponentParameter(43, "SizeMode", (SizeMode?)SizeMode.Medium);
+            footer.AddComponentParameter(43, "SizeMode", SizeMode.Medium);
             footer.AddComponentParameter(44, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, OnOkClicked));
             footer.CloseComponent();
             footer.OpenComponent<DxButton>(46);
             footer.AddComponentParameter(47, "Text", "İptal");
             footer.AddComponentParameter(48, "RenderStyle", ButtonRenderStyle.Secondary);
-            footer.AddComponentParameter(49, "SizeMode", (SizeMode?)SizeMode.Medium);
+            footer.AddComponentParameter(49, "SizeMode", SizeMode.Medium);
             footer.AddComponentParameter(50, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelClicked));
             footer.CloseComponent();
             footer.CloseElement();
@@ -260,7 +260,7 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
         // OnInput pushes every keystroke through TextChanged into the DisplayText setter, which
         // feeds the debounce.
         builder.AddComponentParameter(54, "BindValueMode", BindValueMode.OnInput);
-        builder.AddComponentParameter(55, "ShowValidationIcon", (bool?)false);
+        builder.AddComponentParameter(55, "ShowValidationIcon", false);
         builder.AddComponentParameter(56, "ClearButtonDisplayMode", DataEditorClearButtonDisplayMode.Auto);
         builder.AddComponentParameter(57, "CssClass", CssClass);
         builder.AddComponentParameter(58, "NullText", NullText);

@@ -322,7 +322,7 @@ public partial class QuavinexPageSelectBox<TModel, TPage> : DxTextBox, IDisposab
             if (selectingEventArgs.Cancel)
                 return;
         }
-        Value = SelectBoxHelper.GetIdentityColumnValue(data as object);
+        Value = SelectBoxHelper.GetIdentityColumnValue(data);
         await ValueChanged.InvokeAsync(Value);
         SelectedObject = data as TModel;
         await Selected.InvokeAsync(SelectedObject);

@@ -150,7 +150,7 @@ namespace Client.Components.General
                 __builder3.AddAttribute(18, "SelectionMode", IsMultipleSelect ? GridSelectionMode.Multiple : GridSelectionMode.Single);
                 __builder3.AddAttribute(19, "AllowSelectRowByClick", !IsMultipleSelect);
                 __builder3.AddAttribute(20, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, DoubleClickedRow));
-                __builder3.AddAttribute(21, "Data", (object)DataSource);
+                __builder3.AddAttribute(21, "Data", DataSource);
                 __builder3.AddAttribute(22, "Columns", (RenderFragment)(__builder4 =>
                 {
                     if (IsMultipleSelect)
@@ -239,7 +239,7 @@ namespace Client.Components.General
         {
             __builder2.OpenComponent<DxButton>(53);
             __builder2.AddAttribute(54, "CssClass", "ms-2");
-            __builder2.AddAttribute(55, "SizeMode", (SizeMode?)buttonSize);
+            __builder2.AddAttribute(55, "SizeMode", buttonSize);
             __builder2.AddAttribute(56, "RenderStyle", ButtonRenderStyle.Primary);
             __builder2.AddAttribute(57, "Text", "Tamam");
             __builder2.AddAttribute(58, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await ClickedOkButton()));
@@ -247,7 +247,7 @@ namespace Client.Components.General
             __builder2.AddMarkupContent(59, "\r\n            ");
             __builder2.OpenComponent<DxButton>(60);
             __builder2.AddAttribute(61, "CssClass", "ms-2");
-            __builder2.AddAttribute(62, "SizeMode", (SizeMode?)buttonSize);
+            __builder2.AddAttribute(62, "SizeMode", buttonSize);
             __builder2.AddAttribute(63, "RenderStyle", ButtonRenderStyle.Secondary);
             __builder2.AddAttribute(64, "Text", "İptal");
             __builder2.AddAttribute(65, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await ClickedCancelButton()));
@@ -289,7 +289,7 @@ namespace Client.Components.General
 
             if (For is not null && CascadedEditContext is not null)
             {
-                fieldIdentifier = Microsoft.AspNetCore.Components.Forms.FieldIdentifier.Create(For);
+                fieldIdentifier = FieldIdentifier.Create(For);
                 CascadedEditContext.OnFieldChanged += HandleFieldChanged;
                 CascadedEditContext.OnValidationRequested += HandleValidationRequest;
             }

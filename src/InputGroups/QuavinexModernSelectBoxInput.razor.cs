@@ -51,10 +51,10 @@ namespace Client.Components.InputGroups
                     __builder.OpenElement(18, "span");
                     __builder.AddAttribute(19, "class", "tooltip-icon");
                     __builder.AddAttribute(20, "id", "tooltip-icon-" + id);
-                    __builder.AddAttribute(21, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Action<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(HandleTooltipClick)));
+                    __builder.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleTooltipClick));
                     __builder.AddEventStopPropagationAttribute(22, "onclick", true);
-                    __builder.AddAttribute(23, "onmouseenter", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Action(ShowTooltipHandler)));
-                    __builder.AddAttribute(24, "onmouseleave", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Action(HideTooltipHandler)));
+                    __builder.AddAttribute(23, "onmouseenter", EventCallback.Factory.Create<MouseEventArgs>(this, ShowTooltipHandler));
+                    __builder.AddAttribute(24, "onmouseleave", EventCallback.Factory.Create<MouseEventArgs>(this, HideTooltipHandler));
                     __builder.AddAttribute(25, "b-nz17qeibxn");
                     __builder.AddMarkupContent(26, "\r\n                        ?\r\n                    ");
                     __builder.CloseElement();
