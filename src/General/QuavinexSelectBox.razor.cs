@@ -165,23 +165,23 @@ namespace Client.Components.General
                             __builder5.AddAttribute(28, "CheckType", CheckType.Checkbox);
                             __builder5.AddAttribute(29, "Checked", status);
                             __builder5.AddAttribute(30, "CheckedExpression", (Expression<Func<bool>>)(() => status));
-                            __builder5.AddAttribute(31, "CheckedChanged", EventCallback.Factory.Create<bool>(this, (bool p1) => SelectRowInGrid(context.DataItem)));
+                            __builder5.AddAttribute(31, "CheckedChanged", EventCallback.Factory.Create<bool>(this, (bool _) => SelectRowInGrid(context.DataItem)));
                             __builder5.CloseComponent();
                         }));
                         __builder4.CloseComponent();
                     }
 
                     var columns = SelectBoxHelper.GetColumns(typeof(TModel));
-                    Columns = columns.ToDictionary(p1 => p1.Item1, p1 => p1.Item2);
+                    Columns = columns.ToDictionary(column => column.propertyName, column => column.attribute);
 
                     foreach (var column in columns)
                     {
                         __builder4.OpenComponent<DxGridDataColumn>(32);
-                        __builder4.AddAttribute(33, "Caption", column.Item2.caption);
-                        __builder4.AddAttribute(34, "FieldName", column.Item1);
-                        __builder4.AddAttribute(35, "Width", column.Item2.width);
-                        __builder4.AddAttribute(36, "MinWidth", column.Item2.minWidth);
-                        __builder4.AddAttribute(37, "Visible", column.Item2.visable);
+                        __builder4.AddAttribute(33, "Caption", column.attribute.caption);
+                        __builder4.AddAttribute(34, "FieldName", column.propertyName);
+                        __builder4.AddAttribute(35, "Width", column.attribute.width);
+                        __builder4.AddAttribute(36, "MinWidth", column.attribute.minWidth);
+                        __builder4.AddAttribute(37, "Visible", column.attribute.visable);
                         __builder4.CloseComponent();
                     }
                 }));
@@ -411,7 +411,7 @@ namespace Client.Components.General
                 if (IsMultipleSelect && grid != null)
                 {
                     await grid.DeselectAllAsync();
-                    grid.SelectDataItems(DataSource.Where(p1 => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1)), true);
+                    grid.SelectDataItems(DataSource.Where(item => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(item) ?? -1)), true);
                 }
 
                 gridLoading = false;
@@ -434,7 +434,7 @@ namespace Client.Components.General
                 List<TModel> result = grid?.SelectedDataItems?.OfType<TModel>().ToList() ?? new();
                 await popup?.Close();
 
-                MultipleValues = result.Select(p1 => SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1).ToList();
+                MultipleValues = result.Select(item => SelectBoxHelper.GetIdentityColumnValue(item) ?? -1).ToList();
                 _isInternalChange = true;
                 await TextChanged.InvokeAsync(Text = SelectBoxHelper.GetMultipleTextColumnValue(typeof(TModel), MultipleValues.Count));
                 _isInternalChange = false;
@@ -514,14 +514,14 @@ namespace Client.Components.General
                 if (IsMultipleSelect && grid != null)
                 {
                     await grid.DeselectAllAsync();
-                    grid.SelectDataItems(DataSource.Where(p1 => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1)), true);
+                    grid.SelectDataItems(DataSource.Where(item => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(item) ?? -1)), true);
                 }
 
                 gridLoading = false;
                 await InvokeAsync(StateHasChanged);
                 await WaitAsync();
 
-                return DataSource.Where(p1 => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(p1) ?? -1)).ToList();
+                return DataSource.Where(item => MultipleValues.Contains(SelectBoxHelper.GetIdentityColumnValue(item) ?? -1)).ToList();
             }
 
             return null;
