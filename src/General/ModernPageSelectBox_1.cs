@@ -274,17 +274,15 @@ namespace Client.Components.General
         {
             if (data is not null)
             {
-                var tempSelected = data;
-
                 TModel? item = null;
 
-                int? id = SelectBoxHelper.GetIdentityColumnValue(tempSelected);
+                int? id = SelectBoxHelper.GetIdentityColumnValue(data);
                 if (id != null)
                 {
 
-                    TModel? selectedItem = CustomGetItem?.Invoke(id.Value) ?? SelectBoxManager.Get<TModel>(id.Value);
-                    if (selectedItem != null)
-                        item = selectedItem;
+                    TModel? foundItem = CustomGetItem?.Invoke(id.Value) ?? SelectBoxManager.Get<TModel>(id.Value);
+                    if (foundItem != null)
+                        item = foundItem;
                 }
 
                 // Raised even when item is null, so handlers must allow a null model.
@@ -1318,9 +1316,9 @@ namespace Client.Components.General
                         int? id = SelectBoxHelper.GetIdentityColumnValue(selectedGridModel);
                         if (id != null)
                         {
-                            TModel? selectedItem = CustomGetItem?.Invoke(id.Value) ?? SelectBoxManager.Get<TModel>(id.Value);
-                            if (selectedItem != null)
-                                item = selectedItem;
+                            TModel? foundItem = CustomGetItem?.Invoke(id.Value) ?? SelectBoxManager.Get<TModel>(id.Value);
+                            if (foundItem != null)
+                                item = foundItem;
                         }
 
                         var args = new SelectBoxSelectingEventArgs<TModel>(item);

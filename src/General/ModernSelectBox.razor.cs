@@ -866,28 +866,28 @@ public class ModernSelectBox<TModel> : ComponentBase, IAsyncDisposable
             else
             {
                 // If the grid has no selected row, nothing changes, but the popup still closes.
-                if (grid?.GridRef?.SelectedDataItem is TModel selectedItem)
+                if (grid?.GridRef?.SelectedDataItem is TModel chosenItem)
                 {
                     if (CustomGetItem != null)
                     {
                         // The full record is re-fetched by identity; if CustomGetItem returns
                         // null, the choice is dropped.
-                        var id = SelectBoxHelper.GetIdentityColumnValue(selectedItem).GetValueOrDefault();
+                        var id = SelectBoxHelper.GetIdentityColumnValue(chosenItem).GetValueOrDefault();
                         var item = CustomGetItem(id);
                         if (item == null)
                             return;
 
-                        selectedItem = item;
+                        chosenItem = item;
                     }
-                    var args = new SelectBoxSelectingEventArgs<TModel>(selectedItem);
+                    var args = new SelectBoxSelectingEventArgs<TModel>(chosenItem);
                     await Selecting.InvokeAsync(args);
 
                     if (!args.Cancel)
                     {
-                        if (selectedItem == null)
+                        if (chosenItem == null)
                             await ClearSelectionAsync(notifyParent: true);
                         else
-                            await SetSelectedItemAsync(selectedItem, notifyParent: true);
+                            await SetSelectedItemAsync(chosenItem, notifyParent: true);
                     }
                 }
             }
