@@ -43,13 +43,13 @@ namespace Client.Components.General
                     }
 
                 }));
-                __builder.AddComponentReferenceCapture(7, __value => { gr = (GridView)__value; });
+                __builder.AddComponentReferenceCapture(7, __value => { Grid = (GridView)__value; });
                 __builder.CloseComponent();
                 __builder.CloseElement();
             }
         }
 
-        GridView gr { get; set; }
+        GridView Grid { get; set; }
         public void Download(DataTable data, string type = "XLSX", string SheetName = "", string FileName = "Rapor.xlsx")
         {
             ComponentActive = true;
@@ -79,9 +79,9 @@ namespace Client.Components.General
             {
                 await Task.Delay(100);
 
-                GridXlExportOptions pot = new GridXlExportOptions();
-                pot.SheetName = DownloadSheet;
-                await gr?.ExportToXlsxAsync(DownloadFileName, pot);
+                GridXlExportOptions options = new GridXlExportOptions();
+                options.SheetName = DownloadSheet;
+                await Grid?.ExportToXlsxAsync(DownloadFileName, options);
                 DataTable = new DataTable();
                 DownloadData = false;
                 ComponentActive = false;
