@@ -31,9 +31,9 @@ public static class GridHelper
         {
             if (cancellationToken.CanBeCanceled)
             {
-                CancellationTokenSource cancelstion = new CancellationTokenSource();
-                cancellationToken = cancelstion.Token;
-                cancelstion.Cancel();
+                CancellationTokenSource cancellation = new CancellationTokenSource();
+                cancellationToken = cancellation.Token;
+                cancellation.Cancel();
             }
 
             throw new Exception("Yetkisiz");
@@ -70,9 +70,9 @@ public static class GridHelper
         {
             if (cancellationToken.CanBeCanceled)
             {
-                CancellationTokenSource cancelstion = new CancellationTokenSource();
-                cancellationToken = cancelstion.Token;
-                cancelstion.Cancel();
+                CancellationTokenSource cancellation = new CancellationTokenSource();
+                cancellationToken = cancellation.Token;
+                cancellation.Cancel();
             }
 
             throw new Exception("Yetkisiz");
@@ -130,10 +130,10 @@ public static class GridHelper
         if (data != null && data.Count > 0)
             return data.Cast<T>().ToList();
 
-        var okn = (T)grid?.GetFocusedDataItem();
+        var focusedItem = (T)grid?.GetFocusedDataItem();
 
-        if (okn != null)
-            return new List<T> { okn };
+        if (focusedItem != null)
+            return new List<T> { focusedItem };
 
         return null;
     }
