@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components;
 using System.Net;
 using System.Text;
 using System.Text.Json;
-using System.Web;
 
 namespace Client.Utilities;
 public static class GridHelper
@@ -15,7 +14,6 @@ public static class GridHelper
     public static async Task<(Stream, int)> ExecuteDataSourceHttpRequest(Uri url, CancellationToken cancellationToken, HttpClient client, List<Filtre> filters)
     {
         UriBuilder uriBuilder = new UriBuilder(url);
-        var query = HttpUtility.ParseQueryString(uriBuilder.Query);
         var filtersJson = JsonSerializer.Serialize(filters?.ToArray() ?? Array.Empty<Filtre>(), new JsonSerializerOptions
         {
             PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
@@ -44,8 +42,7 @@ public static class GridHelper
         var temp = new { totalCount = 0, data = new List<object>() };
         var deserilizedTemp = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(await response.Content.ReadAsStringAsync(), temp);
 
-        int itemCount = -1;
-        return (await response.Content.ReadAsStreamAsync(), itemCount);
+        return (await response.Content.ReadAsStreamAsync(), -1);
     }
     public static async Task<(Stream, int)> ExecuteDataSourceHttpRequest(Uri url, CancellationToken cancellationToken, HttpClient client, List<Filtre> filters, GridView grid)
     {
@@ -54,7 +51,6 @@ public static class GridHelper
             return (new MemoryStream(Encoding.UTF8.GetBytes("{ \"data\": [], \"totalCount\": 0 }")), 0);
         }
         UriBuilder uriBuilder = new UriBuilder(url);
-        var query = HttpUtility.ParseQueryString(uriBuilder.Query);
         var filtersJson = JsonSerializer.Serialize(filters?.ToArray() ?? Array.Empty<Filtre>(), new JsonSerializerOptions
         {
             PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
