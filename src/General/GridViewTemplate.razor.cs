@@ -99,7 +99,7 @@ namespace Client.Components.General
                 var buttonId = ComponentId + "-btn-grid-settings-open";
 
                 try {
-                    var script = $"var tooltip = new bootstrap.Tooltip(document.getElementById('{buttonId.ToString()}'))";
+                    var script = $"var tooltip = new bootstrap.Tooltip(document.getElementById('{buttonId}'))";
 
                     JS.InvokeVoidAsync("eval", script);
                     // When the observed button leaves the viewport, every element with the tooltip
@@ -115,7 +115,7 @@ namespace Client.Components.General
                         rootMargin: '0px',
                         threshold: 0
                     }});
-                    let element = document.getElementById('{buttonId.ToString()}')
+                    let element = document.getElementById('{buttonId}')
                     observer.observe(element);
 ";
                     JS.InvokeVoidAsync("eval", script2);
