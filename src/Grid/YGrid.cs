@@ -37,42 +37,41 @@ namespace Client.Components.Grid
         {
             __builder.OpenComponent<GridView>(0);
             __builder.AddMultipleAttributes(1, 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object>>>(
-                            AdditionalAttributes));
+                AdditionalAttributes);
             __builder.AddComponentParameter(2, "ID", 
                 Config.Id);
             __builder.AddComponentParameter(3, "style", 
                 "height: " + Config.Height);
-            __builder.AddComponentParameter(4, "Data", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(LoadData ? this.DevExtremeDataSource == null ? (object)this.DataSource : this.DevExtremeDataSource : null));
-            __builder.AddComponentParameter(5, "EditMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridEditMode>(this.GetEditMode()));
-            __builder.AddComponentParameter(6, "EditOnKeyPress", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.EditOnKeyPress));
-            __builder.AddComponentParameter(7, "AutoCollapseDetailRow", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.AutoCollapseDetailRow));
-            __builder.AddComponentParameter(8, "EnterKeyDirection", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridEnterKeyDirection>(this.GetEnterKeyDirection()));
-            __builder.AddComponentParameter(9, "TextWrapEnabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.TextWrapEnabled));
-            __builder.AddComponentParameter(10, "PagerVisible", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.EnablePaging));
-            __builder.AddComponentParameter(11, "Pager", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.EnablePaging));
-            __builder.AddComponentParameter(12, "AllowSort", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.EnableSorting));
-            __builder.AddComponentParameter(13, "PageSizeSelectorVisible", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.AllowChangePageSize));
-            __builder.AddComponentParameter(14, "PagerSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(this.Config.PageSize));
-            __builder.AddComponentParameter(15, "VirtualScrollingEnabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.EnableVirtualScrolling));
-            __builder.AddComponentParameter(16, "AllowSelectRowByClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.AllowSelectRowByClick));
-            __builder.AddComponentParameter(17, "ShowFilterRow", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.ShowFilterRow));
-            __builder.AddComponentParameter(18, "ValidationEnabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Config.ValidationEnabled));
-            __builder.AddComponentParameter(19, "ColumnResizeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridColumnResizeMode>(this.GetColumnResizeMode()));
+            __builder.AddComponentParameter(4, "Data", LoadData ? this.DevExtremeDataSource == null ? (object)this.DataSource : this.DevExtremeDataSource : null);
+            __builder.AddComponentParameter(5, "EditMode", this.GetEditMode());
+            __builder.AddComponentParameter(6, "EditOnKeyPress", this.Config.EditOnKeyPress);
+            __builder.AddComponentParameter(7, "AutoCollapseDetailRow", this.Config.AutoCollapseDetailRow);
+            __builder.AddComponentParameter(8, "EnterKeyDirection", this.GetEnterKeyDirection());
+            __builder.AddComponentParameter(9, "TextWrapEnabled", this.Config.TextWrapEnabled);
+            __builder.AddComponentParameter(10, "PagerVisible", this.Config.EnablePaging);
+            __builder.AddComponentParameter(11, "Pager", this.Config.EnablePaging);
+            __builder.AddComponentParameter(12, "AllowSort", this.Config.EnableSorting);
+            __builder.AddComponentParameter(13, "PageSizeSelectorVisible", this.Config.AllowChangePageSize);
+            __builder.AddComponentParameter(14, "PagerSize", this.Config.PageSize);
+            __builder.AddComponentParameter(15, "VirtualScrollingEnabled", this.Config.EnableVirtualScrolling);
+            __builder.AddComponentParameter(16, "AllowSelectRowByClick", this.Config.AllowSelectRowByClick);
+            __builder.AddComponentParameter(17, "ShowFilterRow", this.Config.ShowFilterRow);
+            __builder.AddComponentParameter(18, "ValidationEnabled", this.Config.ValidationEnabled);
+            __builder.AddComponentParameter(19, "ColumnResizeMode", this.GetColumnResizeMode());
             __builder.AddComponentParameter(20, "CustomizeElement", this.CustomizeElement);
-            __builder.AddComponentParameter(21, "SelectionMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridSelectionMode>(this.GetSelectionMode()));
-            __builder.AddComponentParameter(22, "EditModelSaving", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<DevExpress.Blazor.GridEditModelSavingEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DevExpress.Blazor.GridEditModelSavingEventArgs>((object)this, this.IsReadOnly ? (Func<DevExpress.Blazor.GridEditModelSavingEventArgs, Task>)null : new Func<DevExpress.Blazor.GridEditModelSavingEventArgs, Task>(this.OnEditModelSaving))));
-            __builder.AddComponentParameter(23, "DetailRowDisplayMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridDetailRowDisplayMode>(this.GetDetailRowDisplayMode()));
-            __builder.AddComponentParameter(24, "SelectedDataItems", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IReadOnlyList<object>>(this.SelectedDataItems));
-            __builder.AddComponentParameter(25, "SelectedDataItemsChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Collections.Generic.IReadOnlyList<object>>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IReadOnlyList<object>>((object)this, new Func<System.Collections.Generic.IReadOnlyList<object>, Task>(this.OnInternalSelectedDataItemsChanged))));
-            __builder.AddComponentParameter(26, "CustomizeEditModel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<DevExpress.Blazor.GridCustomizeEditModelEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DevExpress.Blazor.GridCustomizeEditModelEventArgs>((object)this, new Action<DevExpress.Blazor.GridCustomizeEditModelEventArgs>(this.OnCustomizeEditModel))));
-            __builder.AddComponentParameter(27, "RowClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<DevExpress.Blazor.GridRowClickEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DevExpress.Blazor.GridRowClickEventArgs>((object)this, this.RowClick)));
-            __builder.AddComponentParameter(28, "RowDoubleClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<DevExpress.Blazor.GridRowClickEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DevExpress.Blazor.GridRowClickEventArgs>((object)this, this.RowDoubleClick)));
-            __builder.AddComponentParameter(29, "OnRowContextMenu", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Client.Components.Models.RowContextMenuArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Client.Components.Models.RowContextMenuArgs>((object)this, this.OnRowContextMenu)));
-            __builder.AddComponentParameter(30, "DetailRowTemplate", (object)this.DetailRowTemplate);
-            __builder.AddComponentParameter(31, "FooterDisplayMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridFooterDisplayMode>(this.GetFooterDisplayMode()));
-            __builder.AddComponentParameter(32, "EditNewRowPosition", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridEditNewRowPosition>(this.Config.EditNewRowPosition == default ? DevExpress.Blazor.GridEditNewRowPosition.Top : DevExpress.Blazor.GridEditNewRowPosition.Bottom));
-            __builder.AddComponentParameter(33, "onkeydown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<KeyboardEventArgs>((object)this, new Func<KeyboardEventArgs, Task>(this.OnKeyDown)));
+            __builder.AddComponentParameter(21, "SelectionMode", this.GetSelectionMode());
+            __builder.AddComponentParameter(22, "EditModelSaving", EventCallback.Factory.Create<GridEditModelSavingEventArgs>(this, this.IsReadOnly ? null : new Func<GridEditModelSavingEventArgs, Task>(this.OnEditModelSaving)));
+            __builder.AddComponentParameter(23, "DetailRowDisplayMode", this.GetDetailRowDisplayMode());
+            __builder.AddComponentParameter(24, "SelectedDataItems", this.SelectedDataItems);
+            __builder.AddComponentParameter(25, "SelectedDataItemsChanged", EventCallback.Factory.Create<IReadOnlyList<object>>(this, this.OnInternalSelectedDataItemsChanged));
+            __builder.AddComponentParameter(26, "CustomizeEditModel", EventCallback.Factory.Create<GridCustomizeEditModelEventArgs>(this, this.OnCustomizeEditModel));
+            __builder.AddComponentParameter(27, "RowClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, this.RowClick));
+            __builder.AddComponentParameter(28, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, this.RowDoubleClick));
+            __builder.AddComponentParameter(29, "OnRowContextMenu", EventCallback.Factory.Create<RowContextMenuArgs>(this, this.OnRowContextMenu));
+            __builder.AddComponentParameter(30, "DetailRowTemplate", this.DetailRowTemplate);
+            __builder.AddComponentParameter(31, "FooterDisplayMode", this.GetFooterDisplayMode());
+            __builder.AddComponentParameter(32, "EditNewRowPosition", this.Config.EditNewRowPosition == default ? DevExpress.Blazor.GridEditNewRowPosition.Top : DevExpress.Blazor.GridEditNewRowPosition.Bottom);
+            __builder.AddComponentParameter(33, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, this.OnKeyDown));
             __builder.AddAttribute(34, "Columns", (RenderFragment)(__builder2 => {
             if (this.Config.ShowSelectionColumn)
             {
@@ -80,18 +79,18 @@ namespace Client.Components.Grid
                 __builder2.AddComponentParameter(36, "Width", 
                     "20px");
                 __builder2.AddComponentParameter(37, "ShowInColumnChooser", 
-                    Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                    false);
                 __builder2.CloseComponent();
             }
             if (this.Config.ShowCommandColumn)
             {
-                if (this.Columns.Any<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command && l.FieldName == "OpenDocument")))
+                if (this.Columns.Any(l => l.EditorType == GridEditorType.Command && l.FieldName == "OpenDocument"))
                 {
                     __builder2.OpenComponent<DevExpress.Blazor.DxGridCommandColumn>(38);
                     __builder2.AddComponentParameter(39, "Width", 
                         "20px");
                     __builder2.AddComponentParameter(40, "ShowInColumnChooser", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        false);
                     __builder2.AddAttribute(41, "FilterRowCellTemplate", (RenderFragment<GridCommandColumnFilterRowCellTemplateContext>)(context => 
                         (RenderFragment)(__builder3 => { })));
                     __builder2.AddAttribute(42, "HeaderTemplate", (RenderFragment<GridCommandColumnHeaderTemplateContext>)(context => 
@@ -114,10 +113,10 @@ namespace Client.Components.Grid
                         "65px");
                     __builder2.AddAttribute(49, "HeaderTemplate", (RenderFragment<GridCommandColumnHeaderTemplateContext>)(context => (RenderFragment)(__builder3 =>
                     {
-                        if (this.Columns.FirstOrDefault<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command))?.CustomHeaderTemplate != null)
+                        if (this.Columns.FirstOrDefault(l => l.EditorType == GridEditorType.Command)?.CustomHeaderTemplate != null)
                         {
                             __builder3.AddContent(50, 
-                                this.Columns.First<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command)).CustomHeaderTemplate((object)context));
+                                this.Columns.First(l => l.EditorType == GridEditorType.Command).CustomHeaderTemplate(context));
                         }
                         else
                         {
@@ -126,7 +125,7 @@ namespace Client.Components.Grid
                                 "text-decoration: none;");
                             __builder3.AddAttribute(53, "class", 
                                 this.IsReadOnly ? "" : "cursor-pointer");
-                            __builder3.AddAttribute<MouseEventArgs>(54, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, new Func<Task>(this.AddNewRow)));
+                            __builder3.AddAttribute<MouseEventArgs>(54, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, this.AddNewRow));
                             __builder3.OpenElement(55, "i");
                             __builder3.AddAttribute(56, "class", 
                                 "fas fa-plus user-select-none fs-2 " + (this.IsReadOnly ? "text-muted" : "text-primary"));
@@ -136,10 +135,10 @@ namespace Client.Components.Grid
                     })));
                     __builder2.AddAttribute(57, "CellDisplayTemplate", (RenderFragment<GridCommandColumnCellDisplayTemplateContext>)(context => (RenderFragment)(__builder3 =>
                     {
-                        if (this.Columns.FirstOrDefault<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command))?.CustomDisplayTemplate != null)
+                        if (this.Columns.FirstOrDefault(l => l.EditorType == GridEditorType.Command)?.CustomDisplayTemplate != null)
                         {
                             __builder3.AddContent(58, 
-                                this.Columns.First<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command)).CustomDisplayTemplate((object)context));
+                                this.Columns.First(l => l.EditorType == GridEditorType.Command).CustomDisplayTemplate(context));
                         }
                         else
                         {
@@ -148,7 +147,7 @@ namespace Client.Components.Grid
                                 "text-decoration: none;");
                             __builder3.AddAttribute(61, "class", 
                                 this.IsReadOnly ? "" : "cursor-pointer");
-                            __builder3.AddAttribute<MouseEventArgs>(62, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>) (() => this.OnDeleteRow(context.VisibleIndex))));
+                            __builder3.AddAttribute<MouseEventArgs>(62, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => this.OnDeleteRow(context.VisibleIndex)));
                             __builder3.OpenElement(63, "i");
                             __builder3.AddAttribute(64, "class", 
                                 "text-primary fas fa-trash-alt user-select-none fs-2 " + (this.IsReadOnly ? "text-muted" : "text-primary"));
@@ -158,10 +157,10 @@ namespace Client.Components.Grid
                     })));
                     __builder2.AddAttribute(65, "CellEditTemplate", (RenderFragment<GridCommandColumnCellEditTemplateContext>)(context => (RenderFragment)(__builder3 =>
                     {
-                        if (this.Columns.FirstOrDefault<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command))?.CustomTemplate != null)
+                        if (this.Columns.FirstOrDefault(l => l.EditorType == GridEditorType.Command)?.CustomTemplate != null)
                         {
                             __builder3.AddContent(66, 
-                                this.Columns.First<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType == GridEditorType.Command)).CustomTemplate((object)context));
+                                this.Columns.First(l => l.EditorType == GridEditorType.Command).CustomTemplate(context));
                         }
                         else
                         {
@@ -170,7 +169,7 @@ namespace Client.Components.Grid
                                 "text-decoration: none;");
                             __builder3.AddAttribute(69, "class", 
                                 this.IsReadOnly ? "" : "cursor-pointer");
-                            __builder3.AddAttribute<MouseEventArgs>(70, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>) (async () => await this.CancelEditAsync())));
+                            __builder3.AddAttribute<MouseEventArgs>(70, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await this.CancelEditAsync()));
                             __builder3.OpenElement(71, "i");
                             __builder3.AddAttribute(72, "class", 
                                 "fas fa-trash-alt user-select-none fs-2 " + (this.IsReadOnly ? "text-muted" : "text-primary"));
@@ -181,35 +180,31 @@ namespace Client.Components.Grid
                     __builder2.CloseComponent();
                 }
             }
-            using (IEnumerator<GridColumnConfig> enumerator = Enumerable.OrderBy<GridColumnConfig, int>(this.Columns.Where<GridColumnConfig>((System.Func<GridColumnConfig, bool>)(l => l.EditorType != GridEditorType.Command)), (System.Func<GridColumnConfig, int>)(c => c.Order)).GetEnumerator())
+            foreach (GridColumnConfig column in this.Columns.Where(l => l.EditorType != GridEditorType.Command).OrderBy(c => c.Order))
             {
-                while (enumerator.MoveNext())
-                {
-                    GridColumnConfig column = enumerator.Current;
-                    DevExpress.Blazor.DxGridDataColumn elementRef = null;
                     __builder2.OpenComponent<DevExpress.Blazor.DxGridDataColumn>(73);
                     __builder2.AddComponentParameter(74, "Caption", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(column.Caption));
+                        column.Caption);
                     __builder2.AddComponentParameter(75, "FieldName", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(column.FieldName));
+                        column.FieldName);
                     __builder2.AddComponentParameter(76, "Width", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(column.Width));
+                        column.Width);
                     __builder2.AddComponentParameter(77, "MinWidth", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(column.MinWidth));
+                        column.MinWidth);
                     __builder2.AddComponentParameter(78, "Visible", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(column.Visible));
+                        column.Visible);
                     __builder2.AddComponentParameter(79, "ShowInColumnChooser", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                        true);
                     __builder2.AddComponentParameter(80, "DisplayFormat", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.GetColumnDisplayFormat(column.FieldName, column.DisplayFormat)));
+                        this.GetColumnDisplayFormat(column.FieldName, column.DisplayFormat));
                     __builder2.AddComponentParameter(81, "TextAlignment", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridTextAlignment>(this.GetColumnAlignment(column.FieldName, column.TextAlignment)));
+                        this.GetColumnAlignment(column.FieldName, column.TextAlignment));
                     __builder2.AddComponentParameter(82, "DataRowEditorVisible", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(!this.IsReadOnly && column.DataRowEditorVisible));
+                        !this.IsReadOnly && column.DataRowEditorVisible);
                     __builder2.AddComponentParameter(83, "SortOrder", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridColumnSortOrder>(this.GetColumnSortOrder(column.SortOrder)));
+                        this.GetColumnSortOrder(column.SortOrder));
                     __builder2.AddComponentParameter(84, "SortIndex", 
-                        Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(column.SortIndex));
+                        column.SortIndex);
                     __builder2.AddAttribute(85, "CellDisplayTemplate", (RenderFragment<GridDataColumnCellDisplayTemplateContext>)(displayContext => (RenderFragment)(__builder3 =>
                     {
                         string justifyClass;
@@ -229,7 +224,7 @@ namespace Client.Components.Grid
                         if (column.CustomDisplayTemplate != null)
                         {
                             __builder3.AddContent(86, 
-                                column.CustomDisplayTemplate((object)displayContext));
+                                column.CustomDisplayTemplate(displayContext));
                         }
                         else
                         {
@@ -239,11 +234,11 @@ namespace Client.Components.Grid
                                 {
                                     __builder3.OpenComponent<DxCheckBox<bool>>(87);
                                     __builder3.AddAttribute(88, "Checked", this.GetPropertyValue<bool>(dataItem, column.FieldName));
-                                    __builder3.AddAttribute(89, "CheckedChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, (Action<bool>) (val =>
+                                    __builder3.AddAttribute(89, "CheckedChanged", EventCallback.Factory.Create<bool>(this, val =>
                                     {
                                         this.SetPropertyValue<bool>(dataItem, column.FieldName, val);
-                                        column.OnValueChanged?.Invoke((object)dataItem);
-                                    })));
+                                        column.OnValueChanged?.Invoke(dataItem);
+                                    }));
                                     __builder3.AddAttribute(91, "Enabled", column.IsCheckable);
                                     __builder3.AddAttribute(92, "AllowIndeterminateStateByClick", true);
                                     __builder3.AddAttribute(93, "Alignment", CheckBoxContentAlignment.Center);
@@ -271,7 +266,7 @@ namespace Client.Components.Grid
                         if (column.CustomTemplate != null)
                         {
                             __builder3.AddContent(100, 
-                                column.CustomTemplate((object)model));
+                                column.CustomTemplate(model));
                         }
                         else
                         {
@@ -279,10 +274,7 @@ namespace Client.Components.Grid
                                 this.RenderEditor(column, model, cellContext.VisibleIndex));
                         }
                     })));
-                    __builder2.AddComponentReferenceCapture(102, 
-                        __value => elementRef = (DevExpress.Blazor.DxGridDataColumn)__value);
                     __builder2.CloseComponent();
-                }
             }
         })
         );
