@@ -428,8 +428,8 @@ namespace Client.Components.Grid
       return format;
     Type propertyType = this.GetPropertyType(fieldName);
     if (propertyType == null)
-      return (string) null;
-    return IsNumericType(Nullable.GetUnderlyingType(propertyType) ?? propertyType) ? "N2" : (string) null;
+      return null;
+    return IsNumericType(Nullable.GetUnderlyingType(propertyType) ?? propertyType) ? "N2" : null;
   }
 
   // ---------------- EDITOR (HÜCRE VERİ TÜRLERİ) BELİRLEME ----------------
@@ -1191,7 +1191,7 @@ namespace Client.Components.Grid
   public void SelectRow(int visibleIndex, bool deselectItems = true)
   {
     if (deselectItems)
-      GridRef?.DeselectDataItems((IEnumerable<object>)GridRef?.SelectedDataItems);
+      GridRef?.DeselectDataItems(GridRef?.SelectedDataItems);
     GridRef?.SelectRow(visibleIndex, true);
   }
 
