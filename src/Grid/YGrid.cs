@@ -75,7 +75,7 @@ namespace Client.Components.Grid
             __builder.AddAttribute(34, "Columns", (RenderFragment)(__builder2 => {
             if (this.Config.ShowSelectionColumn)
             {
-                __builder2.OpenComponent<DevExpress.Blazor.DxGridSelectionColumn>(35);
+                __builder2.OpenComponent<DxGridSelectionColumn>(35);
                 __builder2.AddComponentParameter(36, "Width", 
                     "20px");
                 __builder2.AddComponentParameter(37, "ShowInColumnChooser", 
@@ -86,7 +86,7 @@ namespace Client.Components.Grid
             {
                 if (this.Columns.Any(l => l.EditorType == GridEditorType.Command && l.FieldName == "OpenDocument"))
                 {
-                    __builder2.OpenComponent<DevExpress.Blazor.DxGridCommandColumn>(38);
+                    __builder2.OpenComponent<DxGridCommandColumn>(38);
                     __builder2.AddComponentParameter(39, "Width", 
                         "20px");
                     __builder2.AddComponentParameter(40, "ShowInColumnChooser", 
@@ -108,7 +108,7 @@ namespace Client.Components.Grid
                 }
                 else
                 {
-                    __builder2.OpenComponent<DevExpress.Blazor.DxGridCommandColumn>(47);
+                    __builder2.OpenComponent<DxGridCommandColumn>(47);
                     __builder2.AddComponentParameter(48, "Width", 
                         "65px");
                     __builder2.AddAttribute(49, "HeaderTemplate", (RenderFragment<GridCommandColumnHeaderTemplateContext>)(context => (RenderFragment)(__builder3 =>
@@ -182,7 +182,7 @@ namespace Client.Components.Grid
             }
             foreach (GridColumnConfig column in this.Columns.Where(l => l.EditorType != GridEditorType.Command).OrderBy(c => c.Order))
             {
-                    __builder2.OpenComponent<DevExpress.Blazor.DxGridDataColumn>(73);
+                    __builder2.OpenComponent<DxGridDataColumn>(73);
                     __builder2.AddComponentParameter(74, "Caption", 
                         column.Caption);
                     __builder2.AddComponentParameter(75, "FieldName", 
