@@ -83,7 +83,7 @@ namespace Client.Components.General
                     }
                 }
 
-            SelectedIndex = activeOpen ? Pages.First(p1 => p1.Value == activePage).Key : Math.Max(0, Math.Min(SelectedIndex, Pages.Count - 1));
+            SelectedIndex = activeOpen ? Pages.First(pair => pair.Value == activePage).Key : Math.Max(0, Math.Min(SelectedIndex, Pages.Count - 1));
             await InvokeAsync(StateHasChanged);
         }
 
@@ -201,9 +201,9 @@ namespace Client.Components.General
 
         public async Task OpenPage<TPage>(ITabLayoutPage? parent, bool popup = false, params (string ParameterName, object ParameterValue)[] parameters) where TPage : ComponentBase, ITabLayoutPage
         {
-            var pageParams = ((parameters is null ? new List<(string ParameterName, object ParameterValue)>() : parameters.ToList()) ?? new List<(string ParameterName, object ParameterValue)>()).ToDictionary(p1 => p1.ParameterName, p1 => p1.ParameterValue);
+            var pageParams = ((parameters is null ? new List<(string ParameterName, object ParameterValue)>() : parameters.ToList()) ?? new List<(string ParameterName, object ParameterValue)>()).ToDictionary(parameter => parameter.ParameterName, parameter => parameter.ParameterValue);
 
-            var singlePage = PageSingle.Where(p1 => p1.Value == typeof(TPage));
+            var singlePage = PageSingle.Where(pair => pair.Value == typeof(TPage));
 
             if (singlePage.Count() > 0 && !popup)
             {
@@ -540,7 +540,7 @@ namespace Client.Components.General
         {
             if (PageContents.TryGetValue(id, out var page))
             {
-                var foundPage = Pages.Where(p1 => p1.Value == id);
+                var foundPage = Pages.Where(pair => pair.Value == id);
 
                 if (foundPage.Count() > 0)
                 {
@@ -576,12 +576,12 @@ namespace Client.Components.General
         }
         public async Task<bool> ClosePage(ITabLayoutPage page, bool closingPageEvent = true)
         {
-            var foundPages = PageContents.Where(p1 => p1.Value == page);
+            var foundPages = PageContents.Where(pair => pair.Value == page);
             if (foundPages.Count() != 0)
             {
                 var pageId = foundPages.First().Key;
 
-                var foundPagesId = Pages.Where(p1 => p1.Value == pageId);
+                var foundPagesId = Pages.Where(pair => pair.Value == pageId);
 
                 if (foundPagesId.Count() > 0)
                 {
@@ -619,7 +619,7 @@ namespace Client.Components.General
             else if (page.FromPopup)
             {
                 //Popup temizlik
-                var foundPopups = PopupPages.Where(p1 => p1.Value == page.GUID);
+                var foundPopups = PopupPages.Where(pair => pair.Value == page.GUID);
 
                 if (foundPopups.Count() > 0)
                 {
@@ -678,7 +678,7 @@ namespace Client.Components.General
         {
             if (PageContents.TryGetValue(id, out var page))
             {
-                var foundPages = Pages.Where(p1 => p1.Value == id);
+                var foundPages = Pages.Where(pair => pair.Value == id);
 
                 if (foundPages.Count() > 0)
                 {
@@ -694,13 +694,13 @@ namespace Client.Components.General
 
         public async Task<bool> RefreshPage(ITabLayoutPage page)
         {
-            var foundPages = this.PageContents.Where(p1 => p1.Value == page);
+            var foundPages = this.PageContents.Where(pair => pair.Value == page);
 
             if (foundPages.Count() != 0)
             {
                 var pageId = foundPages.First().Key;
 
-                var foundPagesId = Pages.Where(p1 => p1.Value == pageId);
+                var foundPagesId = Pages.Where(pair => pair.Value == pageId);
 
                 if (foundPagesId.Count() > 0)
                 {
@@ -823,7 +823,7 @@ namespace Client.Components.General
         }
         protected int? GetPageIndex(ITabLayoutPage page)
         {
-            var foundPages = this.PageContents.Where(p1 => p1.Value == page);
+            var foundPages = this.PageContents.Where(pair => pair.Value == page);
 
             if (foundPages.Count() == 0) { return null; }
 
@@ -833,7 +833,7 @@ namespace Client.Components.General
         }
         protected int? GetPageIndex(Guid guid)
         {
-            var foundPagesId = this.Pages.Where(p1 => p1.Value == guid);
+            var foundPagesId = this.Pages.Where(pair => pair.Value == guid);
 
             if (foundPagesId.Count() == 0) { return null; }
 
@@ -906,11 +906,11 @@ namespace Client.Components.General
 
             if (token is not null)
             {
-                string? userId = (token.Claims.FirstOrDefault(p1 => p1.Type == "userid")?.Value ?? "?");
+                string? userId = (token.Claims.FirstOrDefault(claim => claim.Type == "userid")?.Value ?? "?");
 
                 key = userId + "-";
-                key += (token.Claims.FirstOrDefault(p1 => p1.Type == "databaseid")?.Value ?? "?") + "-";
-                key += (token.Claims.FirstOrDefault(p1 => p1.Type == "compid")?.Value ?? "?");
+                key += (token.Claims.FirstOrDefault(claim => claim.Type == "databaseid")?.Value ?? "?") + "-";
+                key += (token.Claims.FirstOrDefault(claim => claim.Type == "compid")?.Value ?? "?");
 
                 key = MD5.TextToMD5(key, "usr-" + userId + "-tablyt");
             }
@@ -988,7 +988,7 @@ namespace Client.Components.General
 
                         foreach (var item in layoutPageDatas)
                         {
-                            Type? pageType = assembly?.DefinedTypes.FirstOrDefault(p1 => p1.FullName == item.PageTypeFullName);
+                            Type? pageType = assembly?.DefinedTypes.FirstOrDefault(type => type.FullName == item.PageTypeFullName);
 
                             if (pageType != null)
                             {
