@@ -152,7 +152,7 @@ namespace Client.Components.General
             }
         );
             StokExcelImportRequestAccessModel access;
-            var userid = sessionManager.Token?.Claims.FirstOrDefault(p1 => p1.Type == "userid")?.Value;
+            var userid = sessionManager.Token?.Claims.FirstOrDefault(claim => claim.Type == "userid")?.Value;
             if (RequestAccessManager.StokExcelRequestAccesses.TryGetValue(requestId, out access))
             {
                 if (access != null && !string.IsNullOrEmpty(userid) && int.TryParse(userid, out var id))

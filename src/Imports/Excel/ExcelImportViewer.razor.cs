@@ -112,7 +112,7 @@ namespace Client.Components.Imports.Excel {
         }
 
         protected string GetFilePath() {
-            String? userid = sessionManager.Token?.Claims.FirstOrDefault(p1 => p1.Type == "userid")?.Value;
+            String? userid = sessionManager.Token?.Claims.FirstOrDefault(claim => claim.Type == "userid")?.Value;
             if (!String.IsNullOrEmpty(userid) && int.TryParse(userid, out int _userid)) {
                 return Directory.GetFiles(ExcelImportRequestAccessModel.GetExcelFolderPath(_userid)).FirstOrDefault() ?? "";
             }
@@ -147,7 +147,7 @@ namespace Client.Components.Imports.Excel {
         }
 
         protected string GetUploadUrl(string url) {
-            String? userid = sessionManager.Token?.Claims.FirstOrDefault(p1 => p1.Type == "userid")?.Value;
+            String? userid = sessionManager.Token?.Claims.FirstOrDefault(claim => claim.Type == "userid")?.Value;
             if (!String.IsNullOrEmpty(userid)) {
                 if (int.TryParse(userid, out int _userid)) {
                     var requestID = Guid.NewGuid();
