@@ -86,18 +86,18 @@ namespace Client.Components.FilterComponent
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<DxLayoutBreakpoint>(0);
-            __builder.AddComponentParameter(1, "DeviceSize", (object)DeviceSize.XSmall);
-            __builder.AddComponentParameter(2, "IsActive", (object)isXSmallScreen);
-            __builder.AddComponentParameter(3, "IsActiveChanged", (object)EventCallback.Factory.Create<bool>((object)this, __value => isXSmallScreen = __value));
+            __builder.AddComponentParameter(1, "DeviceSize", DeviceSize.XSmall);
+            __builder.AddComponentParameter(2, "IsActive", isXSmallScreen);
+            __builder.AddComponentParameter(3, "IsActiveChanged", EventCallback.Factory.Create<bool>(this, __value => isXSmallScreen = __value));
             __builder.CloseComponent();
             __builder.AddMarkupContent(4, "\r\n");
             __builder.OpenComponent<DxDrawer>(5);
-            __builder.AddComponentParameter(6, "IsOpen", (object)DrawerOpen);
-            __builder.AddComponentParameter(7, "IsOpenChanged", (object)EventCallback.Factory.Create<bool>((object)this, new Func<bool, Task>(DrawerOpened)));
-            __builder.AddComponentParameter(8, "Mode", (object)DrawerMode.Shrink);
-            __builder.AddComponentParameter(9, "Position", (object)DrawerPosition.Right);
-            __builder.AddComponentParameter(10, "ApplyBackgroundShading", (object)false);
-            __builder.AddComponentParameter(11, "PanelWidth", (object)(isXSmallScreen ? "100%" : "500px"));
+            __builder.AddComponentParameter(6, "IsOpen", DrawerOpen);
+            __builder.AddComponentParameter(7, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, DrawerOpened));
+            __builder.AddComponentParameter(8, "Mode", DrawerMode.Shrink);
+            __builder.AddComponentParameter(9, "Position", DrawerPosition.Right);
+            __builder.AddComponentParameter(10, "ApplyBackgroundShading", false);
+            __builder.AddComponentParameter(11, "PanelWidth", isXSmallScreen ? "100%" : "500px");
             __builder.AddAttribute(12, "HeaderTemplate", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(13, "div");
@@ -115,8 +115,8 @@ namespace Client.Components.FilterComponent
                 __builder2.AddAttribute(22, "class", "card-toolbar");
                 __builder2.OpenElement(23, "div");
                 __builder2.AddAttribute(24, "class", "btn btn-sm btn-icon btn-active-light-danger");
-                __builder2.AddAttribute(25, "title", (object)Localizer["filtreleritemizle"].Value);
-                __builder2.AddAttribute(26, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, async () =>
+                __builder2.AddAttribute(25, "title", Localizer["filtreleritemizle"].Value);
+                __builder2.AddAttribute(26, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
                 {
                     await clearFilters();
                 }));
@@ -125,7 +125,7 @@ namespace Client.Components.FilterComponent
                 __builder2.AddMarkupContent(28, "\r\n            ");
                 __builder2.OpenElement(29, "div");
                 __builder2.AddAttribute(30, "class", "btn btn-sm btn-icon btn-active-light-primary");
-                __builder2.AddAttribute(31, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => DrawerOpen = false));
+                __builder2.AddAttribute(31, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => DrawerOpen = false));
                 __builder2.AddMarkupContent(32, "<i class=\"ki-duotone ki-cross fs-2\"><span class=\"path1\"></span><span class=\"path2\"></span></i>");
                 __builder2.CloseElement();
                 __builder2.CloseElement();
@@ -137,33 +137,33 @@ namespace Client.Components.FilterComponent
                 __builder2.OpenElement(36, "div");
                 __builder2.AddAttribute(37, "class", "d-flex flex-center flex-nowrap flex-row justify-content-around");
                 __builder2.OpenComponent<ComboBoxInput<FiltreModel, FiltreModel>>(38);
-                __builder2.AddComponentParameter(39, "TextFieldName", (object)"master.kod");
-                __builder2.AddComponentParameter(40, "Data", (object)FilterList);
+                __builder2.AddComponentParameter(39, "TextFieldName", "master.kod");
+                __builder2.AddComponentParameter(40, "Data", FilterList);
                 __builder2.AddComponentParameter(41, "Label", "");
                 __builder2.AddComponentParameter(42, "LabelCssClass", "d-none");
                 __builder2.AddComponentParameter(43, "DivCssClass", "p-2 w-100");
                 __builder2.AddComponentParameter(44, "style", "width:100%;");
                 __builder2.AddComponentParameter(45, "CssClass", "h-30px");
-                __builder2.AddComponentParameter(46, "Value", (object)SelectedFilter);
-                __builder2.AddComponentParameter(47, "ValueChanged", (object)EventCallback.Factory.Create<FiltreModel>((object)this, EventCallback.Factory.CreateInferred<FiltreModel>(
+                __builder2.AddComponentParameter(46, "Value", SelectedFilter);
+                __builder2.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<FiltreModel>(this, EventCallback.Factory.CreateInferred<FiltreModel>(
                     this, __value => { SelectedFilter = __value; return ItemChanged(SelectedFilter); }, SelectedFilter)));
-                __builder2.AddComponentParameter(48, "ValueExpression", (object)((System.Linq.Expressions.Expression<Func<FiltreModel>>)(() => SelectedFilter)));
+                __builder2.AddComponentParameter(48, "ValueExpression", (System.Linq.Expressions.Expression<Func<FiltreModel>>)(() => SelectedFilter));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(49, "\r\n                ");
                 __builder2.OpenComponent<Client.Components.General.QuavinexTooltipButton>(50);
-                __builder2.AddComponentParameter(51, "RenderStyle", (object)ButtonRenderStyle.Primary);
-                __builder2.AddComponentParameter(52, "CssClass", (object)"btn btn-light-success fs-3 ms-3 pt-1 pb-1 p-3");
-                __builder2.AddComponentParameter(53, "IconCssClass", (object)"fa fa-save");
-                __builder2.AddComponentParameter(54, "TooltipText", (object)Localizer["filtreyikaydet"].Value);
-                __builder2.AddComponentParameter(55, "Click", (object)EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => ClickOpenPopup()));
+                __builder2.AddComponentParameter(51, "RenderStyle", ButtonRenderStyle.Primary);
+                __builder2.AddComponentParameter(52, "CssClass", "btn btn-light-success fs-3 ms-3 pt-1 pb-1 p-3");
+                __builder2.AddComponentParameter(53, "IconCssClass", "fa fa-save");
+                __builder2.AddComponentParameter(54, "TooltipText", Localizer["filtreyikaydet"].Value);
+                __builder2.AddComponentParameter(55, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ClickOpenPopup()));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(56, "\r\n                ");
                 __builder2.OpenComponent<Client.Components.General.QuavinexTooltipButton>(57);
-                __builder2.AddComponentParameter(58, "RenderStyle", (object)ButtonRenderStyle.Primary);
-                __builder2.AddComponentParameter(59, "CssClass", (object)"btn btn-light-primary fs-3 ms-3 pt-1 pb-1 p-3");
-                __builder2.AddComponentParameter(60, "IconCssClass", (object)"fa fa-list");
-                __builder2.AddComponentParameter(61, "TooltipText", (object)Localizer["filtrelistesi"].Value);
-                __builder2.AddComponentParameter(62, "Click", (object)EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => ListPopup?.Show()));
+                __builder2.AddComponentParameter(58, "RenderStyle", ButtonRenderStyle.Primary);
+                __builder2.AddComponentParameter(59, "CssClass", "btn btn-light-primary fs-3 ms-3 pt-1 pb-1 p-3");
+                __builder2.AddComponentParameter(60, "IconCssClass", "fa fa-list");
+                __builder2.AddComponentParameter(61, "TooltipText", Localizer["filtrelistesi"].Value);
+                __builder2.AddComponentParameter(62, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ListPopup?.Show()));
                 __builder2.CloseComponent();
                 __builder2.CloseElement();
                 __builder2.AddMarkupContent(63, "\r\n            ");
@@ -171,7 +171,7 @@ namespace Client.Components.FilterComponent
                 __builder2.AddAttribute(65, "class", "accordion");
                 __builder2.AddAttribute(66, "id", "filter_accordion");
                 __builder2.OpenComponent<CascadingValue<FilterContextModel>>(67);
-                __builder2.AddComponentParameter(68, "Value", (object)FilterContext);
+                __builder2.AddComponentParameter(68, "Value", FilterContext);
                 __builder2.AddComponentParameter(69, "ChildContent", (RenderFragment)((__builder3) =>
                 {
                     __builder3.AddContent(70, FiltersFragment);
@@ -184,7 +184,7 @@ namespace Client.Components.FilterComponent
             __builder.AddAttribute(71, "FooterTemplate", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(72, "button");
-                __builder2.AddAttribute(73, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new Action(applyButtonClick)));
+                __builder2.AddAttribute(73, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, applyButtonClick));
                 __builder2.AddAttribute(74, "class", "btn btn-light-success w-100");
                 __builder2.AddContent(75, Localizer["filtreleriuygula"].Value);
                 __builder2.CloseElement();
@@ -200,27 +200,27 @@ namespace Client.Components.FilterComponent
             __builder.AddComponentParameter(81, "Body", (RenderFragment<DevExpress.Blazor.IPopupElementInfo>)((context) => (__builder2) =>
             {
                 __builder2.OpenComponent<Client.Components.InputGroups.QUAVINEXInput<string>>(82);
-                __builder2.AddComponentParameter(83, "Label", (object)Localizer["filtreadi"].Value);
+                __builder2.AddComponentParameter(83, "Label", Localizer["filtreadi"].Value);
                 __builder2.AddComponentParameter(84, "CssClass", "align-items-center d-flex p-2");
-                __builder2.AddComponentParameter(85, "Value", (object)FiltreAdi);
-                __builder2.AddComponentParameter(86, "ValueChanged", (object)EventCallback.Factory.Create<string>((object)this, EventCallback.Factory.CreateInferred<string>(
+                __builder2.AddComponentParameter(85, "Value", FiltreAdi);
+                __builder2.AddComponentParameter(86, "ValueChanged", EventCallback.Factory.Create<string>(this, EventCallback.Factory.CreateInferred<string>(
                     this, __value => FiltreAdi = __value, FiltreAdi)));
-                __builder2.AddComponentParameter(87, "ValueExpression", (object)((System.Linq.Expressions.Expression<Func<string>>)(() => FiltreAdi)));
+                __builder2.AddComponentParameter(87, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => FiltreAdi));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(88, "\r\n        ");
                 __builder2.OpenComponent<QUAVINEXCheckboxInput>(89);
-                __builder2.AddComponentParameter(90, "Label", (object)Localizer["ondeger"].Value);
+                __builder2.AddComponentParameter(90, "Label", Localizer["ondeger"].Value);
                 __builder2.AddComponentParameter(91, "CheckboxValueInt", FiltreOndeger);
-                __builder2.AddComponentParameter(92, "CheckboxValueIntChanged", (object)EventCallback.Factory.Create<int?>((object)this, EventCallback.Factory.CreateInferred<int?>(
+                __builder2.AddComponentParameter(92, "CheckboxValueIntChanged", EventCallback.Factory.Create<int?>(this, EventCallback.Factory.CreateInferred<int?>(
                     this, __value => FiltreOndeger = __value, FiltreOndeger)));
                 __builder2.CloseComponent();
             }));
             __builder.AddAttribute(93, "FooterTemplate", (RenderFragment<DevExpress.Blazor.IPopupElementInfo>)((context) => (__builder2) =>
             {
                 __builder2.OpenComponent<Client.Components.General.QuavinexTooltipButton>(94);
-                __builder2.AddComponentParameter(95, "TooltipText", (object)Localizer["filtreyikaydet"].Value);
+                __builder2.AddComponentParameter(95, "TooltipText", Localizer["filtreyikaydet"].Value);
                 __builder2.AddComponentParameter(96, "Text", "Kaydet");
-                __builder2.AddComponentParameter(97, "Click", (object)EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, SaveFilterClick));
+                __builder2.AddComponentParameter(97, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SaveFilterClick));
                 __builder2.CloseComponent();
             }));
             __builder.AddComponentReferenceCapture(98, (__value) =>
@@ -235,16 +235,16 @@ namespace Client.Components.FilterComponent
             __builder.AddAttribute(103, "Body", (RenderFragment<DevExpress.Blazor.IPopupElementInfo>)((context) => (__builder2) =>
             {
                 __builder2.OpenComponent<Client.Components.General.GridView>(104);
-                __builder2.AddComponentParameter(105, "Data", (object)FilterList.Where(l => (l.master.id != -1)).ToList());
-                __builder2.AddComponentParameter(106, "style", (object)"height: 70vh;");
-                __builder2.AddComponentParameter(107, "AllowSelectRowByClick", (object)true);
-                __builder2.AddComponentParameter(108, "FocusedRowEnabled", (object)true);
-                __builder2.AddComponentParameter(109, "ShowFilterRow", (object)true);
-                __builder2.AddComponentParameter(110, "ShowRowContextMenu", (object)true);
-                __builder2.AddComponentParameter(111, "TextWrapEnabled", (object)false);
-                __builder2.AddComponentParameter(112, "RowDoubleClick", (object)EventCallback.Factory.Create<GridRowClickEventArgs>((object)this, new Action<GridRowClickEventArgs>(ListPopupGrid_DoubleClick)));
-                __builder2.AddComponentParameter(113, "Pager", (object)false);
-                __builder2.AddComponentParameter(114, "ShowAllRows", (object)true);
+                __builder2.AddComponentParameter(105, "Data", FilterList.Where(l => (l.master.id != -1)).ToList());
+                __builder2.AddComponentParameter(106, "style", "height: 70vh;");
+                __builder2.AddComponentParameter(107, "AllowSelectRowByClick", true);
+                __builder2.AddComponentParameter(108, "FocusedRowEnabled", true);
+                __builder2.AddComponentParameter(109, "ShowFilterRow", true);
+                __builder2.AddComponentParameter(110, "ShowRowContextMenu", true);
+                __builder2.AddComponentParameter(111, "TextWrapEnabled", false);
+                __builder2.AddComponentParameter(112, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, ListPopupGrid_DoubleClick));
+                __builder2.AddComponentParameter(113, "Pager", false);
+                __builder2.AddComponentParameter(114, "ShowAllRows", true);
                 __builder2.AddAttribute(115, "Columns", (RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<DxGridSelectionColumn>(116);
@@ -252,7 +252,7 @@ namespace Client.Components.FilterComponent
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(118, "\r\n                ");
                     __builder3.OpenComponent<DxGridDataColumn>(119);
-                    __builder3.AddComponentParameter(120, "Caption", (object)Localizer["filtreid"].Value);
+                    __builder3.AddComponentParameter(120, "Caption", Localizer["filtreid"].Value);
                     __builder3.AddComponentParameter(121, "FieldName", "master.id");
                     __builder3.AddComponentParameter(122, "Width", "auto");
                     __builder3.AddComponentParameter(123, "MinWidth", 90);
@@ -260,7 +260,7 @@ namespace Client.Components.FilterComponent
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(125, "\r\n                ");
                     __builder3.OpenComponent<DxGridDataColumn>(126);
-                    __builder3.AddComponentParameter(127, "Caption", (object)Localizer["filtrekodu"].Value);
+                    __builder3.AddComponentParameter(127, "Caption", Localizer["filtrekodu"].Value);
                     __builder3.AddComponentParameter(128, "FieldName", "master.kod");
                     __builder3.AddComponentParameter(129, "Width", "auto");
                     __builder3.AddComponentParameter(130, "MinWidth", 90);
@@ -268,14 +268,14 @@ namespace Client.Components.FilterComponent
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(132, "\r\n                ");
                     __builder3.OpenComponent<DxGridDataColumn>(133);
-                    __builder3.AddComponentParameter(134, "Caption", (object)Localizer["islem"].Value);
-                    __builder3.AddComponentParameter(135, "TextAlignment", (object)GridTextAlignment.Center);
+                    __builder3.AddComponentParameter(134, "Caption", Localizer["islem"].Value);
+                    __builder3.AddComponentParameter(135, "TextAlignment", GridTextAlignment.Center);
                     __builder3.AddComponentParameter(136, "Width", "90");
                     __builder3.AddComponentParameter(137, "MinWidth", 90);
                     __builder3.AddAttribute(138, "CellDisplayTemplate", (RenderFragment<DevExpress.Blazor.GridDataColumnCellDisplayTemplateContext>)((cellcontext) => (__builder4) =>
                     {
                         __builder4.OpenElement(139, "a");
-                        __builder4.AddAttribute(140, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, async () =>
+                        __builder4.AddAttribute(140, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
                         {
                             await DeleteFilterClick(cellcontext.DataItem as FiltreModel);
                         }));
